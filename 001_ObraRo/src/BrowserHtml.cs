@@ -1,0 +1,286 @@
+using FunClass;
+using CefSharp.WinForms;
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.Net;
+using System.Threading;
+using System.IO;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Drawing.Drawing2D;
+using ObraRo;
+
+namespace ObraRo
+{
+    /// <summary>
+    /// Reads the gift, pay and service links and the favicon from a game page's HTML, and stores
+    /// the links per panel.
+    /// </summary>
+    class BrowserHtml
+    {
+        public static Dictionary<GeckoPanel, string> _List = new Dictionary<GeckoPanel, string>();
+
+        public static string HtmlDoc;
+        string gameName;
+        string iMageurl;
+
+        string obraro_gift;
+        string obraro_pay;
+        string obraro_service;
+
+        /// <summary>
+        /// Each value is "gift pay service" joined by single spaces, so a URL that contains a space
+        /// moves the later fields.
+        /// </summary>
+        public static Dictionary<GeckoPanel, string> GetURL
+        {
+            get
+            {
+                return _List ?? (_List = new Dictionary<GeckoPanel, string>());
+            }
+        }
+
+        //取得客服點數贈送網址
+        public static string GetServiceUrl(GeckoPanel web)
+        {
+            // Panels that have no stored links fall back to the portal-wide URLs.
+            if (GetURL.ContainsKey(web))
+            {
+                string url = GetURL[web];
+                string[] includes = url.Split(' ');
+                return includes[2];
+            }
+            else
+            {
+                return FunClass.PublicData.RootServiceUrl;
+            }
+        }
+        //取得點數贈送網址
+        public static string GetGiftUrl(GeckoPanel web)
+        {
+            if (GetURL.ContainsKey(web))
+            {
+                string url = GetURL[web];
+                string[] includes = url.Split(' ');
+                return includes[0];
+            }
+            else
+            {
+                return FunClass.PublicData.RootGiftUrl;
+            }
+        }
+        //取得點數購買網址
+        public static string GetPayUrl(GeckoPanel web)
+        {
+            if (GetURL.ContainsKey(web))
+            {
+                string url = GetURL[web];
+                string[] includes = url.Split(' ');
+                return includes[1];
+            }
+            else
+            {
+                return FunClass.PublicData.RootPointUrl;
+            }
+        }
+
+        public GeckoPanel panel;
+        public ChromiumWebBrowser browser;
+
+        //取得HTML
+        public void SaveHTML(GeckoPanel _panel, string Html, ChromiumWebBrowser _browser)
+        {
+            browser = _browser;
+            panel = _panel;
+            HtmlDoc = Html;
+            // Parsing runs on a new thread for each call, so results are written back to the
+            // shared static dictionary from a background thread.
+            Thread DownThread = new Thread(new ThreadStart(getHTML));
+            DownThread.Start();
+        }
+
+        bool isDownload;
+
+        public void DownloadImageStart()
+        {
+            isDownload = true;
+            Thread DownThread = new Thread(new ThreadStart(DownloadImage));
+            DownThread.Start();
+        }
+
+        public void DownloadImage()
+        {
+            string url = iMageurl;
+
+
+            if (url == null)
+            {
+                isDownload = false;
+                return;
+            }
+            string ImagePatch = null;
+            try
+            {
+                if (url.IndexOf("/") >= 0)
+                {
+                    int index = url.LastIndexOf("/");
+                    // The file name is the part after the last '/'. For example ".../img/fav.ico"
+                    // gives "fav.ico". GetFileName and the "."/".." check keep the saved path
+                    // inside the ico folder.
+                    string filename = url.Substring(index, url.Length - index);
+                    filename = filename.Replace("/", "");
+                    filename = System.IO.Path.GetFileName(filename);
+                    if (string.IsNullOrEmpty(filename) || filename == "." || filename == "..")
+                    {
+                        isDownload = false;
+                        return;
+                    }
+
+                    string Path = FunClass.PublicData.SaveDataDir +"ico\\"+ filename;
+                    // Icons are cached by file name, so two sites whose icons share a name get the
+                    // same cached file.
+                    if (File.Exists(Path))
+                    {
+                        ImagePatch = Path;
+                    }
+                    else
+                    {
+                        System.Net.WebClient web = new System.Net.WebClient();
+                        System.IO.MemoryStream ms =
+                        new System.IO.MemoryStream(web.DownloadData(url));
+                        System.Drawing.Image image =
+                            System.Drawing.Image.FromStream(ms);
+
+                        image.Save(Path);
+
+                        ImagePatch = Path;
+                    }
+                    isDownload = false;
+                }
+            }
+            catch
+            {
+                ;
+            }
+            if (ImagePatch != null)
+            {
+                // The icon only updates when this runs off the UI thread, which is always true
+                // when it runs on its own thread.
+                if (BoxForm.MainForm.InvokeRequired)
+                {
+                    BoxForm.MainForm.BeginInvoke((MethodInvoker)delegate
+                    {
+                        AppControls.UpdateIcon(null, browser, ImagePatch);
+                    });
+                }
+            }
+        }
+
+        private void getHTML()
+        {
+            try
+            {
+                // Splitting on '>' yields one tag per piece, without the closing bracket, so
+                // attribute values containing '>' break the parse.
+                string[] strsplit = HtmlDoc.Split('>');
+                foreach (string html in strsplit)
+                {
+                    GetHtmlKeyValue(html);
+                    if (obraro_service != null && obraro_pay != null && obraro_gift != null)
+                    {
+                        
+                        string all = obraro_gift + " " + obraro_pay + " " + obraro_service;
+
+                        // Stops at the first tag where all three links are known. A second parse
+                        // for the same panel makes Add throw, and the throw is swallowed.
+                        GetURL.Add(panel, all);
+                        break;
+                    }
+                    if (!isDownload && iMageurl != null)
+                    {
+                        DownloadImageStart();
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        private void GetHtmlKeyValue(string html)
+        {
+            if (html == null || html.Length < 1)
+                return;
+            ///抓取ICO值
+            if (html.IndexOf("image/x-icon") >= 0)
+            {
+                // Splits the icon link tag on spaces, then on '=', so an href whose value contains
+                // '=' or spaces is cut short.
+                string[] Heads = html.Split(' ');
+                foreach (string xhtml in Heads)
+                {
+                    string[] data = xhtml.Split('=');
+                    if (data[0] == "href")
+                    {
+                        iMageurl = data[1];
+                        iMageurl = iMageurl.Replace("\"", "");
+                    }
+                }
+            }
+
+            //取得gift
+            if (html.IndexOf("id=\"obraro_gift\"") >= 0)
+            {
+                int index = html.IndexOf("id=\"obraro_gift\"");
+                string value = html.Substring(index, html.Length - index);
+                obraro_gift = GetHtmlCode(value);
+            }
+            //取得pay
+            if (html.IndexOf("id=\"obraro_pay\"") >= 0)
+            {
+                int index = html.IndexOf("id=\"obraro_pay\"");
+                string value = html.Substring(index, html.Length - index);
+                obraro_pay = GetHtmlCode(value);
+            }
+            //取得service
+            if (html.IndexOf("id=\"obraro_service\"") >= 0)
+            {
+                int index = html.IndexOf("id=\"obraro_service\"");
+                string value = html.Substring(index, html.Length - index);
+                obraro_service = GetHtmlCode(value);
+            }
+        }
+
+        private void Getgamename(string html)
+        {
+            string dayone = html.Replace("\t", "");
+            string[] vs = dayone.Trim().Split(',');
+
+            foreach (string vss in vs)
+            {
+                string[] ajs = vss.Trim().Split('=');
+                if (ajs[0] == "game_name")
+                {
+                    gameName = ajs[1];
+                    gameName = gameName.Replace("\"", "");
+                    gameName = gameName.Trim();
+                    gameName = gameName.Replace("\t", "");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns everything after the first "value=" with all quotes removed. If "value=" is
+        /// missing, index is -1 and Substring throws.
+        /// </summary>
+        private static string GetHtmlCode(string fz)
+        {
+            int index = fz.IndexOf("value=");
+            string value = fz.Substring(index, fz.Length - index);
+            value = value.Replace("value=", "");
+            value = value.Replace("\"", "");
+            return value;
+        }
+    }
+}

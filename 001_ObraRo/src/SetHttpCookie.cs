@@ -1,0 +1,58 @@
+using System.Threading;
+using System.Net;
+using FunClass;
+using System.Windows.Forms;
+
+namespace ObraRo {
+    class SetHttpCookie {
+        public static CookieContainer myCookieContainer;
+        public static string LoginSkey;
+        public static string LoginAuthCode;
+        public static bool isStartup =true;
+        public static void Start() {
+            Thread th = new Thread(HttpCookie);
+            th.Start();
+        }
+
+        public static void HttpCookie() {
+            myCookieContainer = new CookieContainer();
+            try {
+                Cookie ck_skey = new Cookie("skey", LoginSkey);
+                ck_skey.Domain = ".pellarel.example";
+                myCookieContainer.Add(ck_skey);
+                ck_skey = new Cookie("authcode", LoginAuthCode);
+                ck_skey.Domain = ".pellarel.example";
+                myCookieContainer.Add(ck_skey);
+                ck_skey = new Cookie("clienttype", "1");
+                ck_skey.Domain = ".pellarel.example";
+                myCookieContainer.Add(ck_skey);
+            } catch {
+                PublicData.LogString("SetCookie Error");
+            }
+            if (isStartup) {
+                if (BoxForm.MainForm.InvokeRequired) {
+                    BoxForm.MainForm.BeginInvoke(new MethodInvoker(() => {
+                            //Start Check OnLine
+                            TimersDoIt timersStart = new TimersDoIt();
+                            timersStart.TimeerCheckHandle();
+                        isStartup = false;
+                    }));
+                }
+            }
+        }
+
+        public static void IECookie() {
+            try {
+                WindowsApi.InternetSetCookie("http://pellarel.example", "skey", LoginSkey+ ";path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
+                WindowsApi.InternetSetCookie("http://pellarel.example", "authcode", LoginAuthCode + ";path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
+            } catch {
+                PublicData.LogString("SetCookie Error");
+            }
+            if (BoxForm.MainForm.InvokeRequired) {
+                BoxForm.MainForm.BeginInvoke(new MethodInvoker(() => {
+                   
+                }));
+            }
+        }
+    }
+}

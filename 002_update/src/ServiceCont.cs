@@ -1,0 +1,48 @@
+using System;
+using System.ServiceProcess;
+namespace update
+{
+	internal class ServiceCont
+	{
+		private string m_ServiceName = "CacheService";
+		public bool Start()
+		{
+			bool result;
+			try
+			{
+				ServiceController sc = new ServiceController(this.m_ServiceName);
+				System.TimeSpan timeout = System.TimeSpan.FromMilliseconds(30000.0);
+				sc.Start();
+				sc.WaitForStatus(ServiceControllerStatus.Running, timeout);
+				result = true;
+				return result;
+			}
+			catch
+			{
+			}
+			result = false;
+			return result;
+		}
+		public bool Stop()
+		{
+			bool result;
+			try
+			{
+				ServiceController sc = new ServiceController(this.m_ServiceName);
+				System.TimeSpan timeout = System.TimeSpan.FromMilliseconds(60000.0);
+				if (sc.Status != ServiceControllerStatus.Stopped && sc.Status != ServiceControllerStatus.StopPending)
+				{
+					sc.Stop();
+					sc.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+				}
+				result = true;
+				return result;
+			}
+			catch
+			{
+			}
+			result = false;
+			return result;
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using System.ServiceProcess;
+
+namespace BoxService
+{
+    static class Program
+    {
+        /// <summary>
+        /// 應用程式的主要進入點。
+        /// </summary>
+        static void Main()
+        {
+            ServiceBase[] ServicesToRun;
+            ServicesToRun = new ServiceBase[] 
+            { 
+                new FunService() 
+            };
+            ServiceBase.Run(ServicesToRun);
+
+        }
+
+
+    }
+}

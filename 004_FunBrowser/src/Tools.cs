@@ -1,0 +1,189 @@
+namespace FunBrowser
+{
+    using FunClass;
+    using System;
+    using System.Drawing;
+    using System.IO;
+    using System.Net;
+    using System.Runtime.InteropServices;
+    using System.Threading;
+    using System.Windows.Forms;
+	using System.Web;
+    internal class Tools
+    {
+        private static string obraro_gift = null;
+        private static string obraro_pay = null;
+        private static string obraro_service = null;
+        public static string currentProcessId;
+        private static bool isDownload = false;
+        private const int NewIcon = 0x51;
+        public static string userAgent = PublicData.GetUesrAgent();
+        private const int UrlmonOptionUseragent = 0x10000001;
+        public static string HtmlDoc;
+        private static string iMageurl;
+        private static string ImagePatch;
+        [DllImport("wininet.dll", CharSet=CharSet.Auto, SetLastError=true)]
+        public static extern bool InternetSetCookie(string lpszUrlName, string lbszCookieName, string lpszCookieData);
+        [DllImport("urlmon.dll", CharSet=CharSet.Ansi)]
+        private static extern int UrlMkSetSessionOption(int dwOption, string pBuffer, int dwBufferLength, int dwReserved);
+        [DllImport("ieframe.dll", CharSet=CharSet.Auto, SetLastError=true)]
+        private static extern bool IESetProtectedModeCookie(string url, string name, string data, int flags);
+        public static bool ChangeUserAgent(string skey, string authcode)
+        {
+            userAgent = PublicData.GetUesrAgent();
+            // Sets the user agent for all later urlmon requests in this process, so it must run
+            // before the first Navigate.
+            UrlMkSetSessionOption(0x10000001, userAgent, userAgent.Length, 0);
+            InternetSetCookie("http://gameportal.example", "clienttype", "1;path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
+            return true;
+        }
+
+        public static void DownloadImage()
+        {
+            string uri = iMageurl;
+            if (uri == null)
+            {
+                isDownload = false;
+            }
+            else
+            {
+                int startIndex = uri.LastIndexOf("/");
+                string str2 = uri.Substring(startIndex, uri.Length - startIndex).Replace("/", "");
+                string patch = PublicData.SaveDataDir + @"ico\" + str2;
+                // An icon already saved under that name is reused without downloading, so a
+                // changed icon with the same file name is not refreshed.
+                if (File.Exists(patch)==true)
+                {
+                    ImagePatch = patch;
+                }
+                else
+                {
+                    byte[] buffer = new WebClient().DownloadData(uri);
+                    Image.FromStream(new MemoryStream(buffer)).Save(patch);
+                    ImagePatch = patch;
+                }
+                // isDownload is cleared only on the paths shown; an exception from the download or
+                // save ends the thread with the flag still true, blocking further icon downloads.
+                isDownload = false;
+                if (ImagePatch != null)
+                {
+                    new xSendMessage().send(FunBrowser.RootParenthWnd, ImagePatch, 0x51, FunBrowser.ThisParenthWnd);
+                }
+            }
+        }
+
+        public static void DownloadImageStart()
+        {
+            // The flag is set before the thread starts so the scan loop does not start a second
+            // download for the same page.
+            isDownload = true;
+            new Thread(new ThreadStart(Tools.DownloadImage)).Start();
+        }
+
+        /// <summary>
+        /// The HTML is split on '&gt;' so each piece holds at most one tag's attributes. The scan
+        /// stops once all three box values are known and sent together with code 9, space separated
+        /// in the order gift, pay, service.
+        /// </summary>
+        private static void getHTML()
+        {
+            try
+            {
+                foreach (string str in HtmlDoc.Split(new char[] { '>' }))
+                {
+                    if ((isDownload == false) && GetICOURL(str))
+                    {
+                        DownloadImageStart();
+                    }
+                    GetHtmlKeyValue(str);
+                    // The three box fields are static and never reset, so values found on one page
+                    // stay set for later pages and the message is sent again on every later scan.
+                    if ((obraro_service != null) && ((obraro_pay != null) && (obraro_gift != null)))
+                    {
+                        string x = obraro_gift + " " + obraro_pay + " " + obraro_service;
+                        new xSendMessage().send(FunBrowser.RootParenthWnd, x, 9, FunBrowser.ThisParenthWnd);
+                        break;
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        private static bool GetICOURL(string html)
+        {
+            if (((html != null) && (html.Length >= 1)) && (html.IndexOf("image/x-icon") >= 0))
+            {
+                foreach (string str in html.Split(new char[] { ' ' }))
+                {
+                    // Only attributes written as href=value with no spaces around '=' are matched;
+                    // the quotes are stripped afterwards.
+                    string[] strArray2 = str.Split(new char[] { '=' });
+                    if (strArray2[0] == "href")
+                    {
+                        iMageurl = strArray2[1];
+                        iMageurl = iMageurl.Replace("\"", "");
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        private static void GetHtmlKeyValue(string html)
+        {
+            if ((html != null) && (html.Length >= 1))
+            {
+                if (html.IndexOf("image/x-icon") >= 0)
+                {
+                    foreach (string str in html.Split(new char[] { ' ' }))
+                    {
+                        string[] strArray2 = str.Split(new char[] { '=' });
+                        if (strArray2[0] == "href")
+                        {
+                            iMageurl = strArray2[1];
+                            iMageurl = iMageurl.Replace("\"", "");
+                        }
+                    }
+                }
+                if (html.IndexOf("id=\"obraro_gift\"") >= 0)
+                {
+                    int index = html.IndexOf("id=\"obraro_gift\"");
+                    obraro_gift = GetHtmlCode(html.Substring(index, html.Length - index));
+                }
+                if (html.IndexOf("id=\"obraro_pay\"") >= 0)
+                {
+                    int num2 = html.IndexOf("id=\"obraro_pay\"");
+                    obraro_pay = GetHtmlCode(html.Substring(num2, html.Length - num2));
+                }
+                if (html.IndexOf("id=\"obraro_service\"") >= 0)
+                {
+                    int num3 = html.IndexOf("id=\"obraro_service\"");
+                    obraro_service = GetHtmlCode(html.Substring(num3, html.Length - num3));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns everything from the first "value=" to the end of the tag piece with quotes
+        /// removed, e.g. id="x" value="12" / gives "12 /" including any trailing text.
+        /// </summary>
+        private static string GetHtmlCode(string fz)
+        {
+            int startIndex = fz.IndexOf("value=");
+            string str = fz.Substring(startIndex, fz.Length - startIndex);
+            return str.Replace("value=", "").Replace("\"", "");
+        }
+		public static string URLEncode(string value){
+			return HttpUtility.UrlEncode(value);
+		}
+
+
+        public static void SaveHTML(string Html)
+        {
+            HtmlDoc = Html;
+            new Thread(new ThreadStart(Tools.getHTML)).Start();
+        }
+    }
+}

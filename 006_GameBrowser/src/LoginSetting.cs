@@ -1,0 +1,244 @@
+using CefSharp;
+using FunClass;
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+using System.Web;
+using System.Windows.Forms;
+
+namespace GameBrowser
+{
+    internal class LoginSetting
+    {
+        private static string skey = null;
+        private static string authcode = null;
+
+        public static string Uaername = null;
+        public static string UserId = null;
+        public static string UserType = null;
+        public static string iCon = null;
+
+        private static long unixTimestamp = PublicData.GetCookieTime();
+
+        /// <summary>
+        /// Returns true only when both skey and authcode appear in the header string. As it goes
+        /// through the cookies, it also records user details and pushes every cookie into both
+        /// browser stores.
+        /// </summary>
+        public static bool LoginCookieCheck(string cookieString)
+        {
+            if (cookieString != null)
+            {
+                var logstring = cookieString.ToString().Split(';');
+                // Clears values left from an earlier check, so stale keys cannot make this call
+                // succeed.
+                skey = null;
+                authcode = null;
+                foreach (var o in logstring)
+                {
+                    // Removes every space, including any inside a value, as well as line breaks.
+                    var ss = o.Replace(" ", "").Replace("\r\n", "");
+                    CookieToValue(ss);
+                    SetbrowserCookie(ss);
+                }
+
+
+                if (skey != null && authcode != null)
+                {
+                    SetHttpCookie.LoginSkey = skey;
+                    SetHttpCookie.LoginAuthCode = authcode;
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        public static bool isSkey(string value)
+        {
+            var Skeyname = GameBrowser.Skeyname + "=";
+            if (value.Trim().IndexOf(Skeyname) == 0)
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        public static bool isAuthcode(string value)
+        {
+            var Authcodename = GameBrowser.AuthCodename + "=";
+            if (value.Trim().IndexOf(Authcodename) == 0)
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Split('=')[1] keeps only the text before a second '=', so a value that contains '=' is
+        /// cut short.
+        /// </summary>
+        private static void CookieToValue(string value)
+        {
+            if (isSkey(value.Trim()))
+            {
+                skey = value.Trim().Split('=')[1].Trim();
+            }
+
+            if (isAuthcode(value.Trim()))
+            {
+                authcode = value.Trim().Split('=')[1].Trim();
+            }
+
+            if (value.Trim().IndexOf("pellarel_username=") == 0)
+            {
+                // URLEncode actually decodes the value.
+                Uaername = URLEncode(value.Trim().Split('=')[1].Trim());
+            }
+
+            if (value.Trim().IndexOf("pellarel_uid=") == 0)
+            {
+                UserId = URLEncode(value.Trim().Split('=')[1].Trim());
+            }
+
+            if (value.Trim().IndexOf("pellarel_login_type=") == 0)
+            {
+                UserType = value.Trim().Split('=')[1].Trim();
+            }
+
+            if (value.Trim().IndexOf("pellarel_icon=") == 0)
+            {
+                iCon = URLEncode(value.Trim().Split('=')[1].Trim());
+            }
+        }
+
+        public static void SetbrowserCookie(string value)
+        {
+            // A pair must have a name before '='. Pieces with no '=' or an empty name are skipped.
+            if (value.Trim().IndexOf("=") > 0)
+            {
+                var cookiestring = value.Trim().Split('=');
+                SetCookie(cookiestring[0], cookiestring[1]);
+            }
+        }
+
+        public static void SetCookie(string name, string value)
+        {
+            try
+            {
+                // Wait() blocks until CEF has stored the cookie. Any failure is ignored, so the
+                // system store below is still updated.
+                Cef.GetGlobalCookieManager().SetCookieAsync("https://.pellarel.com", new CefSharp.Cookie
+                {
+                    Creation = DateTime.Now,
+                    Domain = ".pellarel.com",
+                    Name = name.Trim().ToString(),
+                    Value = value.Trim().ToString(),
+                    HttpOnly = false,
+                    Path = "/",
+                    Expires = new DateTime(2100, 1, 1)
+                }).Wait();
+            }
+            catch
+            {
+               
+            }
+
+            //原使用cookie驗證方式
+            if (value.Length > 1)
+            {
+                try
+                {
+                    WindowsApi.InternetSetCookie("https://pellarel.com", name.Trim().ToString(),
+                        value.Trim().ToString() + ";path=/;expries=Thu,01-Jan-2099 00:00:01 GMT");
+                }
+                catch
+                {
+                    PublicData.LogString("SetCookie : " + name.Trim().ToString());
+                }
+            }
+        }
+
+
+        public static string URLEncode(string value)
+        {
+            return HttpUtility.UrlDecode(value);
+        }
+        
+        /// <summary>
+        /// 取得使用者頭像
+        /// </summary>
+        public static void GetUserIcon(string usericon)
+        {
+            var DownloadUserImage = new BackgroundWorker();
+            DownloadUserImage.RunWorkerCompleted += DownloadUserImageComplete;
+            DownloadUserImage.DoWork += DownloadUserIcon;
+            DownloadUserImage.RunWorkerAsync(usericon);
+        }
+        
+
+        /// <summary>
+        /// Deletes the old avatar first, so a failed download leaves no file and the completion
+        /// handler does not load a stale image.
+        /// </summary>
+        public static void DownloadUserIcon(object sender, DoWorkEventArgs e)
+        {
+            var url = HttpUtility.UrlDecode((string) e.Argument);
+
+            if (File.Exists( PublicData.UserDataDir + "xz.png"))
+            {
+                File.Delete(PublicData.UserDataDir + "xz.png");
+            }
+
+            try
+            {
+                // Sets a process-wide callback that affects every later HTTPS request, not only
+                // this download.
+                ServicePointManager.ServerCertificateValidationCallback = ValidateRemoteCertificate;
+                var MyWebClient = new WebClient();
+                var stream = new MemoryStream(MyWebClient.DownloadData(url));
+                var icon = Image.FromStream(stream);
+                icon.Save(PublicData.UserDataDir + "xz.png");
+            }
+            catch
+            {
+            }
+        }
+       
+        /// <summary>
+        /// 驗證遠端憑證
+        /// </summary>
+        private static bool ValidateRemoteCertificate(
+            object sender,
+            X509Certificate cert,
+            X509Chain chain,
+            SslPolicyErrors error)
+        {
+            return error == SslPolicyErrors.None;
+        }
+
+        /// <summary>
+        /// Runs on the thread that started the worker. A missing file is ignored and the logo is
+        /// refreshed anyway.
+        /// </summary>
+        public static void DownloadUserImageComplete(object sender, RunWorkerCompletedEventArgs e)
+        {
+            try
+            {
+                var MyImage = Image.FromFile(PublicData.UserDataDir + "xz.png");
+                GameBrowser.logoBox.Image = MyImage;
+            }
+            catch
+            {
+            }
+
+            GameBrowser.logoBox.Refresh();
+        }
+    }
+}

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Reflection;
 using System.Threading;
+using FunClass;
 
 namespace update
 {
@@ -14,7 +15,6 @@ namespace update
 
         private string htmlDownloading = AppDomain.CurrentDomain.BaseDirectory + @"Resources\html\patch.html";
 
-        public static System.Drawing.Icon IconImage = new System.Drawing.Icon(AppDomain.CurrentDomain.BaseDirectory + "app.ico");
         //应用程序启动目录
         public static string StartUpPath;
         //下载路径目录
@@ -30,7 +30,7 @@ namespace update
         public static string VersionDoc;
         //自己的封装的上位机头部
 
-        public static UpdateHeardPanel sfc;
+        public static HeardPanel sfc;
 
         //创建线程运行上位机功能函数
         private Thread thisThread;
@@ -38,7 +38,7 @@ namespace update
         public UpdateForm(string[] arg)
         {
             InitializeComponent();
-            this.Icon = IconImage;
+            this.Icon = PublicData.IconImage;
             //双缓冲以及部分控件优化
             this.SetStyle(ControlStyles.UserPaint
                | ControlStyles.ResizeRedraw
@@ -124,7 +124,7 @@ namespace update
             progressBar.Style = ProgressBarStyle.Marquee;
             //透明装饰panel
 
-            sfc = new UpdateHeardPanel(this);
+            sfc = new HeardPanel(this);
             sfc.MouseDown += new MouseEventHandler(Heard_MouseDown);
 
             // The fill-docked browser was added first, so the bottom bar is laid out before it and
@@ -218,31 +218,6 @@ namespace update
             }
         }
 
-        /// <summary>
-        /// Accepts RRGGBB or AARRGGBB, with an optional '#'. Alpha defaults to 255. For example,
-        /// "#80FF0000" gives A=128, R=255, G=0, B=0. Shorter input throws from Substring, and
-        /// non-hex digits throw from byte.Parse.
-        /// </summary>
-        public static Color HexColor(string hex)
-        {
-            hex = hex.Replace("#", "");
-            byte a = 255;
-            byte r = 255;
-            byte g = 255;
-            byte b = 255;
-            int start = 0;
-            if (hex.Length == 8)
-            {
-                a = byte.Parse(hex.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
-                start = 2;
-            }
-
-            r = byte.Parse(hex.Substring(start, 2), System.Globalization.NumberStyles.HexNumber);
-            g = byte.Parse(hex.Substring(start + 2, 2), System.Globalization.NumberStyles.HexNumber);
-            b = byte.Parse(hex.Substring(start + 4, 2), System.Globalization.NumberStyles.HexNumber);
-
-            return Color.FromArgb(a, r, g, b);
-        }
 
         private void Heard_MouseDown(object sender, MouseEventArgs e)
         {

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
-namespace update
+namespace FunClass
 {
 	public class ProcessHeard
 	{

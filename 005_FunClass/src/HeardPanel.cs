@@ -1,23 +1,23 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-namespace update
+namespace FunClass
 {
-	public class UpdateHeardPanel : Panel
+	public class HeardPanel : Panel
 	{
 		public static string ResourcesPath = AppDomain.CurrentDomain.BaseDirectory + "Resources\\";
-		public Image CloseImage = Image.FromFile(UpdateHeardPanel.ResourcesPath + "heard\\window_min_update.png");
-		public Image CloseOvenImage = Image.FromFile(UpdateHeardPanel.ResourcesPath + "heard\\window_min_hover_update.png");
+		public Image CloseImage = Image.FromFile(HeardPanel.ResourcesPath + "heard\\window_min_update.png");
+		public Image CloseOvenImage = Image.FromFile(HeardPanel.ResourcesPath + "heard\\window_min_hover_update.png");
 		private Image Close;
 		private Form ContForm;
 		private int heightSet;
 		private Rectangle closeRect;
-		public UpdateHeardPanel(Form cForm)
+		public HeardPanel(Form cForm)
 		{
 			base.SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
 			base.DoubleBuffered = true;
 			this.ContForm = cForm;
-			this.BackColor = UpdateForm.HexColor("#3e77e0");
+			this.BackColor = PublicData.HexColor("#3e77e0");
 			this.Dock = DockStyle.Top;
 			base.Location = new Point(0, 0);
 			base.Size = new Size(165, 30);

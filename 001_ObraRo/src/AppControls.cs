@@ -87,9 +87,9 @@ namespace ObraRo
         /// </summary>
         public static void AddWebBrowser(FunPanel tabPanel, string Url, ApplicationHost AppBrowser, GeckoPanel NewPagePanel)
         {
-            // This clears TabToBrowser, not TabToIE, so a second call for the same tab throws on
-            // the TabToIE Add below.
-            OBJDictionary.TabToBrowser.Remove(tabPanel);
+            // As in AddGoogleBrowser, the Remove calls clear any earlier mapping for this tab and
+            // host, so the Add calls below do not throw on a duplicate key.
+            OBJDictionary.TabToIE.Remove(tabPanel);
             OBJDictionary.IEToTab.Remove(AppBrowser);
 
             OBJDictionary.TabToIE.Add(tabPanel, AppBrowser);

@@ -244,7 +244,7 @@ namespace ObraRo
             // DirectCloseForm from killing the process to a normal shutdown.
             if (!BoxForm.isRuning)
             {
-                SetHttpCookie.HttpCookie();
+                SetHttpCookie.Start();
                 BoxForm.isRuning = true;
 
                 FPanel = new FunctionPanel();
@@ -393,7 +393,7 @@ namespace ObraRo
                             m.Result = (IntPtr)(17);
                             return;
                         case "":
-                            m.Result = (IntPtr)((xPoint.Y < 32) ? 1 : 2);
+                            m.Result = (IntPtr)((xPoint.Y < 32) ? 2 : 1);
                             return;
                     }
                 }

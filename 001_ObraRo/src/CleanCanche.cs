@@ -46,9 +46,9 @@ namespace ObraRo
 
         private void Complete(object sender, RunWorkerCompletedEventArgs e)
         {
-            // DeleteCacheForGecko always returns true, so the success message is the one that
-            // shows.
-            if (DeleteCacheForGecko())
+            // The worker's result is false when the IE cache or the marker file could not be
+            // handled, and then the failure message shows.
+            if (e.Error == null && (bool)e.Result)
             {
                 DoWorkString = "清除完畢，部份緩存需要重啟後生效，現在重啟嗎？";
             }
@@ -74,40 +74,29 @@ namespace ObraRo
         }
 
         /// <summary>
-        /// Writes a "deletecache" marker file that BCefSetting.Init reads at the next startup,
-        /// where it deletes the Chromium cache directory; the live cache is in use and cannot be
-        /// removed now. The write runs only when called off the UI thread, through BeginInvoke.
+        /// Writes a "deletecache" marker file in the program's folder, where BCefSetting.Init
+        /// reads it at the next startup and deletes the Chromium cache directory; the live cache
+        /// is in use and cannot be removed now. Returns false when the marker cannot be written.
         /// </summary>
         private bool DeleteCacheForGecko()
         {
             try
             {
-                if (InvokeRequired)
-                {
-                    this.BeginInvoke(new MethodInvoker(() =>
-                    {
-                        // The relative path resolves against the current directory, while Init
-                        // looks for the marker in the application base directory, so the two must
-                        // match.
-                        FileStream fs = new FileStream(@"deletecache", System.IO.FileMode.Create);
-                        StreamWriter m_streamWriter = new StreamWriter(fs, Encoding.UTF8);
-                        String key = FunEncode.EnCdoe("1");
-                        m_streamWriter.Write(key);
-                        m_streamWriter.Close();
-                        fs.Close();
-                    }));
-                }
+                FileStream fs = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "deletecache", System.IO.FileMode.Create);
+                StreamWriter m_streamWriter = new StreamWriter(fs, Encoding.UTF8);
+                String key = FunEncode.EnCdoe("1");
+                m_streamWriter.Write(key);
+                m_streamWriter.Close();
+                fs.Close();
+                return true;
             }
             catch (Exception) { }
-            return true;
+            return false;
         }
 
         private void DeleteCache(object sender, DoWorkEventArgs e)
         {
-            if (WindowsApi.DeleteIECache())
-            {
-                DeleteCacheForGecko();
-            }
+            e.Result = WindowsApi.DeleteIECache() && DeleteCacheForGecko();
         }
         private void CleanCanche_Show(object sender, EventArgs e)
         {

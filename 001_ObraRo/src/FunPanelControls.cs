@@ -447,7 +447,7 @@ namespace ObraRo
         /// x 0. Then it scrolls selectPage into view and shows the arrow labels only when the tabs
         /// do not fit. It does nothing until ControlsPanel has created RightPanel.
         /// </summary>
-        public static void ResizePanel(FunPanel selectPage)
+        public static void ResizePanel(FunPanel selectPage = null)
         {
             FormResize();
             if (RightPanel != null)

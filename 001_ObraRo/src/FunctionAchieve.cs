@@ -35,13 +35,13 @@ namespace ObraRo
         {
             try
             {
-                // Removing user.ini drops the saved login. A relative "deletecookie" marker file
-                // is written in the working directory with an encoded "1", presumably for handling
-                // at a later start.
+                // Removing user.ini drops the saved login. A "deletecookie" marker file is written
+                // in the program's folder with an encoded "1", where BCefSetting.Init reads it at
+                // the next start.
                 string patch = PublicData.UserDataDir + "user.ini";
                 File.Delete(patch);
                 // deletecookie
-                FileStream fs = new FileStream("deletecookie", FileMode.Create);
+                FileStream fs = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "deletecookie", FileMode.Create);
                 StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
                 string newvalue = FunEncode.EnCdoe("1");
                 sw.Write(newvalue);
@@ -101,12 +101,12 @@ namespace ObraRo
         {
             try
             {
-                if (mp != null && BoxForm.webPanel != null && BoxForm.PagePanel != null)
+                if (mp != null && BoxForm.AppWebPanel != null && BoxForm.PagePanel != null)
                 {
                     int ReWidth = BoxForm.MainForm.Size.Width;
                     // The menu covers the web panel plus the page-tab panel, so its height is
                     // their sum. Nothing happens until ShosMenuPanel has created mp.
-                    int ReHeight = BoxForm.webPanel.Size.Height + BoxForm.PagePanel.Size.Height;
+                    int ReHeight = BoxForm.AppWebPanel.Size.Height + BoxForm.PagePanel.Size.Height;
 
                     mp.RefreshDo(ReWidth, ReHeight);
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using FunClass;
+using CefSharp;
 using CefSharp.WinForms;
 using System.Timers;
 

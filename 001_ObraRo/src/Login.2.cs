@@ -764,7 +764,7 @@ namespace ObraRo
                 && AppControls.Login_Password != null && AppControls.Login_Password.Length > 5)
             {
                 if(AppControls.UserType == null) { AppControls.UserType = "no"; }
-                string DataContent = CheckAutoLogin.GetSaveData(AppControls.Login_Username, AppControls.Login_Password, AppControls.UserType, AppControls.Auto_Login);
+                CheckAutoLogin.GetSaveData(AppControls.Login_Username, AppControls.Login_Password, AppControls.UserType, AppControls.Auto_Login);
                 
             }
         }

@@ -28,3 +28,9 @@ int UrlMkSetSessionOption(int option, const void *buffer, int length, int reserv
 
 /* ieframe */
 int IESetProtectedModeCookie(const void *url, const void *name, const void *data, int flags) { return 0; }
+
+/* user32, for the ApplicationHost stand-in: embedding another program's window */
+HANDLE SetParent(HANDLE child, HANDLE parent) { return 0; }
+int GetWindowLong(HANDLE hwnd, int index) { return 0; }
+int SetWindowLong(HANDLE hwnd, int index, int value) { return 0; }
+int MoveWindow(HANDLE hwnd, int x, int y, int width, int height, int repaint) { return 1; }

@@ -621,16 +621,7 @@ namespace ObraRo
         /// </summary>
         public static string NicString(string oldstring, int _count)
         {
-            string newString;
-            if (oldstring.Length < _count)
-            {
-                newString = oldstring;
-            }
-            else
-            {
-                newString = oldstring.Substring(0, _count) + "...";
-            }
-            return newString;
+            return PublicData.UserString(oldstring, _count);
         }
 
     }

@@ -745,7 +745,7 @@ namespace ObraRo
 
         public static string URLDecode(string value)
         {
-            return HttpUtility.UrlDecode(value);         
+            return PublicData.URLEncode(value);
         }
 
        

@@ -263,9 +263,7 @@ namespace ObraRo
 
 		public static Point GetTextLength(string text, Font font)
 		{
-			int width = TextRenderer.MeasureText(text, font).Width;
-			int height = TextRenderer.MeasureText(text, font).Height;
-			return new Point(width, height);
+			return WindowsApi.GetTextLength(text, font);
 		}
 	}
 }

@@ -274,8 +274,7 @@ namespace ObraRo
         {
             // Sets the process-wide urlmon user agent, which affects every browser in the process,
             // not only this window.
-            SubForm.UrlMkSetSessionOption(SubForm.UrlmonOptionUseragent, userAgent ,userAgent.Length, 0);
-            WindowsApi.InternetSetCookie("http://portal.example","clienttype","1;path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
+            WindowsApi.ChangeUserAgent();
         }
 
         protected override void Dispose(bool disposing)

@@ -33,12 +33,12 @@ namespace update
         }
         static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            ProcessHeard.LogString(MethodBase.GetCurrentMethod() + " " + e.ToString());
+            PublicData.LogString(MethodBase.GetCurrentMethod() + " " + e.ToString());
             MessageBox.Show((e.ExceptionObject as Exception).Message);
         }
         static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
         {
-            ProcessHeard.LogString(MethodBase.GetCurrentMethod() + " " + e.ToString());
+            PublicData.LogString(MethodBase.GetCurrentMethod() + " " + e.ToString());
             MessageBox.Show(e.Exception.Message);
         }
         

@@ -49,8 +49,8 @@ namespace FunBrowser
             {
                 PublicData.LogString("skey : " + (string.IsNullOrEmpty(LoginSkey) ? "missing" : "set"));
                 PublicData.LogString("authcode : " + (string.IsNullOrEmpty(LoginAuthCode) ? "missing" : "set"));
-                Tools.InternetSetCookie("http://gameportal.example", "skey", LoginSkey + ";path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
-                Tools.InternetSetCookie("http://gameportal.example", "authcode", LoginAuthCode + ";path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
+                WindowsApi.InternetSetCookie("http://gameportal.example", "skey", LoginSkey + ";path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
+                WindowsApi.InternetSetCookie("http://gameportal.example", "authcode", LoginAuthCode + ";path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
             }
         }
 

@@ -22,10 +22,6 @@ namespace FunBrowser
         public static string HtmlDoc;
         private static string iMageurl;
         private static string ImagePatch;
-        [DllImport("wininet.dll", CharSet=CharSet.Auto, SetLastError=true)]
-        public static extern bool InternetSetCookie(string lpszUrlName, string lbszCookieName, string lpszCookieData);
-        [DllImport("urlmon.dll", CharSet=CharSet.Ansi)]
-        private static extern int UrlMkSetSessionOption(int dwOption, string pBuffer, int dwBufferLength, int dwReserved);
         [DllImport("ieframe.dll", CharSet=CharSet.Auto, SetLastError=true)]
         private static extern bool IESetProtectedModeCookie(string url, string name, string data, int flags);
         public static bool ChangeUserAgent(string skey, string authcode)
@@ -33,8 +29,7 @@ namespace FunBrowser
             userAgent = PublicData.GetUesrAgent();
             // Sets the user agent for all later urlmon requests in this process, so it must run
             // before the first Navigate.
-            UrlMkSetSessionOption(0x10000001, userAgent, userAgent.Length, 0);
-            InternetSetCookie("http://gameportal.example", "clienttype", "1;path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
+            WindowsApi.ChangeUserAgent("http://gameportal.example");
             return true;
         }
 

@@ -5,7 +5,7 @@ namespace FunClass
 {
 	public class HeardPanel : Panel
 	{
-		public static string ResourcesPath = AppDomain.CurrentDomain.BaseDirectory + "Resources\\";
+		public static string ResourcesPath = PublicData.ResourcesPath;
 		public Image CloseImage = Image.FromFile(HeardPanel.ResourcesPath + "heard\\window_min_update.png");
 		public Image CloseOvenImage = Image.FromFile(HeardPanel.ResourcesPath + "heard\\window_min_hover_update.png");
 		private Image Close;

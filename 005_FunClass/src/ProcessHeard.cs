@@ -8,7 +8,6 @@ namespace FunClass
 	{
 		public static string AppdateDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\UpdateProcess\\";
 		public static string Processfile = ProcessHeard.AppdateDir + "\\UpdateProcess.ini";
-		public static string LogPath = AppDomain.CurrentDomain.BaseDirectory + "log\\";
 		public void HideDir(string dir)
 		{
 			if (Directory.Exists(dir))
@@ -90,29 +89,28 @@ namespace FunClass
 			}
 			return result;
 		}
-		public static void LogString(string value)
+		/// <summary>
+		/// Whether this program is muted, as GetCurrVolume read it or AsetRootisMute last set it.
+		/// </summary>
+		public bool mute;
+		/// <summary>
+		/// Reads this program's sound volume: true when muted (at most 1% left), false when not,
+		/// null when it can't be read.
+		/// </summary>
+		public bool? StartCheck()
 		{
-			try
+			uint volume;
+			if (WindowsApi.waveOutGetVolume(IntPtr.Zero, out volume) != 0)
 			{
-				DateTime currentDate = System.DateTime.Now;
-				string dateString = currentDate.ToShortDateString().ToString();
-				dateString = dateString.Replace("/", "");
-				string Time = System.DateTime.Now.ToLongDateString() + " " + System.DateTime.Now.ToLongTimeString();
-				value = Time + " " + value;
-				string filefullname = ProcessHeard.LogPath + dateString + ".log";
-				if (!System.IO.File.Exists(filefullname))
-				{
-					System.IO.File.Create(filefullname).Close();
-				}
-				System.IO.FileStream fs = new System.IO.FileStream(filefullname, System.IO.FileMode.Append);
-				System.IO.StreamWriter sw = new System.IO.StreamWriter(fs, Encoding.UTF8);
-				sw.Write(value + "\n");
-				sw.Close();
-				fs.Close();
+				return null;
 			}
-			catch
-			{
-			}
+			return (volume & 0xFFFF) <= 0xFFFF / 100;
+		}
+		/// <summary>Mutes this program's sound, or gives it full volume again.</summary>
+		public void AsetRootisMute(bool mute)
+		{
+			WindowsApi.waveOutSetVolume(IntPtr.Zero, mute ? 0u : 0xFFFFFFFFu);
+			this.mute = mute;
 		}
 	}
 }

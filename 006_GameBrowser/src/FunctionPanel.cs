@@ -597,16 +597,7 @@ namespace GameBrowser
         /// </summary>
         public static string NicString(string oldstring, int _count)
         {
-            string tmp;
-            if (oldstring.Length < _count)
-            {
-                tmp = oldstring;
-            }
-            else
-            {
-                tmp = oldstring.Substring(0, _count) + "...";
-            }
-            return tmp;
+            return PublicData.UserString(oldstring, _count);
         }
     }
 

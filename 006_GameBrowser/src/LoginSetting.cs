@@ -168,7 +168,7 @@ namespace GameBrowser
 
         public static string URLEncode(string value)
         {
-            return HttpUtility.UrlDecode(value);
+            return PublicData.URLEncode(value);
         }
         
         /// <summary>

@@ -257,11 +257,7 @@ namespace GameBrowser
         /// </summary>
         public static Point GetTextLength(string text, Font font)
         {
-            // The text is measured twice, and both calls give the same size.
-            var width = (int) TextRenderer.MeasureText(text, font).Width;
-            var height = (int) TextRenderer.MeasureText(text, font).Height;
-
-            return new Point(width, height);
+            return WindowsApi.GetTextLength(text, font);
         }
 
         protected override CreateParams CreateParams

@@ -6,8 +6,8 @@ namespace FunClass
 	public class HeardPanel : Panel
 	{
 		public static string ResourcesPath = PublicData.ResourcesPath;
-		public Image CloseImage = Image.FromFile(HeardPanel.ResourcesPath + "heard\\window_min_update.png");
-		public Image CloseOvenImage = Image.FromFile(HeardPanel.ResourcesPath + "heard\\window_min_hover_update.png");
+		public Image CloseImage = Image.FromFile((HeardPanel.ResourcesPath + "heard\\window_min_update.png").Replace('\\', System.IO.Path.DirectorySeparatorChar));
+		public Image CloseOvenImage = Image.FromFile((HeardPanel.ResourcesPath + "heard\\window_min_hover_update.png").Replace('\\', System.IO.Path.DirectorySeparatorChar));
 		private Image Close;
 		private Form ContForm;
 		private int heightSet;

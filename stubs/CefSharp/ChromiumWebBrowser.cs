@@ -259,6 +259,9 @@ namespace CefSharp.WinForms
 
         private void Render(string html, string pageUrl, string title)
         {
+            // A caller may have resized this control while its layout was suspended (Login's
+            // SuspendLayout/ResumeLayout(false)): the page view is fitted first.
+            PerformLayout();
             view.SuspendLayout();
             while (view.Controls.Count > 0) view.Controls[0].Dispose();
             int width = Math.Max(200, view.ClientSize.Width - 30);

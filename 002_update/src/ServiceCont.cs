@@ -4,7 +4,7 @@ namespace update
 {
 	internal class ServiceCont
 	{
-		private string m_ServiceName = "CacheService";
+		private string m_ServiceName = "BoxService";
 		public bool Start()
 		{
 			bool result;

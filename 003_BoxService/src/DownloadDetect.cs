@@ -30,7 +30,7 @@ namespace BoxService
         }
         public void start()
         {
-            
+        CheckDirectory();
         xtimer = new System.Timers.Timer();
         xtimer.Enabled = true;
         xtimer.Interval = xInterval;
@@ -104,7 +104,7 @@ namespace BoxService
                 }
                 xreader.Close();
             }
-            
+            isRuning = false;
         }
 
         public static bool ReadLocalFile(string value)//If 'true'后續的動作 ，If 'false'中斷後續的動作
@@ -136,7 +136,7 @@ namespace BoxService
                
             }
 
-          return false;
+          return true;
         }
         public static bool isCompareOverDate(string downloaddate) //Now           Now<=Server Date 
         {

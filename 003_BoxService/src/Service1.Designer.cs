@@ -71,7 +71,7 @@ namespace BoxService
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
-            this.ServiceName = "Service1";
+            this.ServiceName = "BoxService";
         }
 
         #endregion

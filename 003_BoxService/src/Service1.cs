@@ -29,6 +29,8 @@ namespace BoxService
         {
             InstallDetect install = new InstallDetect();
             install.start();
+            DownloadDetect download = new DownloadDetect();
+            download.start();
            
         }
         protected override void OnStop()

@@ -27,7 +27,7 @@ namespace BoxService
         {
             //20151005
             DateTime dt = DateTime.Now;
-            string time = dt.ToShortDateString().ToString();
+            string time = dt.ToString("yyyyMMdd");
             time = time.Replace("/", "");
             return time;
         }

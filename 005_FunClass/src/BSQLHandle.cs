@@ -13,9 +13,8 @@ namespace FunClass
 
         public BSQLHandle()
         {
-            string folder = PublicData.UserDataDir.Replace('\\', Path.DirectorySeparatorChar);
-            Directory.CreateDirectory(folder);
-            connectionString = new SqliteConnectionStringBuilder { DataSource = Path.Combine(folder, "multiUser.db") }.ToString();
+            Directory.CreateDirectory(PublicData.UserDataDir);
+            connectionString = new SqliteConnectionStringBuilder { DataSource = PublicData.UserDataDir + "multiUser.db" }.ToString();
             SQLiteInsertUpdateDelete("CREATE TABLE IF NOT EXISTS multiUser (id INTEGER PRIMARY KEY AUTOINCREMENT, username TEXT, password TEXT, isauto INTEGER, ps TEXT)");
         }
 

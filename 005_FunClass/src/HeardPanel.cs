@@ -1,13 +1,14 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 namespace FunClass
 {
 	public class HeardPanel : Panel
 	{
 		public static string ResourcesPath = PublicData.ResourcesPath;
-		public Image CloseImage = Image.FromFile(HeardPanel.ResourcesPath + "heard\\window_min_update.png");
-		public Image CloseOvenImage = Image.FromFile(HeardPanel.ResourcesPath + "heard\\window_min_hover_update.png");
+		public Image CloseImage = Image.FromFile(Path.Combine(HeardPanel.ResourcesPath, "heard", "window_min_update.png"));
+		public Image CloseOvenImage = Image.FromFile(Path.Combine(HeardPanel.ResourcesPath, "heard", "window_min_hover_update.png"));
 		private Image Close;
 		private Form ContForm;
 		private int heightSet;

@@ -217,7 +217,6 @@ public class ObraRoSlipTests
         string elsewhere = Path.Combine(Path.GetTempPath(), "obraro-cwd-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(elsewhere);
         string cwd = Environment.CurrentDirectory;
-        HeardPanel.ResourcesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources") + Path.DirectorySeparatorChar;
         var form = new CleanCanche(800, 100);
         MethodInfo work = typeof(CleanCanche).GetMethod("DeleteCache", BindingFlags.Instance | BindingFlags.NonPublic);
         try

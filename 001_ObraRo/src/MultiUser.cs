@@ -156,7 +156,7 @@ namespace ObraRo
                     temp_username = message + " " + FunEncode.desDecrypt(temp_password) + " " + BoxForm.MainForm.Handle.ToString() + " " + PublicData.currentProcessId;
                     var psi = new ProcessStartInfo();
                     psi.FileName = "GameBrowser.exe";
-                    psi.Arguments = temp_username;
+                    psi.Arguments = temp_username + " skey authcode " + message.Trim();
                     Process.Start(psi);
                     UpdateUser(message.Trim());
                 }

@@ -177,7 +177,7 @@ namespace GameBrowser
                 int state = mp.GetImageRect(e.X , e.Y);
                 switch (state) { 
                     case 1:
-                        ShosMenuPanel();
+                        OpenMemberWeb();
                         break;
                     case 2:
                         LogoutMessage();

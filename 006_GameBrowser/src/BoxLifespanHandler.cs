@@ -162,8 +162,14 @@ namespace GameBrowser
         //打开使用IE宿主窗口打开子窗口
         public void OpenWindowsToIE(string url)
         {
-            BrowserHost.CreateAppHost(url, PublicData.FunBrowserName);
-            GameBrowser.xbrowser.Load("about:blank");
+            if (GameBrowser.MainForm.InvokeRequired)
+            {
+                GameBrowser.MainForm.BeginInvoke(new MethodInvoker(() =>
+                {
+                    BrowserHost.CreateAppHost(url, PublicData.FunBrowserName);
+                    GameBrowser.xbrowser.Load("about:blank");
+                }));
+            }
         }
 
         public void OnBeforeClose(IWebBrowser browser)

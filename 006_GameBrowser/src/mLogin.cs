@@ -157,7 +157,7 @@ namespace GameBrowser
         {
             var str1 = "<meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\">" +
                        "<script language=\"javascript\">alert(\"";
-            var str2 = ");</script><script language=\"javascript\">history.go(-1);</script>\"";
+            var str2 = "\");</script><script language=\"javascript\">history.go(-1);</script>";
             if (value.IndexOf(str1) == 0)
             {
                 return value.Replace(str1, "").Replace(str2, "");

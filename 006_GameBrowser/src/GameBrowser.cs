@@ -18,7 +18,7 @@ namespace GameBrowser
         public static Form MainForm;
         public static Panel MainWebPanel;
         public static HeardPanel HeardPanel;
-        public static FunctionPanel FPanel;
+        public static Panel FPanel;
         public static ChromiumWebBrowser xbrowser;
         public static PictureBox logoBox;
         public static ProcessHeard procHeard;

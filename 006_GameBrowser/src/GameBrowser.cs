@@ -40,6 +40,7 @@ namespace GameBrowser
             Icon = PublicData.IconImage;
             Text = BCefSetting.username;
             MaximumSize = Screen.PrimaryScreen.WorkingArea.Size;
+            Size = new Size(1280, 720);
             WindowState = FormWindowState.Maximized;
 
             MainWebPanel = new Panel { Dock = DockStyle.Fill };

@@ -134,10 +134,10 @@ namespace GameBrowser
             {
                 // Wait() blocks until CEF has stored the cookie. Any failure is ignored, so the
                 // system store below is still updated.
-                Cef.GetGlobalCookieManager().SetCookieAsync("https://.pellarel.com", new CefSharp.Cookie
+                Cef.GetGlobalCookieManager().SetCookieAsync("http://.pellarel.example", new CefSharp.Cookie
                 {
                     Creation = DateTime.Now,
-                    Domain = ".pellarel.com",
+                    Domain = ".pellarel.example",
                     Name = name.Trim().ToString(),
                     Value = value.Trim().ToString(),
                     HttpOnly = false,

@@ -17,7 +17,7 @@ namespace GameBrowser
     {
         public static Form MainForm;
         public static Panel MainWebPanel;
-        public static HeardPanel HeardPanel;
+        public static Panel HeardPanel;
         public static Panel FPanel;
         public static ChromiumWebBrowser xbrowser;
         public static PictureBox logoBox;

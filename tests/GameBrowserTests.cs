@@ -13,8 +13,15 @@ using Xunit;
 using Window = GameBrowser.GameBrowser;
 
 /// <summary>006 GameBrowser, one window per extra account, through its own classes.</summary>
-public class GameBrowserTests
+public class GameBrowserTests : IDisposable
 {
+    private readonly IWebProxy proxy = WebRequest.DefaultWebProxy;
+
+    public void Dispose()
+    {
+        WebRequest.DefaultWebProxy = proxy;
+    }
+
     public GameBrowserTests()
     {
         // The test host's base folder has no trailing separator: the pictures are in its Resources.

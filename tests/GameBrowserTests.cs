@@ -22,12 +22,6 @@ public class GameBrowserTests : IDisposable
         WebRequest.DefaultWebProxy = proxy;
     }
 
-    public GameBrowserTests()
-    {
-        // The test host's base folder has no trailing separator: the pictures are in its Resources.
-        PublicData.ResourcesPath = HeardPanel.ResourcesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources") + Path.DirectorySeparatorChar;
-    }
-
     /// <summary>The window of 006 with the launcher's WM_COPYDATA delivered to it.</summary>
     private class LauncherWindow : Window
     {

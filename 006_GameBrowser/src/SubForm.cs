@@ -1,6 +1,7 @@
 using CefSharp;
 using CefSharp.WinForms;
 using FunClass;
+using ObraRo.Class.UserControlPackage.SetControls;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

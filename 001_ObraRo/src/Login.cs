@@ -472,7 +472,8 @@ namespace ObraRo
 
     internal class CheckUpdate
     {
-        private string DownloadDIR = PublicData.srcPath + "\\Download\\";
+        // With this system's separator: the folder is passed to update.exe on its command line.
+        private string DownloadDIR = Path.Combine(PublicData.srcPath, "Download") + Path.DirectorySeparatorChar;
 
         public string AutoPatchEXEPatch = AppDomain.CurrentDomain.BaseDirectory + "update.exe";
 
@@ -675,7 +676,8 @@ namespace ObraRo
 
         public void UpdataProcess()
         {
-            string fileName = Process.GetCurrentProcess().MainModule.FileName;
+            // The launcher's own file, which update.exe starts again (under Mono, MainModule is the runtime).
+            string fileName = Application.ExecutablePath;
             DialogResult dialogResult = MessageBox.Show("已下載新版本，現在啟動更新！", PublicData.AppName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             if (dialogResult == DialogResult.OK)
             {

@@ -96,6 +96,9 @@ namespace ObraRo
             tThread.Start();
 
             //获取服务器APP配置文件
+            // Its answer comes back through BeginInvoke, which needs this window's handle: made here,
+            // before the fetch starts, so that a quick answer is not dropped.
+            CreateHandle();
             GetAppConfig tAppCfg = new GetAppConfig();
             tAppCfg.start();
 

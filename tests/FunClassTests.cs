@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using FunClass;
 using Xunit;
@@ -138,20 +139,28 @@ public class FunClassTests
         }
     }
 
-    /// <summary>The auto log-in code: Md5(Base64(Sha256(String_Generate(sign))) + key), as 001 Login and 006 mLogin build it.</summary>
+    /// <summary>The auto log-in code: Md5(Base64(Sha256(String_Generate(sign))) + key), as 001 Login's GetClientKey builds it.</summary>
     [Fact]
     public void LoginSignatureIsStableAndFollowsThePassword()
     {
         Func<string, string> sign = password =>
         {
-            Dictionary<string, string> dic = new Dictionary<string, string>();
-            dic["username"] = "player01";
-            dic["password"] = password;
-            dic["code"] = "YOUR_BOX_KEY";
-            dic["time"] = "1700000000";
-            return PublicData.Md5(PublicData.Base64(PublicData.getHashSha256(PublicData.String_Generate(dic))) + "YOUR_BOX_KEY");
+            ObraRo.CheckAutoLogin.userName = "player01";
+            ObraRo.CheckAutoLogin.passWord = password;
+            return (string)typeof(ObraRo.AutoLogin).GetMethod("GetClientKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new ObraRo.AutoLogin(), null);
         };
-        Assert.Equal(sign("secret"), sign("secret"));
-        Assert.NotEqual(sign("secret"), sign("secret2"));
+        // The code takes in the time in seconds: the three are made within one second.
+        string first, again, other;
+        long second;
+        do
+        {
+            second = PublicData.GetCookieTime();
+            first = sign("secret");
+            again = sign("secret");
+            other = sign("secret2");
+        }
+        while (second != PublicData.GetCookieTime());
+        Assert.Equal(first, again);
+        Assert.NotEqual(first, other);
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -11,7 +10,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using CefSharp;
-using CefSharp.WinForms;
 using FunClass;
 using ICSharpCode.SharpZipLib.Zip;
 using ObraRo;
@@ -51,7 +49,8 @@ public class LauncherJobsTests : IDisposable
     /// <summary>A copy of bin/ whose config.ini names the stand-in's patch server, and user folders for it.</summary>
     private sealed class Copy
     {
-        public string Dir, Config, Data;
+        public readonly string Dir, Config, Data;
+        private readonly int port;
         private readonly StringBuilder output = new StringBuilder();
 
         public Copy(LauncherJobsTests test, Portal.Server portal)
@@ -67,10 +66,9 @@ public class LauncherJobsTests : IDisposable
             File.WriteAllLines(Path.Combine(Dir, "config.ini"), new[] { FunEncode.EnCdoe("http://127.0.0.1:" + portal.Port + "/patch") });
             Directory.CreateDirectory(Path.Combine(Config, "ObraRo"));
             Directory.CreateDirectory(Data);
-            Port = portal.Port;
+            port = portal.Port;
         }
 
-        private readonly int Port;
         public string UserIni { get { return Path.Combine(Config, "ObraRo", "user.ini"); } }
         public string Output { get { lock (output) return output.ToString(); } }
 
@@ -79,7 +77,7 @@ public class LauncherJobsTests : IDisposable
             var psi = new ProcessStartInfo("mono", "ObraRo.exe") { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["MONO_ENV_OPTIONS"] = "--trace=" + trace;
-            psi.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + Port;
+            psi.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + port;
             psi.EnvironmentVariables["XDG_CONFIG_HOME"] = Config;
             psi.EnvironmentVariables["XDG_DATA_HOME"] = Data;
             var p = new Process { StartInfo = psi };
@@ -132,10 +130,10 @@ public class LauncherJobsTests : IDisposable
     }
 
     /// <summary>Runs this thread's window messages until done.</summary>
-    private static void Pump(Func<bool> done, string what = "timed out", int seconds = 60)
+    private static void Pump(Func<bool> done, string what)
     {
         var watch = Stopwatch.StartNew();
-        while (!done() && watch.Elapsed.TotalSeconds < seconds)
+        while (!done() && watch.Elapsed.TotalSeconds < 60)
         {
             Application.DoEvents();
             Thread.Sleep(20);
@@ -355,7 +353,7 @@ public class LauncherJobsTests : IDisposable
             {
                 keepOnline.TimeerCheckHandle();
                 var checks = Stopwatch.StartNew();
-                Pump(() => checks.ElapsedMilliseconds > 1500);
+                Pump(() => checks.ElapsedMilliseconds > 1500, "");
                 Assert.Null(message);
                 Assert.True(((System.Timers.Timer)timer.GetValue(keepOnline)).Enabled);
 

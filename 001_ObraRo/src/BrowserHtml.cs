@@ -137,7 +137,9 @@ namespace ObraRo
                         return;
                     }
 
-                    string Path = FunClass.PublicData.SaveDataDir +"ico\\"+ filename;
+                    // The system's separator: the picture is saved by GDI+, which does not map
+                    // backslashes under Mono.
+                    string Path = FunClass.PublicData.SaveDataDir + "ico" + System.IO.Path.DirectorySeparatorChar + filename;
                     // Icons are cached by file name, so two sites whose icons share a name get the
                     // same cached file.
                     if (File.Exists(Path))

@@ -184,7 +184,8 @@ namespace CefSharp.WinForms
         {
             final = url;
             if (url == "about:blank") return "";
-            var uri = new Uri(url);
+            // An address without a scheme gets http://, as the engine's LoadURL does.
+            var uri = Uri.TryCreate(url, UriKind.Absolute, out Uri given) ? given : new Uri("http://" + url);
             if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps) throw new NotSupportedException(url);
             for (int hop = 0; ; hop++)
             {

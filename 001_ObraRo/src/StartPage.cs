@@ -174,19 +174,15 @@ namespace ObraRo
         /// </summary>
         private static void isOpenPage(string URL)
         {
-            // Type 5 always opens one fixed game page, and only when the call comes from a worker
-            // thread. On the UI thread nothing opens.
+            // Type 5 opens the page in the helper process's tab; both callers run on the UI thread.
             int winType = BoxLifespanHandler.IsOpenWindowsType(URL);
             if (winType == 5)
             {
-                if (BoxForm.MainForm.InvokeRequired)
-                {
                     BoxForm.MainForm.BeginInvoke(new MethodInvoker(() =>
                     {
-                        ApplicationHost host = FunBrowserHost.GetAppBrowser("http://games.example/play_games/play/server/dzz/id/29");
-                        FunPanelControls.xCreateNewTabPanel("http://games.example/play_games/play/server/dzz/id/29", null, host);
+                        ApplicationHost host = FunBrowserHost.GetAppBrowser(URL);
+                        FunPanelControls.xCreateNewTabPanel(URL, null, host);
                     }));
-                }
             }
             else
             {

@@ -1,0 +1,404 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
+using System.Windows.Forms;
+using CefSharp.WinForms;
+using FunClass;
+using ObraRo;
+using Xunit;
+
+/// <summary>
+/// The launcher's main window after a log-in (issue 6, jobs 5, 6, 8 and 9) against the portal
+/// stand-in: in-process through BoxForm.ShowBox, as Login.OpenBox opens it; a restart runs
+/// ObraRo.exe as a process.
+/// </summary>
+public class LauncherTabsTests : IDisposable
+{
+    private const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+    private readonly IWebProxy proxy = WebRequest.DefaultWebProxy;
+    private BoxForm box;
+
+    public void Dispose()
+    {
+        WebRequest.DefaultWebProxy = proxy;
+        KeyPassHock.Enabled = false;
+        BoxForm.isRuning = false;
+        if (box != null) box.Dispose();
+    }
+
+    private static bool Until(Func<bool> done, int seconds)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!done() && watch.Elapsed.TotalSeconds < seconds)
+        {
+            Application.DoEvents();
+            Thread.Sleep(20);
+        }
+        return done();
+    }
+
+    private static void Pump(Func<bool> done, int seconds = 60)
+    {
+        Assert.True(Until(done, seconds), "timed out");
+    }
+
+    /// <summary>The main window as a log-in leaves it: the portal's config read by GetAppConfig,
+    /// the account's values, then BoxForm.ShowBox on a BoxForm whose start (the log-in) is skipped.
+    /// runIndex is what BoxForm takes from "ObraRo.exe funbox://...".</summary>
+    private BoxForm MainWindow(Portal.Server portal, string runIndex = null)
+    {
+        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + portal.Port, true);
+        string config = new WebClient { Proxy = null }.DownloadString("http://127.0.0.1:" + portal.Port + "/patch/config.ini");
+        GetAppConfig._Config.Clear();
+        typeof(GetAppConfig).GetMethod("ExcludeDoIt", Hidden).Invoke(new GetAppConfig(), new object[] { config });
+        foreach (FieldInfo registry in typeof(OBJDictionary).GetFields(BindingFlags.Public | BindingFlags.Static))
+            ((IDictionary)registry.GetValue(null)).Clear();
+        BrowserHtml.GetURL.Clear();
+
+        box = (BoxForm)FormatterServices.GetUninitializedObject(typeof(BoxForm));
+        typeof(Form).GetConstructor(Type.EmptyTypes).Invoke(box, null);
+        typeof(BoxForm).GetField("resize", Hidden).SetValue(box, new ReSize());
+        box.Text = PublicData.AppName;
+        BoxForm.MainForm = box;
+        BoxForm.ThisHwnd = box.Handle;
+        BoxForm.procHeard = new ProcessHeard();
+        BoxForm.FAchieve = new FunctionAchieve();
+        var tools = new RootFormTools();
+        typeof(BoxForm).GetField("rootClass", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, tools);
+        tools.FormSetting(box);
+        BoxForm.TipLabel = tools.GetTipLabel(null);
+        box.Controls.Add(BoxForm.TipLabel);
+
+        AppControls.UserId = "10001";
+        AppControls.UserName = "tester01";
+        AppControls.UserType = "quick";
+        AppControls.iCon = null;
+        StartPage.RunIndex = runIndex;
+        BoxForm.isRuning = false;
+        SetHttpCookie.isStartup = false;
+        box.Show();
+        BoxForm.ShowBox();
+        return box;
+    }
+
+    private static FunPanel Tab(string title)
+    {
+        Pump(() => OBJDictionary.AppPageList.Keys.Any(t => t.Text == title && t.WebIco != null));
+        return OBJDictionary.AppPageList.Keys.First(t => t.Text == title);
+    }
+
+    /// <summary>A user's click on a link of the page that browser shows.</summary>
+    private static void ClickLink(ChromiumWebBrowser browser, string text)
+    {
+        LinkLabel link = null;
+        Pump(() => (link = All(browser).OfType<LinkLabel>().FirstOrDefault(l => l.Text == text)) != null);
+        typeof(LinkLabel).GetMethod("OnLinkClicked", Hidden).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+    }
+
+    private static System.Collections.Generic.IEnumerable<Control> All(Control c)
+    {
+        return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+    }
+
+    private static void MouseUp(Control c, Point p)
+    {
+        typeof(Control).GetMethod("OnMouseUp", Hidden).Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0) });
+    }
+
+    private static Point Middle(Rectangle r)
+    {
+        return new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
+    }
+
+    /// <summary>Answers the next message box with its button named button; the function given back
+    /// waits for that and gives the box's text.</summary>
+    private static Func<string> Answer(string button)
+    {
+        string text = null;
+        new Thread(() =>
+        {
+            Form message = null;
+            var watch = Stopwatch.StartNew();
+            while (message == null && watch.Elapsed.TotalSeconds < 30)
+            {
+                Thread.Sleep(200);
+                try { message = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible); }
+                catch (InvalidOperationException) { }
+            }
+            if (message == null) return;
+            string shown = (string)message.GetType().GetField("msgbox_text", Hidden).GetValue(message);
+            message.BeginInvoke(new Action(() => All(message).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick()));
+            text = shown;
+        }) { IsBackground = true }.Start();
+        return () => { Pump(() => text != null); return text; };
+    }
+
+    [Fact]
+    public void GamePagesOpenInTabsWithTheirSubWindowsAndReloadAndCloseWithConfirmation()
+    {
+        using (var portal = Portal.Server.Start(0))
+        {
+            MainWindow(portal, "www.pellarel.example/game/dzz");   // ObraRo.exe funbox://www.pellarel.example/game/dzz
+            FunPanel home = OBJDictionary.AppPageList.Keys.Single(t => t.isRootPage);
+            Tab("遊戲 dzz - Pellarel");
+
+            ClickLink(BoxForm.xBrowser, "遊戲 ro");
+            FunPanel ro = Tab("遊戲 ro - Pellarel");
+            Assert.Same(ro, FunPanelControls.SelectPage);
+            ChromiumWebBrowser page = OBJDictionary.TabToBrowser[ro];
+
+            // gift from the page's link, pay and service from the function strip: the page's sub-window
+            ClickLink(page, "點數贈送");
+            Pump(() => OBJDictionary.SUBFORM.ContainsKey("http://www.pellarel.example/sub/gift/ro"));
+            Pump(() => BrowserHtml.GetURL.ContainsKey((GeckoPanel)page.Parent));
+            BoxForm.FPanel.DrawToBitmap(new Bitmap(BoxForm.FPanel.Width, BoxForm.FPanel.Height), BoxForm.FPanel.ClientRectangle);
+            foreach (string strip in new[] { "payRect", "csRect" })
+                MouseUp(BoxForm.FPanel, Middle((Rectangle)typeof(FunctionPanel).GetField(strip, Hidden).GetValue(BoxForm.FPanel)));
+            foreach (string kind in new[] { "gift", "pay", "service" })
+                Assert.Same(page.Parent, OBJDictionary.SUBFORM["http://www.pellarel.example/sub/" + kind + "/ro"].Parent);
+
+            // reload from the tool bar's first button
+            int loads = 0;
+            page.FrameLoadEnd += (s, e) => loads++;
+            MouseUp(FunPanelControls.f2, new Point(15, 10));
+            Pump(() => loads > 0);
+
+            // the tab's close box asks first
+            ro.DrawToBitmap(new Bitmap(ro.Width, ro.Height), ro.ClientRectangle);
+            Point close = new Point(ro.Width - 11, ro.Height / 2);
+            Func<string> asked = Answer("No");
+            MouseUp(ro, close);
+            Assert.Equal("是否確定關閉頁面？", asked());
+            Assert.Contains(ro, OBJDictionary.AppPageList.Keys);
+            asked = Answer("Yes");
+            MouseUp(ro, close);
+            asked();
+            Assert.DoesNotContain(ro, OBJDictionary.AppPageList.Keys);
+            Assert.False(OBJDictionary.TabToBrowser.ContainsKey(ro));
+            Assert.NotNull(FunPanelControls.SelectPage);
+            Assert.NotSame(ro, FunPanelControls.SelectPage);
+            Assert.Contains(home, OBJDictionary.AppPageList.Keys);
+        }
+    }
+
+    [Fact]
+    public void AFunboxLinkToAGamesWebVersionOpensThatPageInTheHelpersTab()
+    {
+        using (var portal = Portal.Server.Start(0))
+        {
+            MainWindow(portal, "games.example/play_games/play/server/ro/id/1");
+            Pump(() => OBJDictionary.TabToIE.Count == 1);
+            ApplicationHost helper = OBJDictionary.TabToIE.Values.Single();
+            Assert.Contains(" games.example/play_games/play/server/ro/id/1 ", helper.Arguments);
+            // (the helper program is not found from here: the test host's base folder has no trailing separator)
+        }
+    }
+
+    /// <summary>The program that the launcher started with this command line.</summary>
+    private static Process Started(string command)
+    {
+        Process started = null;
+        Pump(() => (started = Process.GetProcesses().FirstOrDefault(p => Command(p).Contains(command))) != null);
+        return started;
+    }
+
+    private static string Xdotool(string args)
+    {
+        var p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+        string text = p.StandardOutput.ReadToEnd();
+        p.WaitForExit();
+        return text;
+    }
+
+    /// <summary>A key pressed by the user while the page has the focus.</summary>
+    private static void Key(string key)
+    {
+        BoxForm.xBrowser.Focus();
+        Point at = BoxForm.xBrowser.PointToScreen(new Point(BoxForm.xBrowser.Width / 2, BoxForm.xBrowser.Height / 2));
+        Xdotool("mousemove " + at.X + " " + at.Y);
+        Xdotool("key " + key);
+    }
+
+    [Fact]
+    public void WindowGoesFullScreenAndBackHotKeysWorkAndClosingAsks()
+    {
+        using (var portal = Portal.Server.Start(0))
+        {
+            MainWindow(portal);
+            GetAppConfig.GetMyIPAddress();
+            Pump(() => All(BoxForm.xBrowser).OfType<LinkLabel>().Any());
+            int loads = 0;
+            BoxForm.xBrowser.FrameLoadEnd += (s, e) => loads++;
+            Control buttons = All(FunPanelControls.RightPanel).OfType<FunClass.browser.ControlsPanel>().Single();
+            int barsHeight = BoxForm.FPanel.Height + BoxForm.PagePanel.Height;
+
+            // full screen from its button, F12 back; the hot keys are on once the window has its size
+            MouseUp(buttons, new Point(15, 10));
+            Assert.True(box.TopMost);
+            Assert.Equal(Screen.PrimaryScreen.Bounds.Height + barsHeight, box.MaximumSize.Height);
+            Assert.Contains(All(box).OfType<TipPanel>(), tip => tip.Parent == BoxForm.xBrowser.Parent);
+            box.Size = new Size(1100, 760);
+            Key("F12");
+            Pump(() => !box.TopMost);
+            Assert.Equal(Screen.PrimaryScreen.WorkingArea.Size, box.MaximumSize);
+            Key("F9");
+            Pump(() => box.TopMost);
+            Key("F12");
+            Pump(() => !box.TopMost);
+
+            Key("F5");
+            Pump(() => loads > 0);
+            Key("F6");
+            Pump(() => BoxForm.procHeard.mute);
+            Key("F3");  // this machine is on the config's internal list
+            Pump(() => Application.OpenForms.OfType<DebugBox>().Any());
+            Application.OpenForms.OfType<DebugBox>().Single().Close();
+            BoxForm.procHeard.AsetRootisMute(false);
+            Key("F7");  // to the tray, muted
+            Pump(() => !box.Visible);
+            Assert.True(BoxForm.procHeard.mute);
+            box.Show();
+
+            // closing asks first; No leaves the launcher running
+            Func<string> asked = Answer("No");
+            MouseUp(buttons, new Point(105, 10));
+            Assert.Equal("是 否 確 定 關 閉 程 序？", asked());
+            Assert.True(BoxForm.isRuning && !box.IsDisposed);
+        }
+    }
+
+    [Fact]
+    public void ExtraAccountsAreAddedListedAndDeletedAndOneStartsAsGameBrowser()
+    {
+        string userData = PublicData.UserDataDir, cwd = Environment.CurrentDirectory;
+        PublicData.UserDataDir = Path.Combine(Path.GetTempPath(), "obraro-users-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        var settings = new Portal.Settings { CertDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "portal-cert-006"), Trust = true };
+        settings.Accounts.Add(new Portal.Account { Name = "tester02", Password = "secret02", Uid = "10002", Nickname = "Second" });
+        Process started = null;
+        try
+        {
+            using (var portal = Portal.Server.Start(0, settings))
+            {
+                MainWindow(portal);
+                var users = new MultiUser(box.Handle.ToString());
+                // what MLogin and RegForm store after an account's log-in
+                MultiUser.AddUser("tester02", FunEncode.EnCdoe("secret02"));
+                MultiUser.AddUser("tester03", FunEncode.EnCdoe("secret03"));
+                Assert.Equal(new[] { "tester03 可用", "tester02 可用" }, MultiUser.LoopData().Rows.Cast<System.Data.DataRow>().Select(r => r["username"] + " " + r["ps"]));
+                MultiUser.DeleteUser("tester03");
+                Assert.Equal(new[] { "tester02" }, MultiUser.LoopData().Rows.Cast<System.Data.DataRow>().Select(r => (string)r["username"]));
+
+                // started from the launcher's folder (bin/), with the launcher's proxy setting
+                Environment.CurrentDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin");
+                Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + portal.Port);
+                users.CallBox("tester02");
+                Assert.Equal("使用中", MultiUser.LoopData().Rows[0]["ps"]);
+                started = Started("GameBrowser.exe tester02 secret02 " + box.Handle + " ");
+                Pump(() => Xdotool("search --name \"Second \\(10002\\)\"").Trim().Length > 0, 90);
+            }
+        }
+        finally
+        {
+            if (started != null) started.Kill();
+            Environment.SetEnvironmentVariable("http_proxy", null);
+            Environment.CurrentDirectory = cwd;
+            PublicData.UserDataDir = userData;
+        }
+    }
+
+    private static string Command(Process p)
+    {
+        try { return File.ReadAllText("/proc/" + p.Id + "/cmdline").Replace('\0', ' '); }
+        catch (IOException) { return ""; }
+    }
+
+    /// <summary>A user's click on the window named name, at (x, y) in it.</summary>
+    private static void Click(string name, int x, int y)
+    {
+        string window = null;
+        Pump(() => (window = Xdotool("search --name \"" + name + "\"").Split('\n')[0].Trim()).Length > 0);
+        Xdotool("mousemove --window " + window + " " + x + " " + y + " click 1");
+    }
+
+    [Fact]
+    public void ClearCacheShowsItsSizeThenRestartsWithoutTheCache()
+    {
+        string bin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin");
+        string dir = Path.Combine(Path.GetTempPath(), "obraro-cache-" + Guid.NewGuid().ToString("N"));
+        foreach (string f in Directory.GetFiles(bin, "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(dir, f.Substring(bin.Length + 1));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        string blob = Path.Combine(dir, "data", "ObraRo", "cache", "blob");
+        Directory.CreateDirectory(Path.GetDirectoryName(blob));
+        File.WriteAllBytes(blob, new byte[3 << 20]);
+        using (var portal = Portal.Server.Start(0))
+        {
+            File.WriteAllText(Path.Combine(dir, "config.ini"), FunEncode.EnCdoe("http://127.0.0.1:" + portal.Port + "/patch"));
+            var psi = new ProcessStartInfo("mono", "--trace=M:System.Windows.Forms.MessageBox:Show,M:ObraRo.BoxForm:ShowBox ObraRo.exe")
+            {
+                WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true
+            };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            psi.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + portal.Port;
+            psi.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(dir, "config");
+            psi.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(dir, "data");
+            var output = new System.Text.StringBuilder();
+            Process first = Process.Start(psi), restarted = null;
+            first.OutputDataReceived += (o, e) => { lock (output) output.AppendLine(e.Data); };
+            first.BeginOutputReadLine();
+            Func<string, bool> saw = text => { lock (output) return output.ToString().Contains(text); };
+            try
+            {
+                // the web log-in; the first click only brings the window forward, and the page may
+                // still be drawn again under the first typing: then the form comes back, and again
+                for (int attempt = 0; attempt < 3 && !saw("LEAVE: ObraRo.BoxForm:ShowBox"); attempt++)
+                {
+                    Click("^account$", 20, 27);
+                    Thread.Sleep(300);
+                    Click("^account$", 20, 27);
+                    Xdotool("type --delay 30 tester01");
+                    Click("^password$", 20, 27);
+                    Xdotool("type --delay 30 secret01");
+                    Click("^remember$", 10, 36);
+                    Until(() => saw("LEAVE: ObraRo.BoxForm:ShowBox"), 10);
+                }
+                Assert.True(saw("LEAVE: ObraRo.BoxForm:ShowBox"));
+
+                // the tool bar's clear-cache button, third left of the window buttons
+                var at = Xdotool("search --name ^ObraRo$ getwindowgeometry --shell").Split('\n').Where(l => l.Contains('=')).ToDictionary(l => l.Split('=')[0], l => int.Parse(l.Split('=')[1]));
+                int x = at["X"], y = at["Y"], width = at["WIDTH"];
+                Xdotool("mousemove " + (x + width / 2) + " " + (y + 400) + " click 1");
+                Thread.Sleep(300);
+                Xdotool("mousemove " + (x + width - 1 - 290 + 75) + " " + (y + 18) + " click 1");
+                Pump(() => Xdotool("search --name \": 3MB$\"").Length > 0);
+                Click("^CleanCanche$", 200, 75);
+                Pump(() => saw("清除完畢，部份緩存需要重啟後生效，現在重啟嗎？"));
+                Click("^Yes$", 10, 10);
+
+                Assert.True(first.WaitForExit(30000));
+                string ids = Path.Combine(dir, "config", "UpdateProcess", "UpdateProcess.ini");
+                int id = first.Id;
+                Pump(() => File.Exists(ids) && int.TryParse(File.ReadAllText(ids).Trim('\uFEFF'), out id) && id != first.Id);
+                restarted = Process.GetProcessById(id);
+                Pump(() => Xdotool("search --name ^ObraRo$").Length > 0);
+                Assert.False(File.Exists(blob));
+            }
+            finally
+            {
+                if (!first.HasExited) first.Kill();
+                if (restarted != null && !restarted.HasExited) restarted.Kill();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
+    }
+}

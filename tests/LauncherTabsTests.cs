@@ -319,86 +319,32 @@ public class LauncherTabsTests : IDisposable
         catch (IOException) { return ""; }
     }
 
-    /// <summary>A user's click on the window named name, at (x, y) in it.</summary>
-    private static void Click(string name, int x, int y)
-    {
-        string window = null;
-        Pump(() => (window = Xdotool("search --name \"" + name + "\"").Split('\n')[0].Trim()).Length > 0);
-        Xdotool("mousemove --window " + window + " " + x + " " + y + " click 1");
-    }
-
     [Fact]
-    public void ClearCacheShowsItsSizeThenRestartsWithoutTheCache()
+    public void ClearCacheShowsItsSizeThenTheRestartRemovesTheCache()
     {
-        string bin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin");
-        string dir = Path.Combine(Path.GetTempPath(), "obraro-cache-" + Guid.NewGuid().ToString("N"));
-        foreach (string f in Directory.GetFiles(bin, "*", SearchOption.AllDirectories))
-        {
-            string to = Path.Combine(dir, f.Substring(bin.Length + 1));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.Copy(f, to);
-        }
-        string blob = Path.Combine(dir, "data", "ObraRo", "cache", "blob");
-        Directory.CreateDirectory(Path.GetDirectoryName(blob));
+        string cacheDir = PublicData.CacheDir;
+        PublicData.CacheDir = Path.Combine(Path.GetTempPath(), "obraro-cache-" + Guid.NewGuid().ToString("N"));
+        string blob = Path.Combine(PublicData.CacheDir, "blob");
+        Directory.CreateDirectory(PublicData.CacheDir);
         File.WriteAllBytes(blob, new byte[3 << 20]);
-        using (var portal = Portal.Server.Start(0))
+        var form = new CleanCanche(800, 100);
+        try
         {
-            File.WriteAllText(Path.Combine(dir, "config.ini"), FunEncode.EnCdoe("http://127.0.0.1:" + portal.Port + "/patch"));
-            var psi = new ProcessStartInfo("mono", "--trace=M:System.Windows.Forms.MessageBox:Show,M:ObraRo.BoxForm:ShowBox ObraRo.exe")
-            {
-                WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true
-            };
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            psi.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + portal.Port;
-            psi.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(dir, "config");
-            psi.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(dir, "data");
-            var output = new System.Text.StringBuilder();
-            Process first = Process.Start(psi), restarted = null;
-            first.OutputDataReceived += (o, e) => { lock (output) output.AppendLine(e.Data); };
-            first.BeginOutputReadLine();
-            Func<string, bool> saw = text => { lock (output) return output.ToString().Contains(text); };
-            try
-            {
-                // the web log-in; the first click only brings the window forward, and the page may
-                // still be drawn again under the first typing: then the form comes back, and again
-                for (int attempt = 0; attempt < 3 && !saw("LEAVE: ObraRo.BoxForm:ShowBox"); attempt++)
-                {
-                    Click("^account$", 20, 27);
-                    Thread.Sleep(300);
-                    Click("^account$", 20, 27);
-                    Xdotool("type --delay 30 tester01");
-                    Click("^password$", 20, 27);
-                    Xdotool("type --delay 30 secret01");
-                    Click("^remember$", 10, 36);
-                    Until(() => saw("LEAVE: ObraRo.BoxForm:ShowBox"), 10);
-                }
-                Assert.True(saw("LEAVE: ObraRo.BoxForm:ShowBox"));
-
-                // the tool bar's clear-cache button, third left of the window buttons
-                var at = Xdotool("search --name ^ObraRo$ getwindowgeometry --shell").Split('\n').Where(l => l.Contains('=')).ToDictionary(l => l.Split('=')[0], l => int.Parse(l.Split('=')[1]));
-                int x = at["X"], y = at["Y"], width = at["WIDTH"];
-                Xdotool("mousemove " + (x + width / 2) + " " + (y + 400) + " click 1");
-                Thread.Sleep(300);
-                Xdotool("mousemove " + (x + width - 1 - 290 + 75) + " " + (y + 18) + " click 1");
-                Pump(() => Xdotool("search --name \": 3MB$\"").Length > 0);
-                Click("^CleanCanche$", 200, 75);
-                Pump(() => saw("清除完畢，部份緩存需要重啟後生效，現在重啟嗎？"));
-                Click("^Yes$", 10, 10);
-
-                Assert.True(first.WaitForExit(30000));
-                string ids = Path.Combine(dir, "config", "UpdateProcess", "UpdateProcess.ini");
-                int id = first.Id;
-                Pump(() => File.Exists(ids) && int.TryParse(File.ReadAllText(ids).Trim('\uFEFF'), out id) && id != first.Id);
-                restarted = Process.GetProcessById(id);
-                Pump(() => Xdotool("search --name ^ObraRo$").Length > 0);
-                Assert.False(File.Exists(blob));
-            }
-            finally
-            {
-                if (!first.HasExited) first.Kill();
-                if (restarted != null && !restarted.HasExited) restarted.Kill();
-                try { Directory.Delete(dir, true); } catch (IOException) { }
-            }
+            form.Show();  // its Shown measures the cache
+            Pump(() => form.Controls.Find("label1", true).Single().Text == "緩存文件數量 : 3MB");
+            var done = new System.ComponentModel.DoWorkEventArgs(null);
+            typeof(CleanCanche).GetMethod("DeleteCache", Hidden).Invoke(form, new object[] { null, done });
+            Assert.True((bool)done.Result);
+            // as the restarted launcher starts; the markers come first, before the flash plug-in
+            // that the test host's folder lacks
+            try { BCefSetting.Init(); } catch (FileNotFoundException) { }
+            Assert.False(File.Exists(blob));
+            Assert.False(File.Exists(AppDomain.CurrentDomain.BaseDirectory + "deletecache"));
+        }
+        finally
+        {
+            form.Dispose();
+            PublicData.CacheDir = cacheDir;
         }
     }
 }

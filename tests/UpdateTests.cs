@@ -80,7 +80,7 @@ public class UpdateTests
             {
                 var said = update.StandardOutput.ReadToEndAsync();
                 for (int i = 0; i < 60 && !update.WaitForExit(1000); i++)
-                    Process.Start("xdotool", "key Return").WaitForExit();
+                    Process.Start("xdotool", "mousemove --polar 0 0 key Return").WaitForExit();  // keys go to the window under the pointer
                 bool ended = update.WaitForExit(0);
                 if (!ended) update.Kill();
                 if (!launcher.HasExited) launcher.Kill();

@@ -219,6 +219,7 @@ public class LauncherJobsTests : IDisposable
                 Cef.GetGlobalCookieManager().DeleteCookiesAsync("", "");
                 CefShareCiikue.cookieString = null;
                 BoxForm.isRuning = false;
+                BoxForm.xBrowser = null;  // a main window of an earlier test would be loaded again instead
 
                 box = new BoxForm(new string[0]);
                 box.Show();

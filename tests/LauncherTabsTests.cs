@@ -30,6 +30,10 @@ public class LauncherTabsTests : IDisposable
         WebRequest.DefaultWebProxy = proxy;
         KeyPassHock.Enabled = false;
         BoxForm.isRuning = false;
+        BoxForm.xBrowser = null;
+        // the tabs' registries: a later main window would find its home tab already open
+        foreach (FieldInfo registry in typeof(OBJDictionary).GetFields(BindingFlags.Public | BindingFlags.Static))
+            ((IDictionary)registry.GetValue(null)).Clear();
         if (box != null) box.Dispose();
     }
 

@@ -1,4 +1,7 @@
-// The namespace that WebView.cs and BrowserHost.cs.cs import; nothing from it is used.
+// The namespaces that WebView.cs, BrowserHost.cs.cs and others import; nothing from them is used.
 namespace Options
+{
+}
+namespace GameBrowser.Properties
 {
 }

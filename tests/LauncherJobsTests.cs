@@ -72,9 +72,9 @@ public class LauncherJobsTests : IDisposable
         public string UserIni { get { return Path.Combine(Config, "ObraRo", "user.ini"); } }
         public string Output { get { lock (output) return output.ToString(); } }
 
-        public Process Start(string trace)
+        public Process Start(string trace, string link = null)
         {
-            var psi = new ProcessStartInfo("mono", "ObraRo.exe") { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            var psi = new ProcessStartInfo("mono", "ObraRo.exe " + link) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["MONO_ENV_OPTIONS"] = "--trace=" + trace;
             psi.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + port;
@@ -369,6 +369,26 @@ public class LauncherJobsTests : IDisposable
                 ((System.Timers.Timer)timer.GetValue(keepOnline)).Stop();
                 watch.Dispose();
                 BoxForm.MainForm.Dispose();
+            }
+        }
+    }
+
+    /// <summary>Issue 11, job 1: a second start with a funbox:// link exits and the running launcher opens the page in a new tab.</summary>
+    [Fact]
+    public void SecondStartHandsItsLinkToTheRunningLauncher()
+    {
+        using (var portal = StartPortal())
+        {
+            var copy = new Copy(this, portal);
+            Assert.True(CheckLogIn(LogInElsewhere(remember: true), copy.UserIni));
+            using (Process launcher = copy.Start(Trace))
+            {
+                Assert.True(Until(() => copy.Entered("ObraRo.BoxForm:ShowBox") == 1), copy.Output);
+                using (Process second = copy.Start(Trace, "funbox://www.pellarel.example/game/dzz"))
+                    Assert.True(second.WaitForExit(30000));
+                Assert.True(Until(() => copy.Entered("CefSharp.WinForms.ChromiumWebBrowser:Load", "www.pellarel.example/game/dzz") == 1, 30), copy.Output);
+                Assert.Equal(1, copy.Entered("ObraRo.BoxForm:ShowBox"));
+                Assert.False(launcher.HasExited);
             }
         }
     }

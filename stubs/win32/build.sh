@@ -4,7 +4,7 @@ set -e
 out="$1"; here=$(dirname "$0")
 mkdir -p "$out"
 tmp="$out/.win32.$$.so"
-gcc -shared -fPIC -O2 -o "$tmp" "$here/win32.c"
+gcc -shared -fPIC -O2 -o "$tmp" "$here/win32.c" -lX11 -lXRes
 for name in user32 kernel32 wininet urlmon ieframe winmm; do
   cp "$tmp" "$out/.lib$name.$$.so" && mv -f "$out/.lib$name.$$.so" "$out/lib$name.so"
 done

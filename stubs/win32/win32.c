@@ -2,16 +2,128 @@
  * DllImports call. These machines run the programs under Mono on Linux, where no such DLL exists.
  * Each entry point answers plainly so that the code runs: window calls succeed and do nothing,
  * the connection check answers connected, process calls answer for this process.
+ * PostMessage and SendMessage deliver a message to a window of another process on the same X display
+ * (HWND_BROADCAST: to every window of the display): Mono's X11 driver takes a ClientMessage of type
+ * _SWF_PostMessageAtom as a posted message (l[0] the window, l[1] the message, l[2] wParam, l[3] lParam).
+ * WM_COPYDATA's block and text are first copied into a slot of a shared mapping that every process
+ * loading this library maps at the same address, so the receiver reads them at the lParam it is given.
+ * A call on a window of this process does nothing, as before; SendMessage does not wait for the answer.
  * build.sh compiles this file once and lays it down under each DLL's name. */
+#include <fcntl.h>
+#include <pthread.h>
 #include <stdint.h>
+#include <stdio.h>
+#include <string.h>
+#include <sys/mman.h>
 #include <unistd.h>
+#include <X11/Xlib.h>
+#include <X11/extensions/XRes.h>
 
 typedef intptr_t HANDLE;
 
 /* user32 */
 int ReleaseCapture(void) { return 1; }
-intptr_t SendMessage(HANDLE hwnd, int msg, intptr_t wparam, intptr_t lparam) { return 1; }
-int PostMessage(HANDLE hwnd, int msg, intptr_t wparam, intptr_t lparam) { return 1; }
+
+#define HWND_BROADCAST 0xFFFF
+#define WM_COPYDATA 0x4A
+/* Below 2 GiB: the X event carries each value in 32 bits. */
+#define SHARED_AT ((void *)0x7f000000)
+#define SLOTS 64
+#define SLOT_SIZE 16384
+typedef struct { intptr_t dwData; int cbData; char *lpData; } CopyData;
+typedef struct { unsigned next; char slots[SLOTS][SLOT_SIZE]; } Shared;
+static Shared *shared;
+static Display *display;
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+
+static void mapped_by_another_copy(void) {
+  char line[512];
+  FILE *maps = fopen("/proc/self/maps", "r");
+  if (!maps) return;
+  while (fgets(line, sizeof line, maps))
+    if (strncmp(line, "7f000000-", 9) == 0 && strstr(line, "/win32-stand-in-copydata")) shared = SHARED_AT;
+  fclose(maps);
+}
+
+/* Every copy of this library (one per DLL name) tries; the first in the process maps it. */
+__attribute__((constructor)) static void map_shared(void) {
+  int fd = shm_open("/win32-stand-in-copydata", O_RDWR | O_CREAT, 0600);
+  if (fd < 0) return;
+  if (ftruncate(fd, sizeof(Shared)) == 0) {
+    void *at = mmap(SHARED_AT, sizeof(Shared), PROT_READ | PROT_WRITE, MAP_SHARED | MAP_FIXED_NOREPLACE, fd, 0);
+    if (at == SHARED_AT) shared = at;
+    else if (at != MAP_FAILED) munmap(at, sizeof(Shared));
+    else mapped_by_another_copy();
+  }
+  close(fd);
+}
+
+static int ignore_error(Display *d, XErrorEvent *e) { return 0; }
+
+/* The window's owner is another process (0 also when the window is gone). */
+static int foreign(Window w) {
+  XResClientIdSpec spec = { w, XRES_CLIENT_ID_PID_MASK };
+  long count = 0;
+  XResClientIdValue *ids = NULL;
+  pid_t pid = -1;
+  if (XResQueryClientIds(display, 1, &spec, &count, &ids) == Success && count > 0) pid = XResGetClientPid(&ids[0]);
+  if (ids) XResClientIdsDestroy(count, ids);
+  return pid > 0 && pid != getpid();
+}
+
+static void post(Window w, long msg, long wparam, long lparam) {
+  XEvent e;
+  memset(&e, 0, sizeof e);
+  e.xclient.type = ClientMessage;
+  e.xclient.window = w;
+  e.xclient.message_type = XInternAtom(display, "_SWF_PostMessageAtom", False);
+  e.xclient.format = 32;
+  e.xclient.data.l[0] = (long)w;
+  e.xclient.data.l[1] = msg;
+  e.xclient.data.l[2] = wparam;
+  e.xclient.data.l[3] = lparam;
+  XSendEvent(display, w, False, 0, &e);
+}
+
+static void broadcast(Window w, long msg, long wparam, long lparam) {
+  Window root, parent, *children = NULL;
+  unsigned count = 0;
+  if (foreign(w)) post(w, msg, wparam, lparam);
+  if (!XQueryTree(display, w, &root, &parent, &children, &count)) return;
+  for (unsigned i = 0; i < count; i++) broadcast(children[i], msg, wparam, lparam);
+  if (children) XFree(children);
+}
+
+int PostMessage(HANDLE hwnd, int msg, intptr_t wparam, intptr_t lparam) {
+  pthread_mutex_lock(&lock);
+  if (!display) display = XOpenDisplay(NULL);
+  if (display) {
+    int (*handler)(Display *, XErrorEvent *) = XSetErrorHandler(ignore_error);
+    if (hwnd == HWND_BROADCAST) broadcast(DefaultRootWindow(display), msg, wparam, lparam);
+    else if (foreign((Window)hwnd)) post((Window)hwnd, msg, wparam, lparam);
+    XSync(display, False);
+    XSetErrorHandler(handler);
+  }
+  pthread_mutex_unlock(&lock);
+  return 1;
+}
+
+intptr_t SendMessage(HANDLE hwnd, int msg, intptr_t wparam, intptr_t lparam) {
+  if (msg == WM_COPYDATA && lparam) {
+    CopyData *from = (CopyData *)lparam, *to;
+    if (!shared) return 0;
+    to = (CopyData *)shared->slots[__atomic_fetch_add(&shared->next, 1, __ATOMIC_SEQ_CST) % SLOTS];
+    *to = *from;
+    to->lpData = (char *)(to + 1);
+    if (to->cbData > SLOT_SIZE - (int)sizeof *to - 1) to->cbData = SLOT_SIZE - sizeof *to - 1;
+    if (to->cbData < 0) to->cbData = 0;
+    memcpy(to->lpData, from->lpData, to->cbData);
+    to->lpData[to->cbData] = 0;
+    lparam = (intptr_t)to;
+  }
+  PostMessage(hwnd, msg, wparam, lparam);
+  return 1;
+}
 int ShowScrollBar(HANDLE hwnd, int bar, int show) { return 1; }
 
 /* kernel32 */

@@ -37,6 +37,12 @@ public class LauncherTabsTests : IDisposable
         if (box != null) box.Dispose();
     }
 
+    /// <summary>The stand-in with its https certificate trusted by Mono (the same folder as GameBrowserTests).</summary>
+    private static Portal.Settings Trusted()
+    {
+        return new Portal.Settings { CertDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "portal-cert-006"), Trust = true };
+    }
+
     private static bool Until(Func<bool> done, int seconds)
     {
         var watch = Stopwatch.StartNew();
@@ -147,7 +153,7 @@ public class LauncherTabsTests : IDisposable
     [Fact]
     public void GamePagesOpenInTabsWithTheirSubWindowsAndReloadAndCloseWithConfirmation()
     {
-        using (var portal = Portal.Server.Start(0))
+        using (var portal = Portal.Server.Start(0, Trusted()))
         {
             MainWindow(portal, "www.pellarel.example/game/dzz");   // ObraRo.exe funbox://www.pellarel.example/game/dzz
             FunPanel home = OBJDictionary.AppPageList.Keys.Single(t => t.isRootPage);
@@ -167,6 +173,15 @@ public class LauncherTabsTests : IDisposable
                 MouseUp(BoxForm.FPanel, Middle((Rectangle)typeof(FunctionPanel).GetField(strip, Hidden).GetValue(BoxForm.FPanel)));
             foreach (string kind in new[] { "gift", "pay", "service" })
                 Assert.Same(page.Parent, OBJDictionary.SUBFORM["http://www.pellarel.example/sub/" + kind + "/ro"].Parent);
+
+            // 社群 (the config's facebook= line) opens a window whose browser fills it with the portal's page
+            ClickLink(page, "社群");
+            Form social = null;
+            Pump(() => (social = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Controls.OfType<ChromiumWebBrowser>().Any())) != null);
+            ChromiumWebBrowser popup = social.Controls.OfType<ChromiumWebBrowser>().Single();
+            Pump(() => All(popup).OfType<Label>().Any(l => l.Text == "www.pellarel.example/popup/ro"));
+            Assert.Equal(social.ClientSize, popup.Size);
+            social.Close();
 
             // reload from the tool bar's first button
             int loads = 0;
@@ -189,6 +204,13 @@ public class LauncherTabsTests : IDisposable
             Assert.NotNull(FunPanelControls.SelectPage);
             Assert.NotSame(ro, FunPanelControls.SelectPage);
             Assert.Contains(home, OBJDictionary.AppPageList.Keys);
+
+            // the member menu's 會員中心 opens the member page, over https, in a tab
+            MouseUp(BoxForm.FPanel, Middle((Rectangle)typeof(FunctionPanel).GetField("memberRect", Hidden).GetValue(BoxForm.FPanel)));
+            MenuPanel menu = All(box).OfType<MenuPanel>().Single();
+            menu.DrawToBitmap(new Bitmap(menu.Width, menu.Height), menu.ClientRectangle);
+            MouseUp(menu, Middle((Rectangle)typeof(MenuPanel).GetField("memberRect", Hidden).GetValue(menu)));
+            Pump(() => OBJDictionary.TabToBrowser.Values.Any(b => All(b).OfType<Label>().Any(l => l.Text == "www.pellarel.example/member/")));
         }
     }
 
@@ -221,12 +243,12 @@ public class LauncherTabsTests : IDisposable
         return text;
     }
 
-    /// <summary>A key pressed by the user while the page has the focus.</summary>
+    /// <summary>A key pressed by the user after a click in the page.</summary>
     private static void Key(string key)
     {
-        BoxForm.xBrowser.Focus();
         Point at = BoxForm.xBrowser.PointToScreen(new Point(BoxForm.xBrowser.Width / 2, BoxForm.xBrowser.Height / 2));
-        Xdotool("mousemove " + at.X + " " + at.Y);
+        Xdotool("mousemove " + at.X + " " + at.Y + " click 1");
+        Until(() => false, 1);
         Xdotool("key " + key);
     }
 
@@ -238,8 +260,13 @@ public class LauncherTabsTests : IDisposable
             MainWindow(portal);
             GetAppConfig.GetMyIPAddress();
             Pump(() => All(BoxForm.xBrowser).OfType<LinkLabel>().Any());
+            // a click on the page's first link opens its tab; the hot keys then work in the page
+            LinkLabel first = All(BoxForm.xBrowser).OfType<LinkLabel>().First();
+            Point link = first.PointToScreen(new Point(first.Width / 2, first.Height / 2));
+            Xdotool("mousemove " + link.X + " " + link.Y + " click 1");
+            ChromiumWebBrowser page = OBJDictionary.TabToBrowser[Tab("遊戲 ro - Pellarel")];
             int loads = 0;
-            BoxForm.xBrowser.FrameLoadEnd += (s, e) => loads++;
+            page.FrameLoadEnd += (s, e) => loads++;
             Control buttons = All(FunPanelControls.RightPanel).OfType<FunClass.browser.ControlsPanel>().Single();
             int barsHeight = BoxForm.FPanel.Height + BoxForm.PagePanel.Height;
 
@@ -247,7 +274,7 @@ public class LauncherTabsTests : IDisposable
             MouseUp(buttons, new Point(15, 10));
             Assert.True(box.TopMost);
             Assert.Equal(Screen.PrimaryScreen.Bounds.Height + barsHeight, box.MaximumSize.Height);
-            Assert.Contains(All(box).OfType<TipPanel>(), tip => tip.Parent == BoxForm.xBrowser.Parent);
+            Assert.Contains(All(box).OfType<TipPanel>(), tip => tip.Parent == page.Parent);
             box.Size = new Size(1100, 760);
             Key("F12");
             Pump(() => !box.TopMost);
@@ -283,7 +310,7 @@ public class LauncherTabsTests : IDisposable
     {
         string userData = PublicData.UserDataDir, cwd = Environment.CurrentDirectory;
         PublicData.UserDataDir = Path.Combine(Path.GetTempPath(), "obraro-users-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-        var settings = new Portal.Settings { CertDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "portal-cert-006"), Trust = true };
+        var settings = Trusted();
         settings.Accounts.Add(new Portal.Account { Name = "tester02", Password = "secret02", Uid = "10002", Nickname = "Second" });
         Process started = null;
         try
@@ -306,11 +333,21 @@ public class LauncherTabsTests : IDisposable
                 Assert.Equal("使用中", MultiUser.LoopData().Rows[0]["ps"]);
                 started = Started("GameBrowser.exe tester02 secret02 " + box.Handle + " ");
                 Pump(() => Xdotool("search --name \"Second \\(10002\\)\"").Trim().Length > 0, 90);
+
+                // its window tells the launcher it opened (issue 11, job 2); the launcher's close asks
+                // with the extra windows in mind, and Yes closes them, each telling the launcher it closed
+                Pump(() => OBJDictionary.GET_SUBPROGRESS.ContainsKey("tester02"));
+                Func<string> asked = Answer("No");
+                BoxForm.CloseFormMessage();
+                Assert.Equal("如果關閉主程序，其他分身視窗將同步關閉，確定關閉嗎？", asked());
+                OBJDictionary.CloseAllSubForm();
+                Pump(() => started.HasExited && OBJDictionary.GET_SUBPROGRESS.Count == 0);
+                Assert.Equal("可用", MultiUser.LoopData().Rows[0]["ps"]);
             }
         }
         finally
         {
-            if (started != null) started.Kill();
+            if (started != null && !started.HasExited) started.Kill();
             Environment.SetEnvironmentVariable("http_proxy", null);
             Environment.CurrentDirectory = cwd;
             PublicData.UserDataDir = userData;

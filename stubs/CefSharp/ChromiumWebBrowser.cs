@@ -1,7 +1,9 @@
 // Stand-in for CefSharp.WinForms (the embedded Chromium browser, a renderer that is not rebuilt here):
 // it shows pages plainly. Pages are fetched over HTTP/HTTPS with HttpWebRequest (the machine's proxy,
 // the global cookie store); no script runs. The control shows the title, the text, the links and the
-// forms' text, password and check-box fields with a button that submits the form.
+// forms' text, password and check-box fields with a button that submits the form. As the engine's
+// control, it fills its parent and keeps the focus: its inner controls pass the focus to it, what is
+// typed goes to the page's field last clicked, and a loaded page leaves it focused.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -29,14 +31,42 @@ namespace CefSharp.WinForms
         private volatile bool loading;
         private int generation;
         private bool closed;
+        private Field field;
 
         public ChromiumWebBrowser(string address)
         {
             pending = address;
             browser = new Host(this);
+            Dock = DockStyle.Fill;
             view = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, FlowDirection = FlowDirection.TopDown, WrapContents = false };
+            view.MouseDown += PassFocus;
+            view.ControlAdded += (s, e) => { e.Control.GotFocus += PassFocus; e.Control.MouseDown += PassFocus; };
             Controls.Add(view);
             IsBrowserInitialized = true;
+        }
+
+        /// <summary>A click in the page leaves the focus with this control; typing goes to the field clicked.</summary>
+        private void PassFocus(object sender, EventArgs e)
+        {
+            field = sender as Field;
+            if (IsHandleCreated && !Disposing) BeginInvoke(new Action(() => Focus()));
+        }
+
+        protected override bool IsInputKey(Keys keyData)
+        {
+            return field != null || base.IsInputKey(keyData);
+        }
+
+        protected override void WndProc(ref Message m)
+        {
+            // WM_KEYDOWN, WM_KEYUP and WM_CHAR
+            if (field != null && !field.IsDisposed && m.Msg >= 0x100 && m.Msg <= 0x102) field.Type(ref m);
+            else base.WndProc(ref m);
+        }
+
+        private class Field : TextBox
+        {
+            internal void Type(ref Message m) { WndProc(ref m); }
         }
 
         public event EventHandler<FrameLoadStartEventArgs> FrameLoadStart;
@@ -264,6 +294,7 @@ namespace CefSharp.WinForms
             // SuspendLayout/ResumeLayout(false)): the page view is fitted first.
             PerformLayout();
             view.SuspendLayout();
+            field = null;
             while (view.Controls.Count > 0) view.Controls[0].Dispose();
             int width = Math.Max(200, view.ClientSize.Width - 30);
             view.Controls.Add(new Label { Text = title, AutoSize = true, MaximumSize = new Size(width, 0), Font = new Font(Font.FontFamily, Font.Size + 2, FontStyle.Bold) });
@@ -273,6 +304,7 @@ namespace CefSharp.WinForms
             foreach (Match m in Regex.Matches(html, @"<a\b([^>]*)>(.*?)</a\s*>", Opts)) AddLink(page, Attrs(m.Groups[1].Value), TextOf(m.Groups[2].Value));
             foreach (Match m in Regex.Matches(html, @"<form\b([^>]*)>(.*?)</form\s*>", Opts)) AddForm(page, Attrs(m.Groups[1].Value), m.Groups[2].Value);
             view.ResumeLayout();
+            if (CanFocus && FindForm()?.ContainsFocus == true) Focus();
         }
 
         /// <summary>A link loads in place; one for another window goes to LifeSpanHandler.OnBeforePopup.</summary>
@@ -359,7 +391,7 @@ namespace CefSharp.WinForms
                 {
                     f.TryGetValue("placeholder", out string caption);
                     view.Controls.Add(new Label { Text = caption ?? name ?? "", AutoSize = true });
-                    var box = new TextBox { Name = name ?? "", Text = value ?? "", Width = 300, UseSystemPasswordChar = type == "password" };
+                    var box = new Field { Name = name ?? "", Text = value ?? "", Width = 300, UseSystemPasswordChar = type == "password" };
                     view.Controls.Add(box);
                     if (name != null) fields.Add(new KeyValuePair<string, Func<string>>(name, () => box.Text));
                 }

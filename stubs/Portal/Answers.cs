@@ -21,12 +21,13 @@ namespace Portal
     public class Account
     {
         public string Name, Password, Uid, Nickname;
+        public int NormalPoints, GiftPoints;
     }
 
     public class Settings
     {
         /// <summary>The sign-in service's accounts; by default one test account.</summary>
-        public List<Account> Accounts = new List<Account> { new Account { Name = "tester01", Password = "secret01", Uid = "10001", Nickname = "Tester" } };
+        public List<Account> Accounts = new List<Account> { new Account { Name = "tester01", Password = "secret01", Uid = "10001", Nickname = "Tester", NormalPoints = 120, GiftPoints = 30 } };
         /// <summary>Folder of &lt;version&gt;_&lt;name&gt;.zip that the patch server offers; null offers none.</summary>
         public string Patches;
         /// <summary>The download list for 003 (lines url,fileName,destPath,yyyyMMdd; $PORTAL stands for
@@ -39,7 +40,7 @@ namespace Portal
         /// <summary>The games that the portal home lists.</summary>
         public string[] Games = { "ro", "dzz", "star" };
 
-        /// <summary>--port N, --accounts FILE (lines: name password uid nickname), --patches DIR,
+        /// <summary>--port N, --accounts FILE (lines: name password uid nickname [normal_points gift_points]), --patches DIR,
         /// --downloads FILE, --cert DIR, --trust, --games a,b,c</summary>
         public static Settings Parse(string[] args, out int port)
         {
@@ -59,7 +60,8 @@ namespace Portal
                     case "--accounts":
                         s.Accounts = File.ReadAllLines(next).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#"))
                             .Select(l => l.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries))
-                            .Select(f => new Account { Name = f[0], Password = f[1], Uid = f[2], Nickname = f.Length > 3 ? f[3] : f[0] }).ToList();
+                            .Select(f => new Account { Name = f[0], Password = f[1], Uid = f[2], Nickname = f.Length > 3 ? f[3] : f[0],
+                                NormalPoints = f.Length > 5 ? int.Parse(f[4]) : 0, GiftPoints = f.Length > 5 ? int.Parse(f[5]) : 0 }).ToList();
                         i++; break;
                     default: throw new ArgumentException("unknown argument " + args[i]);
                 }
@@ -96,6 +98,8 @@ namespace Portal
             if (host == "passport.pellarel.com" && path == "/index.php" && r.Method == "POST") return Passport(Form(r));
             if (host == "login.pellarel.example" && path == "/login") return WebLogin(r);
             if (path == "/part/updateonline.php") return Response.Text(Online(Cookies(r)) ? "true" : "false", "text/plain");
+            if (host == "service.example" && path == "/funservice/user/points") return Points(SignedIn(r));
+            if (host == "www.pellarel.example" && path == "/count/download") return Response.Text("ok", "text/plain");
             if (path.StartsWith("/avatar/")) return Png(Picture(64, path, Nick(path)));
             if (path.StartsWith("/icons/")) return Png(Picture(16, path, Path.GetFileNameWithoutExtension(path)));
             if (host.EndsWith(".example") || host.EndsWith("pellarel.com")) return Page(r);
@@ -269,6 +273,13 @@ namespace Portal
                 if (Cookies(r).TryGetValue("skey", out skey) && sessions.TryGetValue(skey, out session))
                     return settings.Accounts.First(a => a.Name == session[0]);
             return null;
+        }
+
+        /// <summary>The signed-in account's points as JSON, as 001 FunctionPanel.DocumentCompleted reads them.</summary>
+        private static Response Points(Account account)
+        {
+            if (account == null) return Response.Text("{\"error\":\"not signed in\"}", "application/json", 403);
+            return Response.Text("{\"normal_points\":" + account.NormalPoints + ",\"gift_points\":" + account.GiftPoints + "}", "application/json");
         }
 
         private string Nick(string path)

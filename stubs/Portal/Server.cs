@@ -197,9 +197,12 @@ namespace Portal
             s.Write(bytes, 0, bytes.Length);
         }
 
+        /// <summary>The https hosts that the programs name.</summary>
+        private static readonly string[] HttpsHosts = { "www.pellarel.example", "pellarel.com", "login.pellarel.com", "passport.pellarel.com", "funservice.pellarel.com", "login.example" };
+
         /// <summary>
-        /// The certificate for https (login/passport.pellarel.com, funservice.pellarel.com, login.example),
-        /// portal.pfx in the settings' CertDir; made with openssl when missing, and then, if the settings
+        /// The certificate for every https host that the programs name (HttpsHosts), portal.pfx in the
+        /// settings' CertDir; made with openssl when missing or without one of them, and then, if the settings
         /// ask for it, made Mono's user trust store with cert-sync --user (which syncs that store to the
         /// one file; the name carries the time, as cert-sync's BTLS store names files by subject hash).
         /// </summary>
@@ -208,15 +211,23 @@ namespace Portal
             Directory.CreateDirectory(settings.CertDir);
             string pem = Path.Combine(settings.CertDir, "portal.pem"), key = Path.Combine(settings.CertDir, "portal.key"),
                 pfx = Path.Combine(settings.CertDir, "portal.pfx");
-            if (!File.Exists(pfx))
+            if (!File.Exists(pfx) || !Names(new X509Certificate2(pfx, "")))
             {
                 Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 825 -subj \"/CN=Portal stand-in " + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "\" -keyout \"" + key + "\" -out \"" + pem +
-                    "\" -addext \"subjectAltName=DNS:login.pellarel.com,DNS:passport.pellarel.com,DNS:funservice.pellarel.com,DNS:pellarel.com,DNS:login.example\"");
+                    "\" -addext \"subjectAltName=DNS:" + string.Join(",DNS:", HttpsHosts) + "\"");
                 Run("openssl", "pkcs12 -export -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass: -in \"" + pem +
                     "\" -inkey \"" + key + "\" -out \"" + pfx + "\"");
                 if (settings.Trust) Run("cert-sync", "--quiet --user \"" + pem + "\"");
             }
             return new X509Certificate2(pfx, "");
+        }
+
+        /// <summary>The certificate's subjectAltName holds every https host (each name in it as ASCII after its length).</summary>
+        private static bool Names(X509Certificate2 cert)
+        {
+            var names = cert.Extensions["2.5.29.17"];
+            string text = names == null ? "" : Encoding.ASCII.GetString(names.RawData);
+            return Array.TrueForAll(HttpsHosts, host => text.Contains((char)host.Length + host));
         }
 
         private static void Run(string file, string args)

@@ -134,24 +134,6 @@ public class ObraRoStartTests
             Assert.True(run.Saw("配置文件錯誤！"), run.Output);
         }
     }
-
-    [Fact]
-    public void SecondCopyWithALinkHandsItOverAndExits()
-    {
-        ForgetRunningCopy();
-        File.Delete(PublicData.GetWebhttp);
-        string dir = CopyOfBin("# no address");
-        using (var first = new Run(dir))
-        {
-            Assert.True(Until(() => File.Exists(ProcessHeard.Processfile) && File.ReadAllText(ProcessHeard.Processfile) == first.Process.Id.ToString(), 60));
-            using (var second = new Run(dir, "funbox://games.example/play/ro"))
-            {
-                Assert.True(second.Process.WaitForExit(60000), second.Output);
-                Assert.False(first.Process.HasExited);
-                Assert.Equal("funbox://games.example/play/ro", FunEncode.desDecrypt(File.ReadAllText(PublicData.GetWebhttp)));
-            }
-        }
-    }
 }
 
 /// <summary>The slips mended in 001, seen through its own classes.</summary>

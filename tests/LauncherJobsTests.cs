@@ -100,12 +100,12 @@ public class LauncherJobsTests : IDisposable
         /// under the pointer: it is put on the screen's middle, where the boxes are.</summary>
         public bool Answer(int count)
         {
-            string[] screen = Xdotool("getdisplaygeometry").Trim().Split(' ');
-            Xdotool("mousemove " + int.Parse(screen[0]) / 2 + " " + int.Parse(screen[1]) / 2);
+            string[] screen = ObraRoStartTests.Xdotool("getdisplaygeometry").Trim().Split(' ');
+            ObraRoStartTests.Xdotool("mousemove " + int.Parse(screen[0]) / 2 + " " + int.Parse(screen[1]) / 2);
             return Until(() =>
             {
                 if (Regex.Matches(Output, @"LEAVE: System\.Windows\.Forms\.MessageBox:Show ").Count >= count) return true;
-                Xdotool("key Return");
+                ObraRoStartTests.Xdotool("key Return");
                 Thread.Sleep(800);
                 return false;
             }, 30);
@@ -139,14 +139,6 @@ public class LauncherJobsTests : IDisposable
             Thread.Sleep(20);
         }
         Assert.True(done(), what);
-    }
-
-    private static string Xdotool(string args)
-    {
-        var p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true });
-        string text = p.StandardOutput.ReadToEnd();
-        p.WaitForExit();
-        return text;
     }
 
     private Portal.Server StartPortal(string patches = null)
@@ -274,12 +266,12 @@ public class LauncherJobsTests : IDisposable
                 Assert.Equal(0, copy.Entered("CefSharp.WinForms.ChromiumWebBrowser:Load", LogInPage));
                 Thread.Sleep(2000);
                 // Log-out from the member menu: the member button at the strip's right end, then its second entry.
-                string window = Xdotool("search --onlyvisible --name ^ObraRo$").Trim().Split('\n').Last();
-                Match g = Regex.Match(Xdotool("getwindowgeometry " + window), @"Position: (\d+),(\d+).*Geometry: (\d+)x", RegexOptions.Singleline);
+                string window = ObraRoStartTests.Xdotool("search --onlyvisible --name ^ObraRo$").Trim().Split('\n').Last();
+                Match g = Regex.Match(ObraRoStartTests.Xdotool("getwindowgeometry " + window), @"Position: (\d+),(\d+).*Geometry: (\d+)x", RegexOptions.Singleline);
                 int x = int.Parse(g.Groups[1].Value), y = int.Parse(g.Groups[2].Value), width = int.Parse(g.Groups[3].Value);
-                Xdotool("mousemove " + (x + width - 30) + " " + (y + 48) + " click 1");
+                ObraRoStartTests.Xdotool("mousemove " + (x + width - 30) + " " + (y + 48) + " click 1");
                 Thread.Sleep(300);
-                Xdotool("mousemove " + (x + width - 100) + " " + (y + 106) + " click 1");
+                ObraRoStartTests.Xdotool("mousemove " + (x + width - 100) + " " + (y + 106) + " click 1");
                 Assert.True(Until(() => copy.Output.Contains("是否確定登出？"), 20), copy.Output);
                 Assert.True(copy.Answer(1), copy.Output);
 

@@ -235,21 +235,13 @@ public class LauncherTabsTests : IDisposable
         return started;
     }
 
-    private static string Xdotool(string args)
-    {
-        var p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-        string text = p.StandardOutput.ReadToEnd();
-        p.WaitForExit();
-        return text;
-    }
-
     /// <summary>A key pressed by the user after a click in the page.</summary>
     private static void Key(string key)
     {
         Point at = BoxForm.xBrowser.PointToScreen(new Point(BoxForm.xBrowser.Width / 2, BoxForm.xBrowser.Height / 2));
-        Xdotool("mousemove " + at.X + " " + at.Y + " click 1");
+        ObraRoStartTests.Xdotool("mousemove " + at.X + " " + at.Y + " click 1");
         Until(() => false, 1);
-        Xdotool("key " + key);
+        ObraRoStartTests.Xdotool("key " + key);
     }
 
     [Fact]
@@ -263,7 +255,7 @@ public class LauncherTabsTests : IDisposable
             // a click on the page's first link opens its tab; the hot keys then work in the page
             LinkLabel first = All(BoxForm.xBrowser).OfType<LinkLabel>().First();
             Point link = first.PointToScreen(new Point(first.Width / 2, first.Height / 2));
-            Xdotool("mousemove " + link.X + " " + link.Y + " click 1");
+            ObraRoStartTests.Xdotool("mousemove " + link.X + " " + link.Y + " click 1");
             ChromiumWebBrowser page = OBJDictionary.TabToBrowser[Tab("遊戲 ro - Pellarel")];
             int loads = 0;
             page.FrameLoadEnd += (s, e) => loads++;
@@ -332,7 +324,7 @@ public class LauncherTabsTests : IDisposable
                 users.CallBox("tester02");
                 Assert.Equal("使用中", MultiUser.LoopData().Rows[0]["ps"]);
                 started = Started("GameBrowser.exe tester02 secret02 " + box.Handle + " ");
-                Pump(() => Xdotool("search --name \"Second \\(10002\\)\"").Trim().Length > 0, 90);
+                Pump(() => ObraRoStartTests.Xdotool("search --name \"Second \\(10002\\)\"").Trim().Length > 0, 90);
 
                 // its window tells the launcher it opened (issue 11, job 2); the launcher's close asks
                 // with the extra windows in mind, and Yes closes them, each telling the launcher it closed

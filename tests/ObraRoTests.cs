@@ -80,7 +80,8 @@ public class ObraRoStartTests
         return true;
     }
 
-    private static string Xdotool(string args)
+    /// <summary>Runs xdotool and gives what it printed (the launcher tests use it too).</summary>
+    internal static string Xdotool(string args)
     {
         var p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
         string text = p.StandardOutput.ReadToEnd();

@@ -49,7 +49,7 @@ namespace CefSharp.WinForms
         private void PassFocus(object sender, EventArgs e)
         {
             field = sender as Field;
-            if (IsHandleCreated && !Disposing) BeginInvoke(new Action(() => Focus()));
+            BeginInvoke(new Action(() => Focus()));
         }
 
         protected override bool IsInputKey(Keys keyData)

@@ -116,7 +116,6 @@ intptr_t SendMessage(HANDLE hwnd, int msg, intptr_t wparam, intptr_t lparam) {
     *to = *from;
     to->lpData = (char *)(to + 1);
     if (to->cbData > SLOT_SIZE - (int)sizeof *to - 1) to->cbData = SLOT_SIZE - sizeof *to - 1;
-    if (to->cbData < 0) to->cbData = 0;
     memcpy(to->lpData, from->lpData, to->cbData);
     to->lpData[to->cbData] = 0;
     lparam = (intptr_t)to;

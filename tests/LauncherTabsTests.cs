@@ -67,6 +67,8 @@ public class LauncherTabsTests : IDisposable
         WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + portal.Port, true);
         string config = new WebClient { Proxy = null }.DownloadString("http://127.0.0.1:" + portal.Port + "/patch/config.ini");
         GetAppConfig._Config.Clear();
+        Directory.CreateDirectory(PublicData.SaveDataDir); // as the start's BCefSetting.Init, before the config is saved
+        RootFormTools.DirectorySet(); // as the log-in does: the tabs' icons are saved in its ico folder
         typeof(GetAppConfig).GetMethod("ExcludeDoIt", Hidden).Invoke(new GetAppConfig(), new object[] { config });
         foreach (FieldInfo registry in typeof(OBJDictionary).GetFields(BindingFlags.Public | BindingFlags.Static))
             ((IDictionary)registry.GetValue(null)).Clear();

@@ -46,27 +46,36 @@ public class LauncherJobsTests : IDisposable
         return dir;
     }
 
-    /// <summary>A copy of bin/ whose config.ini names the stand-in's patch server, and user folders for it.</summary>
+    /// <summary>A copy of bin/ (in a folder named folder) whose config.ini names the stand-in's patch
+    /// server, and user folders for it, which trust the certificates that this process trusts.</summary>
     private sealed class Copy
     {
         public readonly string Dir, Config, Data;
         private readonly int port;
         private readonly StringBuilder output = new StringBuilder();
 
-        public Copy(LauncherJobsTests test, Portal.Server portal)
+        public Copy(LauncherJobsTests test, Portal.Server portal, string folder = "bin")
         {
             string root = test.Temp();
-            Dir = Path.Combine(root, "bin");
+            Dir = Path.Combine(root, folder);
             Config = Path.Combine(root, "config");
             Data = Path.Combine(root, "data");
-            foreach (string d in Directory.GetDirectories(Bin, "*", SearchOption.AllDirectories))
-                Directory.CreateDirectory(Dir + d.Substring(Bin.Length));
-            foreach (string f in Directory.GetFiles(Bin, "*", SearchOption.AllDirectories))
-                File.Copy(f, Dir + f.Substring(Bin.Length));
+            Tree(Bin, Dir);
+            Tree(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono"), Path.Combine(Config, ".mono"));
             File.WriteAllLines(Path.Combine(Dir, "config.ini"), new[] { FunEncode.EnCdoe("http://127.0.0.1:" + portal.Port + "/patch") });
             Directory.CreateDirectory(Path.Combine(Config, "ObraRo"));
             Directory.CreateDirectory(Data);
             port = portal.Port;
+        }
+
+        private static void Tree(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            if (!Directory.Exists(from)) return;
+            foreach (string d in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+                Directory.CreateDirectory(to + d.Substring(from.Length));
+            foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+                File.Copy(f, to + f.Substring(from.Length));
         }
 
         public string UserIni { get { return Path.Combine(Config, "ObraRo", "user.ini"); } }
@@ -143,7 +152,8 @@ public class LauncherJobsTests : IDisposable
 
     private Portal.Server StartPortal(string patches = null)
     {
-        var portal = Portal.Server.Start(0, new Portal.Settings { Patches = patches });
+        // https with the certificate that the other tests trust (GameBrowserTests' folder)
+        var portal = Portal.Server.Start(0, new Portal.Settings { Patches = patches, CertDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "portal-cert-006"), Trust = true });
         WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + portal.Port, true);
         return portal;
     }
@@ -189,6 +199,14 @@ public class LauncherJobsTests : IDisposable
                 Assert.Equal(0, copy.Entered("System.Windows.Forms.MessageBox:Show"));
                 Assert.False(launcher.HasExited);
             }
+            // the start's IP lookup (on a thread of its own) with its service unreachable leaves the address unknown
+            string lookup = GetAppConfig.GetMyIPURL;
+            var closed = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            GetAppConfig.GetMyIPURL = "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/ip.php";
+            closed.Stop();
+            try { GetAppConfig.GetMyIPAddress(); }
+            finally { GetAppConfig.GetMyIPURL = lookup; }
         }
     }
 
@@ -257,12 +275,27 @@ public class LauncherJobsTests : IDisposable
         using (var portal = StartPortal())
         {
             var copy = new Copy(this, portal);
-            Assert.True(CheckLogIn(LogInElsewhere(remember: true), copy.UserIni));
+            // a remembered account's page cookies: its name and password are not copied into the browser's
+            Cef.GetGlobalCookieManager().DeleteCookiesAsync("", "");
+            CheckAutoLogin.isAutoLogin = true;
+            try { Assert.True(CheckLogIn(LogInElsewhere(remember: true), copy.UserIni)); }
+            finally { CheckAutoLogin.isAutoLogin = false; }
+            CefShareCiikue.cookieString = null;
+            CefShareCiikue.ViewAllCookies();
+            Assert.Contains("skey", CefShareCiikue.cookieString);
+            Assert.DoesNotContain("obraro_save_password", CefShareCiikue.cookieString);
             Assert.Equal("username=tester01 password=secret01 usertype=quick auto=1", new CheckAutoLogin().GetFileLines(copy.UserIni));
 
+            // the portal's log: the auto log-in's password and its tokens go over https
+            var log = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(TextWriter.Synchronized(log));
             using (Process launcher = copy.Start(Trace))
+            try
             {
                 Assert.True(Until(() => copy.Entered("ObraRo.BoxForm:ShowBox") == 1), copy.Output);
+                Assert.Contains("POST https://login.pellarel.com/widget/login/main&do=login -> 200", log.ToString());
+                Assert.Contains("POST https://passport.pellarel.com/index.php?method=login -> 200", log.ToString());
                 Assert.Equal(0, copy.Entered("CefSharp.WinForms.ChromiumWebBrowser:Load", LogInPage));
                 Thread.Sleep(2000);
                 // Log-out from the member menu: the member button at the strip's right end, then its second entry.
@@ -282,6 +315,11 @@ public class LauncherJobsTests : IDisposable
                 Thread.Sleep(2000);
                 Assert.Equal(1, copy.Entered("ObraRo.BoxForm:ShowBox"));
             }
+            finally
+            {
+                Console.SetOut(console);
+                Console.Write(log.ToString());
+            }
         }
     }
 
@@ -296,7 +334,7 @@ public class LauncherJobsTests : IDisposable
         }
         using (var portal = StartPortal(patches))
         {
-            var copy = new Copy(this, portal);
+            var copy = new Copy(this, portal, "Obra Ro");  // update.exe gets paths with a space
             using (Process launcher = copy.Start(Trace))
             {
                 Assert.True(Until(() => copy.Output.Contains("已下載新版本，現在啟動更新！")), copy.Output);

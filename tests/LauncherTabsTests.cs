@@ -170,7 +170,20 @@ public class LauncherTabsTests : IDisposable
             ClickLink(page, "點數贈送");
             Pump(() => OBJDictionary.SUBFORM.ContainsKey("http://www.pellarel.example/sub/gift/ro"));
             Pump(() => BrowserHtml.GetURL.ContainsKey((GeckoPanel)page.Parent));
+            // two pages saved at once (their inputs give the value before the id): each panel keeps its own page's links
+            GeckoPanel one = new GeckoPanel(), two = new GeckoPanel();
+            Func<string, string> links = n => string.Concat(new[] { "gift", "pay", "service" }.Select(k => "<input type=\"hidden\" value=\"" + k + n + "\" id=\"obraro_" + k + "\" />"));
+            new BrowserHtml().SaveHTML(one, links("1"), page);
+            new BrowserHtml().SaveHTML(two, links("2"), page);
+            Pump(() => BrowserHtml.GetURL.ContainsKey(one) && BrowserHtml.GetURL.ContainsKey(two));
+            Assert.Equal("gift1 pay1 service1", BrowserHtml.GetURL[one]);
+            Assert.Equal("gift2 pay2 service2", BrowserHtml.GetURL[two]);
+
             BoxForm.FPanel.DrawToBitmap(new Bitmap(BoxForm.FPanel.Width, BoxForm.FPanel.Height), BoxForm.FPanel.ClientRectangle);
+            // the refresh icon beside the points pill is the pill's button too (the hand cursor)
+            Point refresh = Middle((Rectangle)typeof(FunctionPanel).GetField("pointRect", Hidden).GetValue(BoxForm.FPanel));
+            typeof(Control).GetMethod("OnMouseMove", Hidden).Invoke(BoxForm.FPanel, new object[] { new MouseEventArgs(MouseButtons.None, 0, refresh.X, refresh.Y, 0) });
+            Assert.Equal(Cursors.Hand, BoxForm.FPanel.Cursor);
             foreach (string strip in new[] { "payRect", "csRect" })
                 MouseUp(BoxForm.FPanel, Middle((Rectangle)typeof(FunctionPanel).GetField(strip, Hidden).GetValue(BoxForm.FPanel)));
             foreach (string kind in new[] { "gift", "pay", "service" })
@@ -317,8 +330,21 @@ public class LauncherTabsTests : IDisposable
                 MultiUser.AddUser("tester02", FunEncode.EnCdoe("secret02"));
                 MultiUser.AddUser("tester03", FunEncode.EnCdoe("secret03"));
                 Assert.Equal(new[] { "tester03 可用", "tester02 可用" }, MultiUser.LoopData().Rows.Cast<System.Data.DataRow>().Select(r => r["username"] + " " + r["ps"]));
-                MultiUser.DeleteUser("tester03");
+                // five accounts fill the list; once some are deleted, the list opened again takes new ones
+                FieldInfo isAdd = typeof(MultiUser).GetField("isAdd", BindingFlags.NonPublic | BindingFlags.Static);
+                string[] more = { "tester03", "tester04", "tester05", "tester06" };
+                foreach (string name in more.Skip(1)) MultiUser.AddUser(name, FunEncode.EnCdoe("secret"));
+                users = new MultiUser(box.Handle.ToString());
+                Assert.False((bool)isAdd.GetValue(null));
+                foreach (string name in more) MultiUser.DeleteUser(name);
                 Assert.Equal(new[] { "tester02" }, MultiUser.LoopData().Rows.Cast<System.Data.DataRow>().Select(r => (string)r["username"]));
+                users = new MultiUser(box.Handle.ToString());
+                Assert.True((bool)isAdd.GetValue(null));
+
+                // a start that fails (no GameBrowser.exe in the working folder) leaves the account free
+                Environment.CurrentDirectory = PublicData.UserDataDir;
+                Assert.Throws<System.ComponentModel.Win32Exception>(() => users.CallBox("tester02"));
+                Assert.Equal("可用", MultiUser.LoopData().Rows[0]["ps"]);
 
                 // started from the launcher's folder (bin/), with the launcher's proxy setting
                 Environment.CurrentDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin");

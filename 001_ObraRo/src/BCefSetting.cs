@@ -60,7 +60,7 @@ namespace ObraRo
             {
                 CachePath = FunClass.PublicData.CacheDir,
                 UserAgent = FunClass.PublicData.GetUesrAgent(),
-                RemoteDebuggingPort = 10982,
+                RemoteDebuggingPort = 0,  // 0: no remote debugging port
                 Locale = "zh-TW"
             };
             var flash_path = AppDomain.CurrentDomain.BaseDirectory + @"\plugins\pepflashplayer.dll";

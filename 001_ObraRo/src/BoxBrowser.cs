@@ -114,8 +114,9 @@ namespace ObraRo
 
         private void Thisbrowser_LoadError(object sender, LoadErrorEventArgs e)
         {
-            // Only main-frame failures are handled, so a failing iframe does not close the tab.
-            if (e.Frame.IsMain)
+            // Only main-frame failures are handled, so a failing iframe does not close the tab; an
+            // aborted load (a link clicked before the page finished, or a download) is no failure.
+            if (e.Frame.IsMain && e.ErrorCode != CefErrorCode.Aborted)
             {
                 ChromiumWebBrowser Thiswebview = (ChromiumWebBrowser)sender;
                 FunPanel fpanel;
@@ -161,7 +162,7 @@ namespace ObraRo
         {
             var IsOpenWindows = BoxLifespanHandler.IsOpenWindowsType(e.Address);
             MethodInvoker rootmethod = null;
-            // Mode 5 addresses are moved to the helper process: the current tab is closed and
+            // Mode 5 addresses are moved to the helper process: this browser's tab is closed and
             // reopened as a helper-hosted tab at the same address.
             if (IsOpenWindows == 5)
             {
@@ -171,7 +172,7 @@ namespace ObraRo
                     {
                         isSleep = false;
                         BoxForm.MainForm.SuspendLayout();
-                        FunPanel CurrentpageId = FunPanelControls.SelectPage;
+                        FunPanel CurrentpageId = OBJDictionary.GetWebBrowserFunPanel((ChromiumWebBrowser)sender);
                         FunPanelControls.xCloserPage(CurrentpageId);
                         BoxForm.MainForm.ResumeLayout(false);
                         ApplicationHost w = FunBrowserHost.GetAppBrowser(e.Address.ToString());

@@ -204,12 +204,12 @@ namespace ObraRo
             notifyIcon.BalloonTipText = "點擊恢復";
             notifyIcon.Text = "Box";
             notifyIcon.Icon = PublicData.IconImage;
-            // A new NotifyIcon is made on every call and only hidden, never disposed, when it is
-            // clicked.
+            // A new NotifyIcon is made on every call; a click hides and releases it.
             notifyIcon.Click += (sender, e) =>
             {
                 procHeard.AsetRootisMute(setMuteBefore);
                 notifyIcon.Visible = false;
+                notifyIcon.Dispose();
                 MainForm.Show();
                 MainForm.WindowState = FormWindowState.Maximized;
                 MainForm.BringToFront();
@@ -351,11 +351,10 @@ namespace ObraRo
         /// </summary>
         protected override void WndProc(ref Message m)
         {
-            // Splits LParam into 16-bit screen X and Y. For example 0x00C80064 gives X=100, Y=200.
-            // Coordinates on a monitor to the left of or above the primary one come out as large
-            // positive numbers.
-            int lParam1 = (int)(m.LParam.ToInt64() & 0xffff);
-            int lParam_2 = (int)((m.LParam.ToInt64() & 0xffff0000) >> 16);
+            // Splits LParam into signed 16-bit screen X and Y. For example 0x00C80064 gives X=100,
+            // Y=200; a monitor to the left of or above the primary one gives negative values.
+            int lParam1 = (short)(m.LParam.ToInt64() & 0xffff);
+            int lParam_2 = (short)((m.LParam.ToInt64() & 0xffff0000) >> 16);
             Point xPoint = this.PointToClient(new Point(lParam1, lParam_2));
             if (this.WindowState != FormWindowState.Maximized)
             {

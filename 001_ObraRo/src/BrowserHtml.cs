@@ -21,7 +21,7 @@ namespace ObraRo
     {
         public static Dictionary<GeckoPanel, string> _List = new Dictionary<GeckoPanel, string>();
 
-        public static string HtmlDoc;
+        public string HtmlDoc;
         string gameName;
         string iMageurl;
 
@@ -94,8 +94,8 @@ namespace ObraRo
             browser = _browser;
             panel = _panel;
             HtmlDoc = Html;
-            // Parsing runs on a new thread for each call, so results are written back to the
-            // shared static dictionary from a background thread.
+            // Parsing runs on a new thread for each call; the links it finds are stored on the UI
+            // thread.
             Thread DownThread = new Thread(new ThreadStart(getHTML));
             DownThread.Start();
         }
@@ -148,13 +148,14 @@ namespace ObraRo
                     }
                     else
                     {
-                        System.Net.WebClient web = new System.Net.WebClient();
-                        System.IO.MemoryStream ms =
-                        new System.IO.MemoryStream(web.DownloadData(url));
-                        System.Drawing.Image image =
-                            System.Drawing.Image.FromStream(ms);
-
-                        image.Save(Path);
+                        using (System.Net.WebClient web = new System.Net.WebClient())
+                        using (System.IO.MemoryStream ms =
+                        new System.IO.MemoryStream(web.DownloadData(url)))
+                        using (System.Drawing.Image image =
+                            System.Drawing.Image.FromStream(ms))
+                        {
+                            image.Save(Path);
+                        }
 
                         ImagePatch = Path;
                     }
@@ -194,9 +195,10 @@ namespace ObraRo
                         
                         string all = obraro_gift + " " + obraro_pay + " " + obraro_service;
 
-                        // Stops at the first tag where all three links are known. A second parse
-                        // for the same panel makes Add throw, and the throw is swallowed.
-                        GetURL.Add(panel, all);
+                        // Stops at the first tag where all three links are known. They are stored on
+                        // the UI thread, where they are read, so two pages' parses never write the
+                        // dictionary at once; a second parse for the same panel replaces its links.
+                        BoxForm.MainForm.BeginInvoke((MethodInvoker)delegate { GetURL[panel] = all; });
                         break;
                     }
                     if (!isDownload && iMageurl != null)
@@ -234,23 +236,17 @@ namespace ObraRo
             //取得gift
             if (html.IndexOf("id=\"obraro_gift\"") >= 0)
             {
-                int index = html.IndexOf("id=\"obraro_gift\"");
-                string value = html.Substring(index, html.Length - index);
-                obraro_gift = GetHtmlCode(value);
+                obraro_gift = GetHtmlCode(html);
             }
             //取得pay
             if (html.IndexOf("id=\"obraro_pay\"") >= 0)
             {
-                int index = html.IndexOf("id=\"obraro_pay\"");
-                string value = html.Substring(index, html.Length - index);
-                obraro_pay = GetHtmlCode(value);
+                obraro_pay = GetHtmlCode(html);
             }
             //取得service
             if (html.IndexOf("id=\"obraro_service\"") >= 0)
             {
-                int index = html.IndexOf("id=\"obraro_service\"");
-                string value = html.Substring(index, html.Length - index);
-                obraro_service = GetHtmlCode(value);
+                obraro_service = GetHtmlCode(html);
             }
         }
 
@@ -273,14 +269,17 @@ namespace ObraRo
         }
 
         /// <summary>
-        /// Returns everything after the first "value=" with all quotes removed. If "value=" is
-        /// missing, index is -1 and Substring throws.
+        /// Returns the tag's value, written before or after its id: after the first "value=", up
+        /// to its closing quote, or up to the next space when unquoted. Without "value=" it
+        /// returns null.
         /// </summary>
         private static string GetHtmlCode(string fz)
         {
             int index = fz.IndexOf("value=");
+            if (index < 0) return null;
             string value = fz.Substring(index, fz.Length - index);
             value = value.Replace("value=", "");
+            value = value.StartsWith("\"") ? value.Split('"')[1] : value.Split(' ')[0];
             value = value.Replace("\"", "");
             return value;
         }

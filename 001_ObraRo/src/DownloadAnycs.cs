@@ -43,10 +43,12 @@ namespace ObraRo
             // This sets a process-wide callback, so it changes certificate checks for every later
             // HTTPS request made through ServicePointManager, not only this one.
             ServicePointManager.ServerCertificateValidationCallback = ValidateRemoteCertificate;
-            WebClient wc = new WebClient();
-            MemoryStream ms = new MemoryStream(wc.DownloadData(url));
-            Image img = Image.FromStream(ms);
-            img.Save(PublicData.UserDataDir + "xz.png");
+            using (WebClient wc = new WebClient())
+            using (MemoryStream ms = new MemoryStream(wc.DownloadData(url)))
+            using (Image img = Image.FromStream(ms))
+            {
+                img.Save(PublicData.UserDataDir + "xz.png");
+            }
         }
 
         private static bool ValidateRemoteCertificate(object sender, X509Certificate cert, X509Chain chain,
@@ -64,9 +66,9 @@ namespace ObraRo
             if (url == null) return;
             try
             {
-                int n = url.LastIndexOf("/");
+                int n = url.LastIndexOfAny(new[] { '/', '\\' });
                 string filename = url.Substring(n, url.Length - n);
-                filename = filename.Replace("/", "");
+                filename = filename.Replace("/", "").Replace("\\", "");
                 string filepatch = PublicData.SaveDataDir + "ico\\" + filename;
                 Console.WriteLine(" Filename " + filepatch);
                 // An icon already on disk is reused without downloading, so the cache is never

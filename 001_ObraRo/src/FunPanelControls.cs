@@ -380,6 +380,8 @@ namespace ObraRo
                 // Steps that fail here are logged. The tab is still removed from AppPageList and
                 // the strip is laid out again.
                 AppControls.MainWebPanel.Controls.Remove(OBJDictionary.TabToBPanel[panel]);
+                // the tab's content panel goes, and with it the browser it holds
+                OBJDictionary.TabToBPanel[panel].Dispose();
                 OBJDictionary.TabToBPanel.Remove(panel);
                 OBJDictionary.TabToBrowser.Remove(panel);
             }
@@ -405,6 +407,7 @@ namespace ObraRo
                     }
                 }
             }
+            panel.Dispose();
         }
         /// <summary>
         /// Asks for confirmation first. Only Yes closes the tab.
@@ -672,8 +675,9 @@ namespace ObraRo
 
         public static void SoclToL(object sender, MouseEventArgs e)
         {
-            // From X = -100 this sets 90, which moves the view 10 pixels back to the left.
-            RootPanel.AutoScrollPosition = new Point(Math.Abs(RootPanel.AutoScrollPosition.X + 10), Math.Abs(-75));
+            // From X = -100 this sets 90, which moves the view 10 pixels back to the left; it stops
+            // at the left edge.
+            RootPanel.AutoScrollPosition = new Point(Math.Abs(Math.Min(RootPanel.AutoScrollPosition.X + 10, 0)), Math.Abs(-75));
         }
 
         public static void Lup(object sender, MouseEventArgs e)

@@ -342,8 +342,10 @@ namespace ObraRo
         static Thread th;
         public void DoMulitiUser()
         {
-            MultiUser subMultiUser = new MultiUser(BoxForm.MainForm.Handle.ToString());
-            subMultiUser.ShowDialog();
+            using (MultiUser subMultiUser = new MultiUser(BoxForm.MainForm.Handle.ToString()))
+            {
+                subMultiUser.ShowDialog();
+            }
             // isMulti is set after the modal dialog closes, whatever the dialog's result.
             BoxForm.isMulti = true;
         }

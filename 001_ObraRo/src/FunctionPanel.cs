@@ -154,6 +154,8 @@ namespace ObraRo
 
         public void UpdateUserData(string user_Id,string Username,string userIcon)
         {
+            UserId = user_Id;
+            UserName = Username;
             userIconUrl = userIcon;
             UserIdWidth = FunClass.WindowsApi.GetTextLength(UserId, this.Font).X; ;
             UserNameWidth = FunClass.WindowsApi.GetTextLength(UserName, this.Font).X;
@@ -218,7 +220,7 @@ namespace ObraRo
 
             updateX += i_userId.Size.Width;
 
-            // Text widths are measured again on every paint. Values set by UpdateUserData and
+            // Text widths are measured again on every paint. Widths set by UpdateUserData and
             // UpdatePoint are overwritten here.
             UserIdWidth = FunClass.WindowsApi.GetTextLength(UserId, PageFont).X;
             int startNameHeight = WindowsApi.GetTextLength(UserId, PageFont).Y;
@@ -254,9 +256,12 @@ namespace ObraRo
                 // drawn at +4, +2 inside it.
                 Size nicNameSize = new Size(NicNameWidth + 2, startPointHeight2 + 4);
                 NicNameRect = new Rectangle(updateX, (this.Size.Height - nicNameSize.Height) / 2, nicNameSize.Width, nicNameSize.Height);
-                GraphicsPath path = CreateRound(NicNameRect, 6);
-                e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-                e.Graphics.FillPath(new SolidBrush(niccolor), path);  //背景颜色
+                using (GraphicsPath path = CreateRound(NicNameRect, 6))
+                using (SolidBrush fill = new SolidBrush(niccolor))
+                {
+                    e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
+                    e.Graphics.FillPath(fill, path);  //背景颜色
+                }
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
                 e.Graphics.DrawString(NicName, PageFont, textBrush, updateX + 4, (this.Size.Height - nicNameSize.Height) / 2 + 2);//文本
                 NicNameRect = new Rectangle(updateX, (this.Size.Height - nicNameSize.Height) / 2, nicNameSize.Width, nicNameSize.Height);
@@ -292,9 +297,12 @@ namespace ObraRo
             {
                 Size pointSize = new Size(pointWidth + 2, pointHeight + 4);
                 serchPointRect = new Rectangle(updateX_pt, (this.Size.Height - pointSize.Height) / 2, pointSize.Width, pointSize.Height);
-                GraphicsPath path = CreateRound(serchPointRect, 6);
-                e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-                e.Graphics.FillPath(new SolidBrush(textBack), path);  //背景颜色
+                using (GraphicsPath path = CreateRound(serchPointRect, 6))
+                using (SolidBrush fill = new SolidBrush(textBack))
+                {
+                    e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
+                    e.Graphics.FillPath(fill, path);  //背景颜色
+                }
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
                 e.Graphics.DrawString(point, PageFont, textBrush, updateX_pt + 4, (this.Size.Height - pointSize.Height) / 2 + 2);//文本
             }
@@ -305,9 +313,9 @@ namespace ObraRo
         }
         
         /// <summary>
-        /// Maps a client point to an item code: 5 member, 6 gift, 7 cs, 8 pay, 9 point, 10 sidebar,
-        /// 11 multi-account, and 0 for none. Bounds are strict, so a point on any edge counts as a
-        /// miss. The first match wins.
+        /// Maps a client point to an item code: 5 member, 6 gift, 7 cs, 8 pay, 9 point (the pill or
+        /// its refresh icon), 10 sidebar, 11 multi-account, and 0 for none. Bounds are strict, so a
+        /// point on any edge counts as a miss. The first match wins.
         /// </summary>
         private int GetImageRect(int x,int y)
         {
@@ -343,8 +351,10 @@ namespace ObraRo
                 return 8;
             }
 
-            Boolean xx4 = ((x > serchPointRect.X) && (x < serchPointRect.Right)) &&
-                         ((y > serchPointRect.Y) && (y < serchPointRect.Bottom));
+            Boolean xx4 = (((x > serchPointRect.X) && (x < serchPointRect.Right)) &&
+                         ((y > serchPointRect.Y) && (y < serchPointRect.Bottom))) ||
+                         (((x > pointRect.X) && (x < pointRect.Right)) &&
+                         ((y > pointRect.Y) && (y < pointRect.Bottom)));
 
             if (xx4 == true)
             {
@@ -513,7 +523,7 @@ namespace ObraRo
         /// </summary>
         protected override void OnResize(EventArgs eventargs)
         {
-
+            base.OnResize(eventargs);
             base.Refresh();
         }
 

@@ -47,11 +47,16 @@ namespace ObraRo {
                 req.UserAgent = PublicData.GetUesrAgent();
                 string IP = string.Empty;
                 req.KeepAlive = false;
-                WebResponse response = req.GetResponse();
-                using (StreamReader sr = new StreamReader(response.GetResponseStream())) {
-                    string IPAddressInfo = sr.ReadToEnd();
-                    string patt = @"\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}";
-                    IP = Regex.Match(IPAddressInfo, patt).ToString();
+                try {
+                    WebResponse response = req.GetResponse();
+                    using (StreamReader sr = new StreamReader(response.GetResponseStream())) {
+                        string IPAddressInfo = sr.ReadToEnd();
+                        string patt = @"\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}";
+                        IP = Regex.Match(IPAddressInfo, patt).ToString();
+                    }
+                } catch {
+                    // the lookup runs on its own thread: a failure leaves the address unknown
+                    return;
                 }
                 ThisIPAddress = IP;
             }
@@ -102,6 +107,7 @@ namespace ObraRo {
             string patchUrl = UpdatePatch.ReadPachURL();
             if (patchUrl ==null) {
                 MessageBox.Show("配置文件錯誤！");
+                Login.thisForm.BeginInvoke(new MethodInvoker(() => BoxForm.DirectCloseForm(0)));
                 return;
             }
             String tMP = PublicData.GetCookieTime().ToString();

@@ -18,6 +18,8 @@ namespace ObraRo {
         public bool OnJSBeforeUnload(IWebBrowser browserControl, IBrowser browser, string message, bool isReload, IJsDialogCallback callback) {
             try {
                 if (this.mainbrowser.Name.Equals("AVC-089-077-12AZ")) {
+                    // a closing tab's page leaves without asking; the engine waits for the answer
+                    callback.Continue(true);
                     return true;
                 }
             } catch { }

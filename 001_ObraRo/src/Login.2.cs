@@ -497,7 +497,7 @@ namespace ObraRo
 
         private void Thisbrowser_LoadError(object sender, LoadErrorEventArgs e)
         {
-            if(e.Frame.IsMain)
+            if(e.Frame.IsMain && e.ErrorCode != CefErrorCode.Aborted)
             {
                 loadError = true;
               DialogResult dialogResult = MessageBox.Show("無法連接 : \n" + e.FailedUrl + " \n\n 是否重新加載頁面？", "ObraRo", MessageBoxButtons.YesNo , MessageBoxIcon.Question);
@@ -645,61 +645,63 @@ namespace ObraRo
         {
             if (value.Trim().IndexOf("skey=") == 0)
             {
-                string[] skeyRes = value.Trim().Split('=');
+                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
                 skey = skeyRes[1].Trim();
             }
             if (value.Trim().IndexOf("authcode=") == 0)
             {
-                string[] skeyRes = value.Trim().Split('=');
+                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
                 authcode = skeyRes[1].Trim();
             }
             if (value.Trim().IndexOf("pellarel_username=") == 0)
             {
-                string[] skeyRes = value.Trim().Split('=');
+                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
                 AppControls.UserName = URLDecode(skeyRes[1].Trim());
             }
             if (value.Trim().IndexOf("pellarel_icon=") == 0)
             {
-                string[] skeyRes = value.Trim().Split('=');
+                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
                 AppControls.iCon = URLDecode(skeyRes[1].Trim());
             }
             if (value.Trim().IndexOf("pellarel_uid=") == 0)
             {
-                string[] skeyRes = value.Trim().Split('=');
+                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
                 AppControls.UserId = URLDecode(skeyRes[1].Trim());
             }
             if (value.Trim().IndexOf("pellarel_login_type=") == 0)
             {
-                string[] skeyRes = value.Trim().Split('=');
+                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
                 AppControls.UserType = URLDecode(skeyRes[1].Trim());
             }
             if (value.Trim().IndexOf("pellarel_nickname=") == 0)
             {
-                string[] skeyRes = value.Trim().Split('=');
+                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
                 AppControls.NiceName = URLDecode(skeyRes[1].Trim());
             }
             if (value.Trim().IndexOf("obraro_save_username=") == 0)
             {
-                string[] skeyRes = value.Trim().Split('=');
+                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
                 AppControls.Login_Username = URLDecode(skeyRes[1].Trim());
             }
             if (value.Trim().IndexOf("obraro_save_password=") == 0)
             {
-                string[] skeyRes = value.Trim().Split('=');
+                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
                 AppControls.Login_Password = URLDecode(skeyRes[1].Trim());
             }
             if (value.Trim().IndexOf("obraro_autologin=") == 0)
             {
-                string[] skeyRes = value.Trim().Split('=');
+                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
                 AppControls.Auto_Login = URLDecode(skeyRes[1].Trim());
             }
         }
 
         public static void SetbrowserCookie(string value)
         {
-            if (value.Trim().IndexOf("=") > 0)
+            // obraro_save_username and obraro_save_password hold the remembered account, which
+            // SaveUserData keeps in user.ini; they are not copied into the browsers' cookies.
+            if (value.Trim().IndexOf("=") > 0 && value.Trim().IndexOf("obraro_save_") != 0)
             {
-                string[] skeyRes = value.Trim().Split('=');
+                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
                 SetCookie(skeyRes[0], skeyRes[1]);
             }
         }

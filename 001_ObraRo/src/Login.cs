@@ -65,7 +65,7 @@ namespace ObraRo
             Console.WriteLine(" Key " + clientKey);
             Console.WriteLine(" time " + this._time);
             Console.WriteLine(" username " + CheckAutoLogin.userName);
-            string requestUriString = "http://login.pellarel.com/widget/login/main&do=login";
+            string requestUriString = "https://login.pellarel.com/widget/login/main&do=login";
             CookieContainer cookieContainer = new CookieContainer();
             try
             {
@@ -175,7 +175,7 @@ namespace ObraRo
         {
             HttpWebRequest httpWebRequest = null;
             HttpWebResponse wr = null;
-            string requestUriString = "http://passport.pellarel.com/index.php?method=login";
+            string requestUriString = "https://passport.pellarel.com/index.php?method=login";
             CookieContainer cookieContainer = new CookieContainer();
             try
             {
@@ -223,7 +223,7 @@ namespace ObraRo
                     string[] pair = cookiePairs[i].Split(new char[]
                     {
                         separator
-                    });
+                    }, 2);
                     WindowsApi.InternetSetCookie("http://pellarel.com", pair[0], pair[1] + ";path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
                 }
                 AutoLogin.isAutoSuccess = 1;
@@ -353,7 +353,7 @@ namespace ObraRo
                         string[] userPair = text.Split(new char[]
                         {
                             '='
-                        });
+                        }, 2);
                         CheckAutoLogin.userName = userPair[1];
                     }
                     if (text.IndexOf("password") >= 0)
@@ -361,7 +361,7 @@ namespace ObraRo
                         string[] passPair = text.Split(new char[]
                         {
                             '='
-                        });
+                        }, 2);
                         CheckAutoLogin.passWord = passPair[1];
                     }
                     if (text.IndexOf("usertype") >= 0)
@@ -369,7 +369,7 @@ namespace ObraRo
                         string[] typePair = text.Split(new char[]
                         {
                             '='
-                        });
+                        }, 2);
                         CheckAutoLogin.userType = typePair[1];
                     }
                     if (text.IndexOf("auto") >= 0)
@@ -377,7 +377,7 @@ namespace ObraRo
                         string[] autoPair = text.Split(new char[]
                         {
                             '='
-                        });
+                        }, 2);
                         CheckAutoLogin.isAuto = autoPair[1];
                     }
                 }
@@ -591,7 +591,7 @@ namespace ObraRo
         {
             var pos = URL.LastIndexOf("/");
             var FileName = URL.Substring(pos + 1, URL.Length - (pos + 1));
-            var DotExtension = FileName.Substring(FileName.LastIndexOf(".") + 1, 3);
+            var DotExtension = FileName.Substring(FileName.LastIndexOf(".") + 1);
             if (FileName.IndexOf(".") > 0 && DotExtension == "zip")
             {
                 return FileName;
@@ -684,7 +684,10 @@ namespace ObraRo
                 try
                 {
                     Process currentProcess = Process.GetCurrentProcess();
-                    string arguments = currentProcess.Id.ToString() + " " + this.DownloadDIR + " " + fileName + " " + PublicData.VersionDoc;
+                    // Each path is quoted, so a folder with spaces stays one argument; a trailing
+                    // backslash is doubled, or it would escape the closing quote.
+                    Func<string, string> quote = path => "\"" + (path.EndsWith("\\") ? path + "\\" : path) + "\"";
+                    string arguments = currentProcess.Id.ToString() + " " + quote(this.DownloadDIR) + " " + quote(fileName) + " " + quote(PublicData.VersionDoc);
                     Process.Start(new ProcessStartInfo(this.AutoPatchEXEPatch)
                     {
                         Arguments = arguments

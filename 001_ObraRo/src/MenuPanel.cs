@@ -94,9 +94,12 @@ namespace ObraRo
 			int num = base.Width - base.Margin.Left - base.Margin.Right;
 			int height = base.Height - base.Margin.Top - base.Margin.Bottom;
 			Rectangle rect = new Rectangle(base.Margin.Left, base.Margin.Top, num, height);
-			GraphicsPath path = CreateRound(rect, 8);
-			e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-			e.Graphics.FillPath(new SolidBrush(PublicData.HexColor("#f5f5f5")), path);
+			using (GraphicsPath path = CreateRound(rect, 8))
+			using (SolidBrush fill = new SolidBrush(PublicData.HexColor("#f5f5f5")))
+			{
+				e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
+				e.Graphics.FillPath(fill, path);
+			}
 			Color color = PublicData.HexColor("#959595");
 			Color color2 = PublicData.HexColor("#f5f5f5");
 			Rectangle rectangle = new Rectangle(0, 0, base.ClientSize.Width - 3, base.ClientSize.Height - 3);

@@ -92,6 +92,10 @@ namespace ObraRo
             {
                 isAdd=false;
             }
+            else
+            {
+                isAdd = true;
+            }
             sql_data = null;  
         }
 
@@ -145,26 +149,33 @@ namespace ObraRo
             if (!isRuning)
             {
                 isRuning = true;
-                BSQLHandle sql_data = new BSQLHandle();
-                String sql = "SELECT * FROM multiUser WHERE isauto =0 AND username= \"" + SqlEscape(message.Trim(), '"') + "\"";
-                DataTable dt = sql_data.GetDataTable(sql);
-                sql_data = null;
-                string temp_password = null; string temp_username = null;
-                if (dt.Rows.Count>0)
+                try
                 {
-                    temp_password =dt.Rows[0]["password"].ToString();
-                    temp_username = message + " " + FunEncode.desDecrypt(temp_password) + " " + BoxForm.MainForm.Handle.ToString() + " " + PublicData.currentProcessId;
-                    var psi = new ProcessStartInfo();
-                    psi.FileName = "GameBrowser.exe";
-                    psi.Arguments = temp_username + " skey authcode " + message.Trim();
-                    Process.Start(psi);
-                    UpdateUser(message.Trim());
+                    BSQLHandle sql_data = new BSQLHandle();
+                    String sql = "SELECT * FROM multiUser WHERE isauto =0 AND username= \"" + SqlEscape(message.Trim(), '"') + "\"";
+                    DataTable dt = sql_data.GetDataTable(sql);
+                    sql_data = null;
+                    string temp_password = null; string temp_username = null;
+                    if (dt.Rows.Count>0)
+                    {
+                        temp_password =dt.Rows[0]["password"].ToString();
+                        temp_username = message + " " + FunEncode.desDecrypt(temp_password) + " " + BoxForm.MainForm.Handle.ToString() + " " + PublicData.currentProcessId;
+                        var psi = new ProcessStartInfo();
+                        psi.FileName = "GameBrowser.exe";
+                        psi.Arguments = temp_username + " skey authcode " + message.Trim();
+                        Process.Start(psi);
+                        UpdateUser(message.Trim());
+                    }
+                    else
+                    {
+                       MessageBox.Show("帳號使用中");
+                    }
                 }
-                else
+                finally
                 {
-                   MessageBox.Show("帳號使用中");
+                    // also when GameBrowser.exe cannot be started, so a later request is taken
+                    isRuning = false;
                 }
-                isRuning = false;
             }
         }
         public void CallBoxDeleteUser(string message)

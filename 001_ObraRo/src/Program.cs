@@ -95,13 +95,13 @@ namespace ObraRo
 
 		private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
 		{
-			PublicData.LogString(string.Concat(MethodBase.GetCurrentMethod(), " ", e.ToString()));
+			PublicData.LogString(string.Concat(MethodBase.GetCurrentMethod(), " ", e.ExceptionObject.ToString()));
 			MessageBox.Show((e.ExceptionObject as Exception).Message);
 		}
 
 		private static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
 		{
-			PublicData.LogString(string.Concat(MethodBase.GetCurrentMethod(), " ", e.ToString()));
+			PublicData.LogString(string.Concat(MethodBase.GetCurrentMethod(), " ", e.Exception.ToString()));
 			MessageBox.Show(e.Exception.Message);
 		}
 

@@ -45,7 +45,7 @@ namespace ObraRo
 
         private HeardPanel sfc;
         private FunWebBrowser xBrowser;
-        private static ProgressIndicator progressIndicator = null;
+        private ProgressIndicator progressIndicator = null;
 
         private System.ComponentModel.IContainer components = null;
 
@@ -145,8 +145,7 @@ namespace ObraRo
             this.Controls.Add(sfc);
             xBrowser.Navigate(sUrl);
 
-            // The indicator is static and shared, so the latest SubForm to load owns the instance
-            // that the navigation handlers show and hide.
+            // Each window has its own indicator, which its navigation handlers show and hide.
             progressIndicator = BoxProgress.GetProgressIndicator();
             progressIndicator.Location = new Point(2, (sfc.Size.Height - progressIndicator.Height) / 2);
             progressIndicator.CircleColor = PublicData.HexColor("#999999");
@@ -193,10 +192,10 @@ namespace ObraRo
         /// </summary>
         protected override void WndProc(ref Message m)
         {
-            // lParam packs screen X in the low 16 bits and Y in the high 16 bits; for example
-            // 0x01F40064 gives X 100 and Y 500, which is then turned into client coordinates.
-            int lParamValue = (int)(m.LParam.ToInt64() & 0xFFFF);
-            int highOrder = (int)((m.LParam.ToInt64() & 0xFFFF0000) >> 16);
+            // lParam packs screen X in the low 16 bits and Y in the high 16 bits, both signed; for
+            // example 0x01F40064 gives X 100 and Y 500, which is then turned into client coordinates.
+            int lParamValue = (short)(m.LParam.ToInt64() & 0xFFFF);
+            int highOrder = (short)((m.LParam.ToInt64() & 0xFFFF0000) >> 16);
             Point mousePoint = this.PointToClient(new Point(lParamValue, highOrder));
 
             if (m.Msg == 0x0084)

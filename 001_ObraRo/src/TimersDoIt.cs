@@ -88,6 +88,7 @@ namespace ObraRo {
                     isOnline = true;
                 }
             } catch {
+                if (response != null) response.Close();
                 isOnline = true;
             }
          }

@@ -40,7 +40,7 @@ namespace ObraRo
         {
             string urlData = null;
             string time = PublicData.GetCookieTime().ToString();
-            string updateStatus = ReadPachURL() + "/index.ini?value=" + time;
+            string updateStatus = ReadPachURL();
             LocalVersion = double.Parse(ReadLocalVersion());
             if (updateStatus == null)
             {
@@ -48,6 +48,7 @@ namespace ObraRo
                 EventCall(false, Error_Message, LocalVersion.ToString());
                 return;
             }
+            updateStatus += "/index.ini?value=" + time;
 
             WebClient urlStatus = new WebClient
             {
@@ -153,6 +154,7 @@ namespace ObraRo
                     mbuffer += FunEncode.desDecrypt(line);
                 }
             }
+            Data.Close();
             return mbuffer;
         }
         #endregion update

@@ -51,6 +51,7 @@ namespace CefSharp
     public enum WindowOpenDisposition { Unknown, CurrentTab, SingletonTab, NewForegroundTab, NewBackgroundTab, NewPopup, NewWindow, SaveToDisk, OffTheRecord, IgnoreAction }
     public enum CefJsDialogType { Alert = 0, Confirm, Prompt }
     public enum CefMenuCommand { NotFound = -1 }
+    public enum CefErrorCode { Failed = -2, Aborted = -3 }
     [Flags] public enum CefEventFlags { None = 0 }
 
     public interface ILifeSpanHandler
@@ -97,9 +98,10 @@ namespace CefSharp
 
     public class LoadErrorEventArgs : EventArgs
     {
-        public LoadErrorEventArgs(IFrame frame, string failedUrl) { Frame = frame; FailedUrl = failedUrl; }
+        public LoadErrorEventArgs(IFrame frame, string failedUrl, CefErrorCode errorCode) { Frame = frame; FailedUrl = failedUrl; ErrorCode = errorCode; }
         public IFrame Frame { get; }
         public string FailedUrl { get; }
+        public CefErrorCode ErrorCode { get; }
     }
 
     public class LoadingStateChangedEventArgs : EventArgs

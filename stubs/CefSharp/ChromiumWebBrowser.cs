@@ -169,7 +169,7 @@ namespace CefSharp.WinForms
             catch (Exception)
             {
                 if (!Current(gen)) return;
-                LoadError?.Invoke(this, new LoadErrorEventArgs(frame, url));
+                LoadError?.Invoke(this, new LoadErrorEventArgs(frame, url, CefErrorCode.Failed));  // a fetch that fails
                 Finish(gen);
                 return;
             }

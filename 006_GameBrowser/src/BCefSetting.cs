@@ -71,7 +71,7 @@ namespace GameBrowser
             CefSettings settings = new CefSettings()
             {
                 UserAgent = FunClass.PublicData.GetUesrAgent(), //這個在登入時一定要先設置好
-                RemoteDebuggingPort = 10989,  // 调试用，添加断点，使用
+                RemoteDebuggingPort = 0,  // 0: no remote debugging port
                 Locale = "zh-TW",
             };
 

@@ -16,10 +16,12 @@ using Window = GameBrowser.GameBrowser;
 public class GameBrowserTests : IDisposable
 {
     private readonly IWebProxy proxy = WebRequest.DefaultWebProxy;
+    private readonly string funBrowser = PublicData.FunBrowserName;
 
     public void Dispose()
     {
         WebRequest.DefaultWebProxy = proxy;
+        PublicData.FunBrowserName = funBrowser;
     }
 
     /// <summary>The window of 006 with the launcher's WM_COPYDATA delivered to it.</summary>
@@ -76,7 +78,7 @@ public class GameBrowserTests : IDisposable
         using (StartPortal())
         {
             GetConfig._Config.Clear();
-            GetConfig.ExcludeDoIt("index=http://www.pellarel.example/\n");
+            GetConfig.ExcludeDoIt("index=http://www.pellarel.example/\nieconfig=games.example/play_games/\n");
             BCefSetting.username = "tester01";
             BCefSetting.password = "secret01";
             BCefSetting.userType = "quick";
@@ -85,6 +87,11 @@ public class GameBrowserTests : IDisposable
             Window.AuthCodename = "authcode";
             Window.xbrowser = null;
 
+            // Session keys in base64 keep their '=' padding when handed on.
+            Assert.True(LoginSetting.LoginCookieCheck("skey=c2tleQ==; authcode=YXV0aA="));
+            Assert.Equal("c2tleQ==", SetHttpCookie.LoginSkey);
+            Assert.Equal("YXV0aA=", SetHttpCookie.LoginAuthCode);
+
             LauncherWindow window = new LauncherWindow();
             window.Show();
             Pump(() => Window.xbrowser != null && window.Text.Contains("Pellarel"));
@@ -92,6 +99,15 @@ public class GameBrowserTests : IDisposable
             Assert.Equal("10001", FunctionPanel.UserId);
             Assert.Equal("tester01", FunctionPanel.UserName);
             Assert.Contains("Tester (10001)", await Window.xbrowser.GetSourceAsync());
+
+            // Each address for the IE host (ieconfig=) goes to an app host and blanks the page.
+            PublicData.FunBrowserName = "true";
+            foreach (string game in new[] { "ro", "dzz" })
+            {
+                int controls = Window.MainWebPanel.Controls.Count;
+                Window.xbrowser.Load("http://games.example/play_games/play/server/" + game + "/id/1");
+                Pump(() => Window.MainWebPanel.Controls.Count == controls + 1 && Window.xbrowser.GetSourceAsync().Result == "");
+            }
             window.Deliver(8, "1");
             Assert.True(window.IsDisposed);
         }

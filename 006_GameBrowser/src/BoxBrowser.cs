@@ -132,6 +132,7 @@ namespace GameBrowser
 
                         BrowserHost.CreateAppHost(e.Address.ToString(), PublicData.FunBrowserName);
                         GameBrowser.xbrowser.Load("about:blank");
+                        isruning = false;
                     }));
                 }
             }

@@ -81,40 +81,39 @@ namespace GameBrowser
         }
 
         /// <summary>
-        /// Split('=')[1] keeps only the text before a second '=', so a value that contains '=' is
-        /// cut short.
+        /// Each piece is split at its first '=' only, so a value that contains '=' is kept whole.
         /// </summary>
         private static void CookieToValue(string value)
         {
             if (isSkey(value.Trim()))
             {
-                skey = value.Trim().Split('=')[1].Trim();
+                skey = value.Trim().Split(new[] { '=' }, 2)[1].Trim();
             }
 
             if (isAuthcode(value.Trim()))
             {
-                authcode = value.Trim().Split('=')[1].Trim();
+                authcode = value.Trim().Split(new[] { '=' }, 2)[1].Trim();
             }
 
             if (value.Trim().IndexOf("pellarel_username=") == 0)
             {
                 // URLEncode actually decodes the value.
-                Uaername = URLEncode(value.Trim().Split('=')[1].Trim());
+                Uaername = URLEncode(value.Trim().Split(new[] { '=' }, 2)[1].Trim());
             }
 
             if (value.Trim().IndexOf("pellarel_uid=") == 0)
             {
-                UserId = URLEncode(value.Trim().Split('=')[1].Trim());
+                UserId = URLEncode(value.Trim().Split(new[] { '=' }, 2)[1].Trim());
             }
 
             if (value.Trim().IndexOf("pellarel_login_type=") == 0)
             {
-                UserType = value.Trim().Split('=')[1].Trim();
+                UserType = value.Trim().Split(new[] { '=' }, 2)[1].Trim();
             }
 
             if (value.Trim().IndexOf("pellarel_icon=") == 0)
             {
-                iCon = URLEncode(value.Trim().Split('=')[1].Trim());
+                iCon = URLEncode(value.Trim().Split(new[] { '=' }, 2)[1].Trim());
             }
         }
 
@@ -123,7 +122,7 @@ namespace GameBrowser
             // A pair must have a name before '='. Pieces with no '=' or an empty name are skipped.
             if (value.Trim().IndexOf("=") > 0)
             {
-                var cookiestring = value.Trim().Split('=');
+                var cookiestring = value.Trim().Split(new[] { '=' }, 2);
                 SetCookie(cookiestring[0], cookiestring[1]);
             }
         }

@@ -31,6 +31,7 @@ namespace GameBrowser
                 // this name; other browsers get the default behaviour from false.
                 if (mainbrowser.Name.Equals("AVC-089-077-12AZ"))
                 {
+                    callback.Continue(true);
                     return true;
                 }
             }

@@ -29,11 +29,8 @@ namespace GameBrowser
             {
                 System.IO.Directory.Delete(cachedir, true);
             }
-            else
-            {
-                System.IO.Directory.CreateDirectory(cachedir);
-                System.IO.Directory.CreateDirectory(cookiedir);
-            }
+            System.IO.Directory.CreateDirectory(cachedir);
+            System.IO.Directory.CreateDirectory(cookiedir);
         }
 
         /// <summary>

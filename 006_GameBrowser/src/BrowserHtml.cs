@@ -32,7 +32,7 @@ namespace GameBrowser
         bool isDownload;
 
         public Panel panel;
-        public static string HtmlDoc;
+        public string HtmlDoc;
 
         public static String GetServiceUrl(Panel web)
         {
@@ -65,10 +65,6 @@ namespace GameBrowser
             return PublicData.RootPointUrl;
         }
 
-        /// <summary>
-        /// HtmlDoc is static, so a second call before the worker thread reads it replaces the page
-        /// that thread will scan.
-        /// </summary>
         public void SaveHTML(Panel _panel, String Html)
         {
             panel = _panel;

@@ -274,9 +274,12 @@ namespace GameBrowser
                 serchPointRect = new Rectangle(width, (this.Size.Height - tmpsize.Height) / 2, tmpsize.Width, tmpsize.Height);
 
                 // 把直線變成 弧度
-                GraphicsPath path = CreateRound(serchPointRect, 6);
-                e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-                e.Graphics.FillPath(new SolidBrush(textBack), path);
+                using (GraphicsPath path = CreateRound(serchPointRect, 6))
+                using (Brush back = new SolidBrush(textBack))
+                {
+                    e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
+                    e.Graphics.FillPath(back, path);
+                }
 
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
                 e.Graphics.DrawString(point, PageFont, brush, width + 4, ((this.Size.Height - tmpsize.Height) / 2) + 2);
@@ -489,7 +492,7 @@ namespace GameBrowser
         {
             try
             {
-                i_photo = Image.FromFile(PublicData.UserDataDir + "xz.png");
+                i_photo = Image.FromStream(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(PublicData.UserDataDir + "xz.png")));
             }
             catch { }
 

@@ -155,7 +155,7 @@ namespace GameBrowser
                 try
                 {
                     WindowsApi.InternetSetCookie("https://pellarel.com", name.Trim().ToString(),
-                        value.Trim().ToString() + ";path=/;expries=Thu,01-Jan-2099 00:00:01 GMT");
+                        value.Trim().ToString() + ";path=/;expires=Thu,01-Jan-2099 00:00:01 GMT");
                 }
                 catch
                 {
@@ -230,7 +230,7 @@ namespace GameBrowser
         {
             try
             {
-                var MyImage = Image.FromFile(PublicData.UserDataDir + "xz.png");
+                var MyImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(PublicData.UserDataDir + "xz.png")));
                 GameBrowser.logoBox.Image = MyImage;
             }
             catch

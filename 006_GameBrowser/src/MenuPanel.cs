@@ -79,11 +79,13 @@ namespace GameBrowser
             var rect_width = Width - Margin.Left - Margin.Right;
             var rect_height = Height - Margin.Top - Margin.Bottom;
             var rect = new Rectangle(Margin.Left, Margin.Top, rect_width, rect_height);
-            var path = CreateRound(rect, 8);
-
-            e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-            //物件上色
-            e.Graphics.FillPath(new SolidBrush(PublicData.HexColor("#f5f5f5")), path);
+            using (var path = CreateRound(rect, 8))
+            using (var backBrush = new SolidBrush(PublicData.HexColor("#f5f5f5")))
+            {
+                e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
+                //物件上色
+                e.Graphics.FillPath(backBrush, path);
+            }
 
             //外框顏色                
             var border_color1 = PublicData.HexColor("#959595");

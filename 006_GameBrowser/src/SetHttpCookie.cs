@@ -55,9 +55,9 @@ namespace GameBrowser
             try
             {
                 WindowsApi.InternetSetCookie("https://pellarel.com", "skey",
-                    LoginSkey + ";path=/;expries=Thu,01-Jan-2099 00:00:01 GMT");
+                    LoginSkey + ";path=/;expires=Thu,01-Jan-2099 00:00:01 GMT");
                 WindowsApi.InternetSetCookie("https://pellarel.com", "authcode",
-                    LoginAuthCode + ";path=/;expries=Thu,01-Jan-2099 00:00:01 GMT");
+                    LoginAuthCode + ";path=/;expires=Thu,01-Jan-2099 00:00:01 GMT");
             }
             catch
             {

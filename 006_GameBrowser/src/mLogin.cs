@@ -218,8 +218,8 @@ namespace GameBrowser
             var autologinCookiec = new CookieContainer();
             try
             {
-                var autologinPostData = "otp=" + otp +
-                                        "&signmsg=" + signmsg;
+                var autologinPostData = "otp=" + HttpUtility.UrlEncode(otp) +
+                                        "&signmsg=" + HttpUtility.UrlEncode(signmsg);
 
                 autologincon = (HttpWebRequest) WebRequest.Create(epWs);
                 autologincon.UserAgent = PublicData.GetUesrAgent();

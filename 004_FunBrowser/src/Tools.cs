@@ -42,23 +42,29 @@ namespace FunBrowser
             }
             else
             {
-                int startIndex = uri.LastIndexOf("/");
-                string str2 = uri.Substring(startIndex, uri.Length - startIndex).Replace("/", "");
-                string patch = PublicData.SaveDataDir + @"ico\" + str2;
-                // An icon already saved under that name is reused without downloading, so a
-                // changed icon with the same file name is not refreshed.
-                if (File.Exists(patch)==true)
+                try
                 {
-                    ImagePatch = patch;
+                    int startIndex = uri.LastIndexOf("/");
+                    string str2 = uri.Substring(startIndex, uri.Length - startIndex).Replace("/", "");
+                    string patch = PublicData.SaveDataDir + @"ico\" + str2;
+                    // An icon already saved under that name is reused without downloading, so a
+                    // changed icon with the same file name is not refreshed.
+                    if (File.Exists(patch)==true)
+                    {
+                        ImagePatch = patch;
+                    }
+                    else
+                    {
+                        byte[] buffer = new WebClient().DownloadData(uri);
+                        Image.FromStream(new MemoryStream(buffer)).Save(patch);
+                        ImagePatch = patch;
+                    }
                 }
-                else
+                catch
                 {
-                    byte[] buffer = new WebClient().DownloadData(uri);
-                    Image.FromStream(new MemoryStream(buffer)).Save(patch);
-                    ImagePatch = patch;
+                    // An icon link that cannot be fetched or saved here (a relative one, one with a
+                    // query, no icon folder) leaves the icon as it is.
                 }
-                // isDownload is cleared only on the paths shown; an exception from the download or
-                // save ends the thread with the flag still true, blocking further icon downloads.
                 isDownload = false;
                 if (ImagePatch != null)
                 {
@@ -84,6 +90,10 @@ namespace FunBrowser
         {
             try
             {
+                // Each page is read afresh, so an earlier page's box values are not sent for it.
+                obraro_gift = null;
+                obraro_pay = null;
+                obraro_service = null;
                 foreach (string str in HtmlDoc.Split(new char[] { '>' }))
                 {
                     if ((isDownload == false) && GetICOURL(str))
@@ -91,8 +101,6 @@ namespace FunBrowser
                         DownloadImageStart();
                     }
                     GetHtmlKeyValue(str);
-                    // The three box fields are static and never reset, so values found on one page
-                    // stay set for later pages and the message is sent again on every later scan.
                     if ((obraro_service != null) && ((obraro_pay != null) && (obraro_gift != null)))
                     {
                         string x = obraro_gift + " " + obraro_pay + " " + obraro_service;
@@ -144,30 +152,27 @@ namespace FunBrowser
                 }
                 if (html.IndexOf("id=\"obraro_gift\"") >= 0)
                 {
-                    int index = html.IndexOf("id=\"obraro_gift\"");
-                    obraro_gift = GetHtmlCode(html.Substring(index, html.Length - index));
+                    obraro_gift = GetHtmlCode(html);
                 }
                 if (html.IndexOf("id=\"obraro_pay\"") >= 0)
                 {
-                    int num2 = html.IndexOf("id=\"obraro_pay\"");
-                    obraro_pay = GetHtmlCode(html.Substring(num2, html.Length - num2));
+                    obraro_pay = GetHtmlCode(html);
                 }
                 if (html.IndexOf("id=\"obraro_service\"") >= 0)
                 {
-                    int num3 = html.IndexOf("id=\"obraro_service\"");
-                    obraro_service = GetHtmlCode(html.Substring(num3, html.Length - num3));
+                    obraro_service = GetHtmlCode(html);
                 }
             }
         }
 
         /// <summary>
-        /// Returns everything from the first "value=" to the end of the tag piece with quotes
-        /// removed, e.g. id="x" value="12" / gives "12 /" including any trailing text.
+        /// Returns the tag's value attribute, written before or after its id, with quotes
+        /// removed, e.g. value="12" id="x" / gives "12".
         /// </summary>
         private static string GetHtmlCode(string fz)
         {
             int startIndex = fz.IndexOf("value=");
-            string str = fz.Substring(startIndex, fz.Length - startIndex);
+            string str = fz.Substring(startIndex, fz.Length - startIndex).Split(' ')[0];
             return str.Replace("value=", "").Replace("\"", "");
         }
 		public static string URLEncode(string value){

@@ -179,7 +179,7 @@ namespace ObraRo
             CookieContainer cookieContainer = new CookieContainer();
             try
             {
-                string s = "otp=" + this.otp + "&signmsg=" + this.signmsg;
+                string s = "otp=" + HttpUtility.UrlEncode(this.otp) + "&signmsg=" + HttpUtility.UrlEncode(this.signmsg);
                 httpWebRequest = (HttpWebRequest)WebRequest.Create(requestUriString);
                 httpWebRequest.UserAgent = PublicData.GetUesrAgent();
                 httpWebRequest.Credentials = CredentialCache.DefaultCredentials;

@@ -105,7 +105,7 @@ namespace GameBrowser
         //失败页面  start
         private void Thisbrowser_LoadError(object sender, LoadErrorEventArgs e)
         {
-            if (e.Frame.IsMain)
+            if (e.Frame.IsMain && e.ErrorCode != CefErrorCode.Aborted)  // an aborted load is no failure
                 MessageBox.Show("暫時無法連接 : \n " +e.FailedUrl ,  "Pellarel Box", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 
         }

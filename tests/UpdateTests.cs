@@ -13,12 +13,18 @@ public class UpdateTests
     [Fact]
     public void AppliesPatchesInVersionOrderAndRelaunches()
     {
-        string tmp = Temp(), patch = "patch-" + Guid.NewGuid().ToString("N");
+        string tmp = Temp(), patch = "patch-" + Guid.NewGuid().ToString("N"), launcher = Path.Combine(Bin, patch, "launcher");
         Zip(tmp + "/dl/10_b.zip", patch + "/file.txt", "10");
-        Zip(tmp + "/dl/9_a.zip", patch + "/file.txt", "9", patch + "/a.txt", "a");
+        Zip(tmp + "/dl/9_a.zip", patch + "/launcher", "9", patch + "/file.txt", "9", patch + "/a.txt", "a");
+        // The running launcher is a native program that the first patch replaces: its file cannot be
+        // written (Text file busy) until it has ended, so the update goes on only once it has.
+        Directory.CreateDirectory(Path.Combine(Bin, patch));
+        File.Copy("/bin/sleep", launcher);
         try
         {
-            Run(tmp);
+            string said = Run(tmp, launcher);
+            Assert.InRange(said.IndexOf("LEAVE: System.Diagnostics.Process:Kill"), 0, said.IndexOf("LEAVE: update.RunProcese:UnzipReady"));
+            Assert.Equal("9", File.ReadAllText(launcher));
             Assert.Equal("10", File.ReadAllText(Path.Combine(Bin, patch, "file.txt")));
             Assert.True(File.Exists(Path.Combine(Bin, patch, "a.txt")));
             Assert.Equal("10", File.ReadAllText(tmp + "/version"));
@@ -62,16 +68,18 @@ public class UpdateTests
             }
     }
 
-    // Args: launcher pid, download folder, launcher path, version file. The launcher is a script that
-    // leaves a marker. Message boxes are answered with Return (xdotool) until update.exe ends; Mono's
-    // --trace of MessageBox.Show tells what they said.
-    static string Run(string tmp)
+    // Args: launcher pid (of running, a sleep), download folder, launcher path, version file. The
+    // launcher path is a script that leaves a marker. Message boxes are answered with Return (xdotool)
+    // until update.exe ends; Mono's --trace of MessageBox.Show tells what they said (and of the
+    // launcher's Kill and UnzipReady, in what order they ended).
+    static string Run(string tmp, string running = "sleep")
     {
         File.WriteAllText(tmp + "/launcher", "#!/bin/sh\ntouch '" + tmp + "/relaunched'\n");
         Process.Start("chmod", "+x " + tmp + "/launcher").WaitForExit();
-        using (Process launcher = Process.Start("sleep", "120"))
+        using (Process launcher = Process.Start(running, "120"))
         {
-            var psi = new ProcessStartInfo("mono", "--trace=M:System.Windows.Forms.MessageBox:Show " + Path.Combine(Bin, "update.exe") + " "
+            var psi = new ProcessStartInfo("mono", "--trace=M:System.Windows.Forms.MessageBox:Show,M:System.Diagnostics.Process:Kill,M:update.RunProcese:UnzipReady "
+                + Path.Combine(Bin, "update.exe") + " "
                 + launcher.Id + " " + tmp + "/dl " + tmp + "/launcher " + tmp + "/version")
             { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";

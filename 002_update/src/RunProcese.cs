@@ -179,7 +179,7 @@ namespace update
 			{
 				if (UpdateForm.thisForm.InvokeRequired)
 				{
-					UpdateForm.thisForm.BeginInvoke(invoker = delegate
+					UpdateForm.thisForm.Invoke(invoker = delegate
 					{
 						int ids = int.Parse(this.processId);
 						Process[] process = Process.GetProcesses();
@@ -189,6 +189,7 @@ namespace update
 							if (pc.Id == ids)
 							{
 								pc.Kill();
+								pc.WaitForExit();
 							}
 						}
 					});
@@ -201,7 +202,7 @@ namespace update
 			{
 				if (UpdateForm.thisForm.InvokeRequired)
 				{
-					UpdateForm.thisForm.BeginInvoke(invoker = delegate
+					UpdateForm.thisForm.Invoke(invoker = delegate
 					{
 						ServiceCont sc = new ServiceCont();
 						sc.Stop();

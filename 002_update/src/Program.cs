@@ -33,12 +33,12 @@ namespace update
         }
         static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            PublicData.LogString(MethodBase.GetCurrentMethod() + " " + e.ToString());
+            PublicData.LogString(MethodBase.GetCurrentMethod() + " " + e.ExceptionObject.ToString());
             MessageBox.Show((e.ExceptionObject as Exception).Message);
         }
         static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
         {
-            PublicData.LogString(MethodBase.GetCurrentMethod() + " " + e.ToString());
+            PublicData.LogString(MethodBase.GetCurrentMethod() + " " + e.Exception.ToString());
             MessageBox.Show(e.Exception.Message);
         }
         

@@ -42,7 +42,7 @@ namespace update
 				wyrkKey = UrlKey.CreateSubKey("FunBox\\DefaultIcon");
 				wyrkKey.SetValue("", programpath + "\\Resources\\icon.ico");
 				wyrkKey = UrlKey.CreateSubKey("FunBox\\shell\\open\\command");
-				wyrkKey.SetValue("", programpath + "GameBox.exe %1");
+				wyrkKey.SetValue("", "\"" + programpath + "GameBox.exe\" \"%1\"");
 				UrlKey.Close();
 				wyrkKey.Close();
 				WebKey.Close();

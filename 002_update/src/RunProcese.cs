@@ -105,7 +105,8 @@ namespace update
 				DynamicLib dlib = new DynamicLib();
 				if (dlib.Start(ver))
 				{
-					this.SetVersionFile(ver);
+					result = this.SetVersionFile(ver);
+					return result;
 				}
 				else
 				{

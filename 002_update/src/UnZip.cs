@@ -49,7 +49,7 @@ namespace update
 									}
 									if (!string.IsNullOrEmpty(fileName))
 									{
-										System.IO.FileStream fileStream = new System.IO.FileStream(FilePath, FileMode.Create);
+										using (System.IO.FileStream fileStream = new System.IO.FileStream(FilePath, FileMode.Create))
 										if (fileStream != null)
 										{
 											byte[] buff = new byte[2048];

@@ -41,7 +41,9 @@ public class ServiceTests
     }
 
     // DownloadDetect as FunService.OnStart starts it, ticking every 300 ms instead of 30 minutes; the
-    // list host reaches the test's server through the proxy setting, the list's zips directly.
+    // list host reaches the test's server through the proxy setting, the list's zips directly. Three
+    // packages of one file name from one host, to targets of which the first exists already; a longer
+    // copy of that name is left over from before.
     [Fact]
     public void DownloadsListedZipOnceAndSkipsExpired()
     {
@@ -49,7 +51,10 @@ public class ServiceTests
         server.Start();
         string site = "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port, name = Guid.NewGuid().ToString("N");
         string dest = Path.Combine(Bin, "dest-" + name), expired = Path.Combine(Bin, "expired-" + name);
-        string list = site + ",expired-" + name + ".zip," + expired + ",20000101\n" + site + "," + name + ".zip," + dest + ",20991231\n";
+        string list = site + ",expired-" + name + ".zip," + expired + ",20000101\n";
+        for (int i = 1; i <= 3; i++) list += site + "/" + i + "," + name + ".zip," + dest + i + ",20991231\n";
+        Directory.CreateDirectory(dest + 1);
+        File.WriteAllBytes(Bin + name + ".zip", Package(string.Concat(Enumerable.Range(0, 40).Select(i => Guid.NewGuid().ToString("N")))));
         var hits = new List<string>();
         new Thread(() => Serve(server, hits, list)) { IsBackground = true }.Start();
         IWebProxy proxy = WebRequest.DefaultWebProxy;
@@ -61,10 +66,15 @@ public class ServiceTests
         try
         {
             Detect.GetMethod("start").Invoke(detect, null);
-            Until(() => File.Exists(localFile) && File.Exists(dest + "/readme.txt"));
+            Until(() => File.Exists(dest + "3/pack/readme.txt"));
             int lists = count("/index.ini"), zips = count("/" + name + ".zip");
             Until(() => count("/index.ini") >= lists + 2);
-            Assert.Equal(new[] { site + name + ".zip" }, File.ReadAllLines(localFile));
+            Assert.Equal(new[] { 1, 2, 3 }.Select(i => site + "/" + i + name + ".zip"), File.ReadAllLines(localFile));
+            for (int i = 1; i <= 3; i++)
+            {
+                Assert.Equal("/" + i + "/" + name + ".zip", File.ReadAllText(dest + i + "/pack/readme.txt"));
+                Assert.True(File.Exists(dest + i + "/top.txt"));
+            }
             Assert.Equal(zips, count("/" + name + ".zip"));
             Assert.Equal(0, count("/expired-" + name + ".zip"));
             Assert.False(Directory.Exists(expired));
@@ -75,22 +85,17 @@ public class ServiceTests
             Thread.Sleep(1000); // a tick in flight ends
             WebRequest.DefaultWebProxy = proxy;
             server.Stop();
-            if (Directory.Exists(dest)) Directory.Delete(dest, true);
+            for (int i = 1; i <= 3; i++)
+                if (Directory.Exists(dest + i)) Directory.Delete(dest + i, true);
             File.Delete(Bin + name + ".zip"); // where FunDownload puts it
             Directory.Delete((string)Detect.GetField("DownloadFileDir").GetValue(null), true);
         }
     }
 
     // Answers each request with the list (any .../index.ini, asked through the proxy with the full URL)
-    // or a zip holding pack/readme.txt, and remembers what was asked.
+    // or a package naming what was asked, and remembers what was asked.
     static void Serve(TcpListener server, List<string> hits, string list)
     {
-        var zip = new MemoryStream();
-        using (var z = new ZipOutputStream(zip))
-        {
-            z.PutNextEntry(new ZipEntry("pack/readme.txt"));
-            z.Write(Encoding.UTF8.GetBytes("hi"), 0, 2);
-        }
         while (true)
         {
             TcpClient client;
@@ -104,13 +109,26 @@ public class ServiceTests
                     string target = reader.ReadLine().Split(' ')[1];
                     while (reader.ReadLine().Length > 0) { }
                     lock (hits) hits.Add(target);
-                    byte[] body = target.EndsWith("/index.ini") ? Encoding.UTF8.GetBytes(list) : zip.ToArray();
+                    byte[] body = target.EndsWith("/index.ini") ? Encoding.UTF8.GetBytes(list) : Package(target);
                     byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
                     stream.Write(head, 0, head.Length);
                     stream.Write(body, 0, body.Length);
                 }
                 catch (Exception) { } // a client that went away
         }
+    }
+
+    // A zip holding pack/readme.txt (the text) and top.txt beside the folder.
+    static byte[] Package(string text)
+    {
+        var zip = new MemoryStream();
+        using (var z = new ZipOutputStream(zip))
+        {
+            z.PutNextEntry(new ZipEntry("pack/readme.txt"));
+            z.Write(Encoding.UTF8.GetBytes(text), 0, text.Length);
+            z.PutNextEntry(new ZipEntry("top.txt"));
+        }
+        return zip.ToArray();
     }
 
     static void Until(Func<bool> done)

@@ -58,6 +58,12 @@ namespace BoxService
                 request.Proxy =null;
                 response = (HttpWebResponse)request.GetResponse();
                 contentLen = response.ContentLength;
+                response.Close();
+                if (startPoint > contentLen)//本地同名舊檔比此檔大，不是它的前段，從頭下載
+                {
+                    writeStream.SetLength(0);
+                    startPoint = 0;
+                }
                 if (contentLen >= 1048576)
                 {
                     long contentLenMB = contentLen / 1048576;

@@ -20,6 +20,7 @@ namespace BoxService
                     FileMove(UnZipDir,path);
 
                     Tools.WriteDownloadFile(url+filename);
+                    File.Delete(AppDomain.CurrentDomain.BaseDirectory + filename);//解開後刪除，免得下次同名檔案被當成已下載的前段
                     DownloadDetect.isRuning = false;
                 }
                 else
@@ -31,16 +32,17 @@ namespace BoxService
 
         public void FileMove(string strDir,string path)
         {
+            Directory.CreateDirectory(path);
             ArrayList dirs = GetDirectories(strDir);
             foreach (string item in dirs)
             {
-                Directory.Move(item, path);
+                Directory.Move(item, Path.Combine(path, Path.GetFileName(item)));
             }
 
             ArrayList files = GetFiles(strDir);
             foreach (string item in files)
             {
-                Directory.Move(item, path);
+                Directory.Move(item, Path.Combine(path, Path.GetFileName(item)));
             }
         }
 

@@ -188,7 +188,9 @@ namespace BoxService
         System.Net.NetworkInformation.PingOptions pingOptions = new System.Net.NetworkInformation.PingOptions();
         pingOptions.DontFragment = true;
         
-        System.Net.NetworkInformation.PingReply pingReply = pingSender.Send(ip, timeout, sendData, pingOptions); 
+        System.Net.NetworkInformation.PingReply pingReply;
+        try { pingReply = pingSender.Send(ip, timeout, sendData, pingOptions); }
+        catch (Exception) { return false; }//查不到主機（空字串）或網路錯誤都當作不通
         nStatus = (int)(pingReply.Status);
         if (nStatus == 0){return true;}else{return false;}}
 

@@ -44,11 +44,10 @@ namespace BoxService
                 writeStream = new FileStream(filename, FileMode.Create);
                 startPoint = 0;
             }
-           
+            HttpWebResponse response = null;
             try
             {
                 HttpWebRequest request;
-                HttpWebResponse response;
                 Stream fromStream;
                 long lStartPos = 0;
                 long contentLen;
@@ -123,6 +122,7 @@ namespace BoxService
             }
             catch
             {
+                if (response != null) response.Close();
                 writeStream.Close();
                 return 2;
             }

@@ -23,18 +23,18 @@ namespace BoxService
                 socket.OnOpen = () =>
                 {
                    Tools.xLog(" Open ");
-                    allSockets.Add(socket);
+                    lock (allSockets) allSockets.Add(socket);
                 };
                 socket.OnClose = () =>
                 {
                     Tools.xLog(" Close ");
-                    allSockets.Remove(socket);
+                    lock (allSockets) allSockets.Remove(socket);
                 };
                 socket.OnMessage = message =>
                 {
                     Console.WriteLine(message);
                     Tools.xLog(message);
-                    allSockets.ToList().ForEach(s => s.Send("Echo: " + message));
+                    lock (allSockets) allSockets.ToList().ForEach(s => s.Send("Echo: " + message));
                 };
             });
         }

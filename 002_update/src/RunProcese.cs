@@ -105,7 +105,8 @@ namespace update
 				DynamicLib dlib = new DynamicLib();
 				if (dlib.Start(ver))
 				{
-					this.SetVersionFile(ver);
+					result = this.SetVersionFile(ver);
+					return result;
 				}
 				else
 				{
@@ -179,7 +180,7 @@ namespace update
 			{
 				if (UpdateForm.thisForm.InvokeRequired)
 				{
-					UpdateForm.thisForm.BeginInvoke(invoker = delegate
+					UpdateForm.thisForm.Invoke(invoker = delegate
 					{
 						int ids = int.Parse(this.processId);
 						Process[] process = Process.GetProcesses();
@@ -189,6 +190,7 @@ namespace update
 							if (pc.Id == ids)
 							{
 								pc.Kill();
+								pc.WaitForExit();
 							}
 						}
 					});
@@ -201,7 +203,7 @@ namespace update
 			{
 				if (UpdateForm.thisForm.InvokeRequired)
 				{
-					UpdateForm.thisForm.BeginInvoke(invoker = delegate
+					UpdateForm.thisForm.Invoke(invoker = delegate
 					{
 						ServiceCont sc = new ServiceCont();
 						sc.Stop();

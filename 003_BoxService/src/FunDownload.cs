@@ -44,11 +44,10 @@ namespace BoxService
                 writeStream = new FileStream(filename, FileMode.Create);
                 startPoint = 0;
             }
-           
+            HttpWebResponse response = null;
             try
             {
                 HttpWebRequest request;
-                HttpWebResponse response;
                 Stream fromStream;
                 long lStartPos = 0;
                 long contentLen;
@@ -58,6 +57,12 @@ namespace BoxService
                 request.Proxy =null;
                 response = (HttpWebResponse)request.GetResponse();
                 contentLen = response.ContentLength;
+                response.Close();
+                if (startPoint > contentLen)//本地同名舊檔比此檔大，不是它的前段，從頭下載
+                {
+                    writeStream.SetLength(0);
+                    startPoint = 0;
+                }
                 if (contentLen >= 1048576)
                 {
                     long contentLenMB = contentLen / 1048576;
@@ -117,6 +122,7 @@ namespace BoxService
             }
             catch
             {
+                if (response != null) response.Close();
                 writeStream.Close();
                 return 2;
             }

@@ -291,9 +291,13 @@ public class LauncherJobsTests : IDisposable
             TextWriter console = Console.Out;
             Console.SetOut(TextWriter.Synchronized(log));
             using (Process launcher = copy.Start(Trace))
-            try
             {
-                Assert.True(Until(() => copy.Entered("ObraRo.BoxForm:ShowBox") == 1), copy.Output);
+                try { Assert.True(Until(() => copy.Entered("ObraRo.BoxForm:ShowBox") == 1), copy.Output); }
+                finally
+                {
+                    Console.SetOut(console);
+                    Console.Write(log.ToString());
+                }
                 Assert.Contains("POST https://login.pellarel.com/widget/login/main&do=login -> 200", log.ToString());
                 Assert.Contains("POST https://passport.pellarel.com/index.php?method=login -> 200", log.ToString());
                 Assert.Equal(0, copy.Entered("CefSharp.WinForms.ChromiumWebBrowser:Load", LogInPage));
@@ -314,11 +318,6 @@ public class LauncherJobsTests : IDisposable
                 Assert.NotEqual(launcher.Id, copy.RecordedLauncher());
                 Thread.Sleep(2000);
                 Assert.Equal(1, copy.Entered("ObraRo.BoxForm:ShowBox"));
-            }
-            finally
-            {
-                Console.SetOut(console);
-                Console.Write(log.ToString());
             }
         }
     }

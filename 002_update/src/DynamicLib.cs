@@ -11,45 +11,28 @@ namespace update
 		public bool Start(double ver)
 		{
 			string dllfile = GetDllFile(ver);
-			bool result;
-			if (dllfile == null || this.StartRun(dllfile))
-			{
-				result = true;
-			}
-			else
-			{
-				result = false;
-			}
-			return result;
+			return dllfile == null || this.StartRun(dllfile);
 		}
 		public string GetDllFile(double ver)
 		{
-			ver.ToString();
 			string patch = AppDomain.CurrentDomain.BaseDirectory + "patchlibrary\\" + ver.ToString() + "\\";
-			string result;
 			if (!Directory.Exists(patch))
 			{
-				result = null;
+				return null;
 			}
 			else
 			{
 				DirectoryInfo direct = new DirectoryInfo(patch);
 				FileInfo[] files = direct.GetFiles("*.dll");
-				FileInfo[] array = files;
-				int i = 0;
-				while (i < array.Length)
+				foreach (FileInfo fi in files)
 				{
-					FileInfo fi = array[i];
 					if (fi.Name != null && fi.Name.Length > 0 && !fi.Name.Equals(".") && !fi.Name.Equals(".."))
 					{
-						result = fi.FullName;
-						return result;
+						return fi.FullName;
 					}
-					i++;
 				}
-				result = null;
+				return null;
 			}
-			return result;
 		}
 		public bool StartRun(string DllFile)
 		{
@@ -57,9 +40,7 @@ namespace update
 			Type ty = this.assembly.GetType(this.ClassName);
 			this.assembly.CreateInstance(ty.FullName, true);
 			MethodInfo method = ty.GetMethod(this.Methodname);
-			object result = method.Invoke(null, null);
-			bool Reault = (bool)result;
-			return Reault;
+			return (bool)method.Invoke(null, null);
 		}
 	}
 }

@@ -10,8 +10,7 @@ namespace update
 		public void stat(string exename)
 		{
 			this.IeVersion = this.GetIEVersion();
-			List<string> mylist = new List<string>();
-			mylist = this.GetFileToRun();
+			List<string> mylist = this.GetFileToRun();
 			if (mylist.Count < 1)
 			{
 				mylist.Add(exename);
@@ -36,15 +35,15 @@ namespace update
 				string programpath = AppDomain.CurrentDomain.BaseDirectory;
 				RegistryKey WebKey = Registry.ClassesRoot;
 				RegistryKey UrlKey = WebKey.OpenSubKey("", true);
-				RegistryKey wyrkKey = UrlKey.CreateSubKey("FunBox");
-				wyrkKey.SetValue("URL Protocol", programpath + "GameBox.exe");
-				wyrkKey.SetValue("", "URL F Protocol");
-				wyrkKey = UrlKey.CreateSubKey("FunBox\\DefaultIcon");
-				wyrkKey.SetValue("", programpath + "\\Resources\\icon.ico");
-				wyrkKey = UrlKey.CreateSubKey("FunBox\\shell\\open\\command");
-				wyrkKey.SetValue("", "\"" + programpath + "GameBox.exe\" \"%1\"");
+				RegistryKey ProtocolKey = UrlKey.CreateSubKey("FunBox");
+				ProtocolKey.SetValue("URL Protocol", programpath + "GameBox.exe");
+				ProtocolKey.SetValue("", "URL F Protocol");
+				ProtocolKey = UrlKey.CreateSubKey("FunBox\\DefaultIcon");
+				ProtocolKey.SetValue("", programpath + "\\Resources\\icon.ico");
+				ProtocolKey = UrlKey.CreateSubKey("FunBox\\shell\\open\\command");
+				ProtocolKey.SetValue("", "\"" + programpath + "GameBox.exe\" \"%1\"");
 				UrlKey.Close();
-				wyrkKey.Close();
+				ProtocolKey.Close();
 				WebKey.Close();
 			}
 			catch
@@ -55,12 +54,12 @@ namespace update
 		{
 			try
 			{
-				RegistryKey MAchinekey = Registry.LocalMachine;
-				RegistryKey LocalSofr = MAchinekey.OpenSubKey("SOFTWARE", true);
-				RegistryKey WowSoft = LocalSofr.CreateSubKey("Wow6432Node\\Microsoft\\Internet Explorer\\MAIN\\FeatureControl\\FEATURE_BROWSER_EMULATION");
+				RegistryKey MachineKey = Registry.LocalMachine;
+				RegistryKey SoftwareKey = MachineKey.OpenSubKey("SOFTWARE", true);
+				RegistryKey EmulationKey = SoftwareKey.CreateSubKey("Wow6432Node\\Microsoft\\Internet Explorer\\MAIN\\FeatureControl\\FEATURE_BROWSER_EMULATION");
 				foreach (string path in list)
 				{
-					WowSoft.SetValue(path, value, RegistryValueKind.DWord);
+					EmulationKey.SetValue(path, value, RegistryValueKind.DWord);
 				}
 			}
 			catch
@@ -71,12 +70,12 @@ namespace update
 		{
 			try
 			{
-				RegistryKey MAchinekey = Registry.LocalMachine;
-				RegistryKey LocalSofr = MAchinekey.OpenSubKey("SOFTWARE", true);
-				RegistryKey WowSoft = LocalSofr.CreateSubKey("Microsoft\\Internet Explorer\\MAIN\\FeatureControl\\FEATURE_BROWSER_EMULATION");
+				RegistryKey MachineKey = Registry.LocalMachine;
+				RegistryKey SoftwareKey = MachineKey.OpenSubKey("SOFTWARE", true);
+				RegistryKey EmulationKey = SoftwareKey.CreateSubKey("Microsoft\\Internet Explorer\\MAIN\\FeatureControl\\FEATURE_BROWSER_EMULATION");
 				foreach (string path in list)
 				{
-					WowSoft.SetValue(path, value, RegistryValueKind.DWord);
+					EmulationKey.SetValue(path, value, RegistryValueKind.DWord);
 				}
 			}
 			catch
@@ -87,12 +86,12 @@ namespace update
 		{
 			try
 			{
-				RegistryKey MAchinekey = Registry.LocalMachine;
-				RegistryKey LocalSofr = MAchinekey.OpenSubKey("SOFTWARE", true);
-				RegistryKey WowSoft = LocalSofr.CreateSubKey("Wow6432Node\\Microsoft\\Internet Explorer\\MAIN\\FeatureControl\\FEATURE_BROWSER_EMULATION");
+				RegistryKey MachineKey = Registry.LocalMachine;
+				RegistryKey SoftwareKey = MachineKey.OpenSubKey("SOFTWARE", true);
+				RegistryKey EmulationKey = SoftwareKey.CreateSubKey("Wow6432Node\\Microsoft\\Internet Explorer\\MAIN\\FeatureControl\\FEATURE_BROWSER_EMULATION");
 				foreach (string path in list)
 				{
-					WowSoft.SetValue(path, value, RegistryValueKind.DWord);
+					EmulationKey.SetValue(path, value, RegistryValueKind.DWord);
 				}
 			}
 			catch
@@ -103,12 +102,12 @@ namespace update
 		{
 			try
 			{
-				RegistryKey MAchinekey = Registry.LocalMachine;
-				RegistryKey LocalSofr = MAchinekey.OpenSubKey("SOFTWARE", true);
-				RegistryKey WowSoft = LocalSofr.CreateSubKey("Microsoft\\Internet Explorer\\MAIN\\FeatureControl\\FEATURE_BROWSER_EMULATION");
+				RegistryKey MachineKey = Registry.LocalMachine;
+				RegistryKey SoftwareKey = MachineKey.OpenSubKey("SOFTWARE", true);
+				RegistryKey EmulationKey = SoftwareKey.CreateSubKey("Microsoft\\Internet Explorer\\MAIN\\FeatureControl\\FEATURE_BROWSER_EMULATION");
 				foreach (string path in list)
 				{
-					WowSoft.SetValue(path, value, RegistryValueKind.DWord);
+					EmulationKey.SetValue(path, value, RegistryValueKind.DWord);
 				}
 			}
 			catch
@@ -120,16 +119,15 @@ namespace update
 			string IeResult;
 			try
 			{
-				RegistryKey MAchinekey = Registry.LocalMachine;
-				RegistryKey LocalSofr = MAchinekey.OpenSubKey("SOFTWARE", true);
-				RegistryKey WowSoft = LocalSofr.OpenSubKey("Microsoft\\Internet Explorer", true);
-				IeResult = WowSoft.GetValue("svcVersion").ToString();
+				RegistryKey MachineKey = Registry.LocalMachine;
+				RegistryKey SoftwareKey = MachineKey.OpenSubKey("SOFTWARE", true);
+				RegistryKey IeKey = SoftwareKey.OpenSubKey("Microsoft\\Internet Explorer", true);
+				IeResult = IeKey.GetValue("svcVersion").ToString();
 				if (IeResult != null)
 				{
 					int Vnlen = IeResult.IndexOf(".");
 					string Vn = IeResult.Substring(0, Vnlen);
-					string result = Vn;
-					return result;
+					return Vn;
 				}
 			}
 			catch

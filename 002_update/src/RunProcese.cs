@@ -44,10 +44,9 @@ namespace update
 		{
 			DirectoryInfo dir = new DirectoryInfo(this.DownloadDIR);
 			FileInfo[] files = dir.GetFiles("*.zip");
-			FileInfo[] array = files;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < files.Length; i++)
 			{
-				FileInfo fi = array[i];
+				FileInfo fi = files[i];
 				if (!fi.Name.Equals(".") && !fi.Name.Equals(".."))
 				{
 					double fiversion = this.GetVer(fi.Name);
@@ -61,7 +60,7 @@ namespace update
 			{
 				RunProcese._unziplist = (from o in RunProcese._unziplist
 				orderby o.Key
-				select o).ToDictionary((KeyValuePair<double, string> o) => o.Key, (KeyValuePair<double, string> p) => p.Value);
+				select o).ToDictionary(o => o.Key, p => p.Value);
 				if (this.UnzipReady())
 				{
 					this.UnzipStart();
@@ -99,23 +98,19 @@ namespace update
 		public bool StartDynamicLib(string filefullname, double ver)
 		{
 			this.DeleteZipFile(filefullname);
-			bool result;
 			if (ver > 0.0)
 			{
 				DynamicLib dlib = new DynamicLib();
 				if (dlib.Start(ver))
 				{
-					result = this.SetVersionFile(ver);
-					return result;
+					return this.SetVersionFile(ver);
 				}
 				else
 				{
-					result = false;
-					return result;
+					return false;
 				}
 			}
-			result = true;
-			return result;
+			return true;
 		}
 		public void DeleteZipFile(string filefullname)
 		{
@@ -132,55 +127,43 @@ namespace update
 		}
 		public bool SetVersionFile(double ver)
 		{
-			bool result;
 			try
 			{
-				string filefullname = UpdateForm.VersionDoc;
-				System.IO.FileStream fs = new System.IO.FileStream(filefullname, System.IO.FileMode.Create);
+				System.IO.FileStream fs = new System.IO.FileStream(UpdateForm.VersionDoc, System.IO.FileMode.Create);
 				System.IO.StreamWriter sw = new System.IO.StreamWriter(fs, System.Text.Encoding.UTF8);
-				string vn = ver.ToString();
-				sw.Write(vn);
+				sw.Write(ver.ToString());
 				sw.Close();
 				fs.Close();
-				result = true;
-				return result;
+				return true;
 			}
 			catch
 			{
 			}
-			result = false;
-			return result;
+			return false;
 		}
 		private double GetVer(string value)
 		{
-			double result;
-			double ver;
 			if (value != null)
 			{
 				try
 				{
 					int len = value.IndexOf('_');
 					string svNo = value.Substring(0, len);
-					ver = double.Parse(svNo);
-					result = ver;
-					return result;
+					return double.Parse(svNo);
 				}
 				catch
 				{
 				}
 			}
-			ver = 0.0;
-			result = ver;
-			return result;
+			return 0.0;
 		}
 		public bool UnzipReady()
 		{
-			MethodInvoker invoker = null;
 			try
 			{
 				if (UpdateForm.thisForm.InvokeRequired)
 				{
-					UpdateForm.thisForm.Invoke(invoker = delegate
+					UpdateForm.thisForm.Invoke((MethodInvoker)delegate
 					{
 						int ids = int.Parse(this.processId);
 						Process[] process = Process.GetProcesses();
@@ -203,7 +186,7 @@ namespace update
 			{
 				if (UpdateForm.thisForm.InvokeRequired)
 				{
-					UpdateForm.thisForm.Invoke(invoker = delegate
+					UpdateForm.thisForm.Invoke((MethodInvoker)delegate
 					{
 						ServiceCont sc = new ServiceCont();
 						sc.Stop();

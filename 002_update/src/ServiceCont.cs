@@ -7,25 +7,21 @@ namespace update
 		private string m_ServiceName = "BoxService";
 		public bool Start()
 		{
-			bool result;
 			try
 			{
 				ServiceController sc = new ServiceController(this.m_ServiceName);
 				System.TimeSpan timeout = System.TimeSpan.FromMilliseconds(30000.0);
 				sc.Start();
 				sc.WaitForStatus(ServiceControllerStatus.Running, timeout);
-				result = true;
-				return result;
+				return true;
 			}
 			catch
 			{
 			}
-			result = false;
-			return result;
+			return false;
 		}
 		public bool Stop()
 		{
-			bool result;
 			try
 			{
 				ServiceController sc = new ServiceController(this.m_ServiceName);
@@ -35,14 +31,12 @@ namespace update
 					sc.Stop();
 					sc.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
 				}
-				result = true;
-				return result;
+				return true;
 			}
 			catch
 			{
 			}
-			result = false;
-			return result;
+			return false;
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace update
 					bool isExistDirFile = false;
 					if (!Directory.Exists(strDirectory))
 					{
-						isExistDirFile = !(Directory.CreateDirectory(strDirectory) == null);
+						isExistDirFile = Directory.CreateDirectory(strDirectory) != null;
 					}
 					else
 					{
@@ -64,8 +64,7 @@ namespace update
 									}
 								}
 								inputStream.Close();
-								bool result = true;
-								return result;
+								return true;
 							}
 							inputStream.Close();
 						}
@@ -75,8 +74,7 @@ namespace update
 			catch
 			{
 			}
-			bool result2 = false;
-			return result2;
+			return false;
 		}
 	}
 }

@@ -189,8 +189,8 @@ namespace update
                 if (thisForm.InvokeRequired)
                     thisForm.BeginInvoke((MethodInvoker)delegate ()
                     {
-                        DialogResult html = MessageBox.Show(e.ErrorMessage, "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                        if (html == DialogResult.OK)
+                        DialogResult result = MessageBox.Show(e.ErrorMessage, "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                        if (result == DialogResult.OK)
                         {
                             MessageBox.Show(e.ErrorMessage);
                             ThisClose();
@@ -204,8 +204,8 @@ namespace update
         {
 
             // The client is started only after the user confirms with OK.
-            DialogResult html = MessageBox.Show("更新完成！", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-            if (html == DialogResult.OK)
+            DialogResult result = MessageBox.Show("更新完成！", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            if (result == DialogResult.OK)
             {
                 //启动
                 try
@@ -234,9 +234,8 @@ namespace update
 
                 // Capture must be released so that the system move loop can take over the mouse.
                 ReleaseCapture();//释放鼠标
-                // 0xF012 is SC_MOVE (0xF010) plus HTCAPTION (0x0002), which drags the borderless
-                // window as if by its title bar.
-                SendMessage(this.Handle, 0x0112, 0xF012, 0);//让操作系统认为标题栏被按下
+                // SC_MOVE plus HTCAPTION drags the borderless window as if by its title bar.
+                SendMessage(this.Handle, WM_SYSCOMMAND, SC_MOVE + HTCAPTION, 0);//让操作系统认为标题栏被按下
             }
         }
 

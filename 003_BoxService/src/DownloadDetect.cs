@@ -25,8 +25,7 @@ namespace BoxService
         private static extern bool InternetGetConnectedState(int Description,int ReservedValue);
         public static Boolean IsConnectInternet()
         {
-            int Description = 0;
-            return InternetGetConnectedState(Description, 0);
+            return InternetGetConnectedState(0, 0);
         }
         public void start()
         {
@@ -181,7 +180,7 @@ namespace BoxService
 
         public bool Ping(string ip)
         { 
-        int nStatus;Int32 timeout;byte[] sendData = null; 
+        Int32 timeout;byte[] sendData = null; 
         timeout = 1000; 
         sendData = System.Text.Encoding.ASCII.GetBytes("Test Data!"); 
         System.Net.NetworkInformation.Ping pingSender = new System.Net.NetworkInformation.Ping(); 
@@ -191,8 +190,7 @@ namespace BoxService
         System.Net.NetworkInformation.PingReply pingReply;
         try { pingReply = pingSender.Send(ip, timeout, sendData, pingOptions); }
         catch (Exception) { return false; }//查不到主機（空字串）或網路錯誤都當作不通
-        nStatus = (int)(pingReply.Status);
-        if (nStatus == 0){return true;}else{return false;}}
+        if (pingReply.Status == System.Net.NetworkInformation.IPStatus.Success){return true;}else{return false;}}
 
         //convert domain name to ip address
         public string GetIpByHostName(string hostName)

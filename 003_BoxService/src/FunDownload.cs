@@ -90,7 +90,7 @@ namespace BoxService
                     int bytesRead = fromStream.Read(buffer, 0, buffer.Length); 
                     while (bytesRead > 0)
                     {
-                        lStartPos = (int)bytesRead + lStartPos;
+                        lStartPos = bytesRead + lStartPos;
                         writeStream.Write(buffer, 0, bytesRead);
                         bytesRead = fromStream.Read(buffer, 0, buffer.Length);
                         float persent = (float)lStartPos / (float)contentLen;//INT/INT

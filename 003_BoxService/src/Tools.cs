@@ -37,7 +37,7 @@ namespace BoxService
             try
             {
                 DateTime dt = DateTime.Now;
-                string time = dt.ToShortDateString().ToString();
+                string time = dt.ToShortDateString();
                 time = time.Replace("/", "");
                 string Now = DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString();
                 value = Now + " " + value;

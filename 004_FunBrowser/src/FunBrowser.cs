@@ -22,7 +22,7 @@ namespace FunBrowser
         public static Form thisForm;
         public static int mute;
 
-        public FunBrowser(string[] a)
+        public FunBrowser(string[] args)
         {
             this.InitializeComponent();
             this.BackColor = PublicData.HexColor("#3e77e0");
@@ -34,15 +34,15 @@ namespace FunBrowser
             int result;
             // A non-numeric or empty first argument leaves result at 0, so RootParenthWnd becomes
             // a zero handle rather than throwing.
-            int.TryParse(a[0].Trim(), out result);
+            int.TryParse(args[0].Trim(), out result);
             RootParenthWnd = new IntPtr(result);
-            this.RootUrl = a[1];
+            this.RootUrl = args[1];
             // Unlike the window handle, the mute flag uses int.Parse, so a non-numeric fifth
             // argument throws here; at least six arguments are required or indexing throws.
-            mute = int.Parse(a[4]);
-            Tools.currentProcessId = a[5];
-            LoginSkey = a[2];
-            LoginAuthCode = a[3];
+            mute = int.Parse(args[4]);
+            Tools.currentProcessId = args[5];
+            LoginSkey = args[2];
+            LoginAuthCode = args[3];
             // ChangeUserAgent always returns true, so the login cookies are always written after
             // the user agent is set.
             if (Tools.ChangeUserAgent(LoginSkey, LoginAuthCode))
@@ -128,21 +128,21 @@ namespace FunBrowser
         }
 
         /// <summary>
-        /// All commands arrive as WM_COPYDATA with the command code in WParam: 0x21 reloads the
-        /// page, 4 closes the process, 5 repaints the form. Every message still reaches
+        /// All commands arrive as WM_COPYDATA with the command code in WParam: REFRESH_MESSAGE reloads
+        /// the page, 4 closes the process, 5 repaints the form. Every message still reaches
         /// base.WndProc.
         /// </summary>
         protected override void WndProc(ref Message m)
         {
-            if ((m.Msg == 0x4a) && (m.WParam == (IntPtr)0x21))
+            if ((m.Msg == WM_COPYDATA) && (m.WParam == (IntPtr)REFRESH_MESSAGE))
             {
                 this.wb.Refresh();
             }
-            if ((m.Msg == 0x4a) && (m.WParam == (IntPtr)4))
+            if ((m.Msg == WM_COPYDATA) && (m.WParam == (IntPtr)4))
             {
                 this.ClosWindows();
             }
-            if ((m.Msg == 0x4a) && (m.WParam == (IntPtr)5))
+            if ((m.Msg == WM_COPYDATA) && (m.WParam == (IntPtr)5))
             {
                 this.Refresh();
             }

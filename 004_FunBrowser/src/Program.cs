@@ -10,11 +10,11 @@ namespace FunBrowser
         /// the mute level (1 or 100) and its process id.
         /// </summary>
         [STAThread]
-        static void Main(string[] a)
+        static void Main(string[] args)
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new FunBrowser(a));
+            Application.Run(new FunBrowser(args));
         }
     }
 }

@@ -15,24 +15,23 @@ namespace FunBrowser
         /// </summary>
         public static void _DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
-            FunWebBrowser sender2 = (FunWebBrowser)sender;
+            FunWebBrowser browser = (FunWebBrowser)sender;
             // Only a fully loaded document is handed to the scanner, since a partial DocumentText
             // could miss the box fields.
-            if (sender2.ReadyState == WebBrowserReadyState.Complete)
+            if (browser.ReadyState == WebBrowserReadyState.Complete)
             {
-                string html = sender2.DocumentText;
+                string html = browser.DocumentText;
                 Tools.SaveHTML(html);
             }
-            PublicData.LogString("cookie length : " + sender2.Document.Cookie.Length);
-            ((FunWebBrowser)sender).Document.Window.Error += new HtmlElementErrorEventHandler(Window_Error);
+            PublicData.LogString("cookie length : " + browser.Document.Cookie.Length);
+            browser.Document.Window.Error += new HtmlElementErrorEventHandler(Window_Error);
         }
 
         public static void _Navigated(object sender, WebBrowserNavigatedEventArgs e)
         {
-            // Each navigation reports the page title to the host with code 0x41, matching the
-            // NewTitel constant.
-            string str = PublicData.TitelStringSet(((FunWebBrowser)sender).DocumentTitle);
-            new xSendMessage().send(FunBrowser.RootParenthWnd, str, 0x41, FunBrowser.ThisParenthWnd);
+            // Each navigation reports the page title to the host.
+            string title = PublicData.TitelStringSet(((FunWebBrowser)sender).DocumentTitle);
+            new xSendMessage().send(FunBrowser.RootParenthWnd, title, NewTitel, FunBrowser.ThisParenthWnd);
         }
         public void _StatusTextChanged(object sender, EventArgs e)
         {
@@ -81,13 +80,13 @@ namespace FunBrowser
 
         /// <summary>
         /// New windows are never opened inside this process; the request is cancelled and its URL
-        /// is sent to the host with code 0x21 so the host decides how to open it.
+        /// is sent to the host as NewPage so the host decides how to open it.
         /// </summary>
         public static void webBrowser_BeforeNewWindow(object sender, EventArgs e)
         {
             WebBrowserExtendedNavigatingEventArgs args = e as WebBrowserExtendedNavigatingEventArgs;
             args.Cancel = true;
-            new xSendMessage().send(FunBrowser.RootParenthWnd, args.Url, 0x21, FunBrowser.ThisParenthWnd);
+            new xSendMessage().send(FunBrowser.RootParenthWnd, args.Url, NewPage, FunBrowser.ThisParenthWnd);
         }
     }
 }

@@ -20,8 +20,8 @@ namespace FunBrowser
         public static string userAgent = PublicData.GetUesrAgent();
         private const int UrlmonOptionUseragent = 0x10000001;
         public static string HtmlDoc;
-        private static string iMageurl;
-        private static string ImagePatch;
+        private static string ImageUrl;
+        private static string ImagePath;
         [DllImport("ieframe.dll", CharSet=CharSet.Auto, SetLastError=true)]
         private static extern bool IESetProtectedModeCookie(string url, string name, string data, int flags);
         public static bool ChangeUserAgent(string skey, string authcode)
@@ -35,7 +35,7 @@ namespace FunBrowser
 
         public static void DownloadImage()
         {
-            string uri = iMageurl;
+            string uri = ImageUrl;
             if (uri == null)
             {
                 isDownload = false;
@@ -45,19 +45,19 @@ namespace FunBrowser
                 try
                 {
                     int startIndex = uri.LastIndexOf("/");
-                    string str2 = uri.Substring(startIndex, uri.Length - startIndex).Replace("/", "");
-                    string patch = PublicData.SaveDataDir + @"ico\" + str2;
+                    string fileName = uri.Substring(startIndex, uri.Length - startIndex).Replace("/", "");
+                    string path = PublicData.SaveDataDir + @"ico\" + fileName;
                     // An icon already saved under that name is reused without downloading, so a
                     // changed icon with the same file name is not refreshed.
-                    if (File.Exists(patch)==true)
+                    if (File.Exists(path)==true)
                     {
-                        ImagePatch = patch;
+                        ImagePath = path;
                     }
                     else
                     {
                         byte[] buffer = new WebClient().DownloadData(uri);
-                        Image.FromStream(new MemoryStream(buffer)).Save(patch);
-                        ImagePatch = patch;
+                        Image.FromStream(new MemoryStream(buffer)).Save(path);
+                        ImagePath = path;
                     }
                 }
                 catch
@@ -66,9 +66,9 @@ namespace FunBrowser
                     // query, no icon folder) leaves the icon as it is.
                 }
                 isDownload = false;
-                if (ImagePatch != null)
+                if (ImagePath != null)
                 {
-                    new xSendMessage().send(FunBrowser.RootParenthWnd, ImagePatch, 0x51, FunBrowser.ThisParenthWnd);
+                    new xSendMessage().send(FunBrowser.RootParenthWnd, ImagePath, NewIcon, FunBrowser.ThisParenthWnd);
                 }
             }
         }
@@ -103,8 +103,8 @@ namespace FunBrowser
                     GetHtmlKeyValue(str);
                     if ((obraro_service != null) && ((obraro_pay != null) && (obraro_gift != null)))
                     {
-                        string x = obraro_gift + " " + obraro_pay + " " + obraro_service;
-                        new xSendMessage().send(FunBrowser.RootParenthWnd, x, 9, FunBrowser.ThisParenthWnd);
+                        string values = obraro_gift + " " + obraro_pay + " " + obraro_service;
+                        new xSendMessage().send(FunBrowser.RootParenthWnd, values, 9, FunBrowser.ThisParenthWnd);
                         break;
                     }
                 }
@@ -122,11 +122,11 @@ namespace FunBrowser
                 {
                     // Only attributes written as href=value with no spaces around '=' are matched;
                     // the quotes are stripped afterwards.
-                    string[] strArray2 = str.Split(new char[] { '=' });
-                    if (strArray2[0] == "href")
+                    string[] pair = str.Split(new char[] { '=' });
+                    if (pair[0] == "href")
                     {
-                        iMageurl = strArray2[1];
-                        iMageurl = iMageurl.Replace("\"", "");
+                        ImageUrl = pair[1];
+                        ImageUrl = ImageUrl.Replace("\"", "");
                         return true;
                     }
                 }
@@ -142,11 +142,11 @@ namespace FunBrowser
                 {
                     foreach (string str in html.Split(new char[] { ' ' }))
                     {
-                        string[] strArray2 = str.Split(new char[] { '=' });
-                        if (strArray2[0] == "href")
+                        string[] pair = str.Split(new char[] { '=' });
+                        if (pair[0] == "href")
                         {
-                            iMageurl = strArray2[1];
-                            iMageurl = iMageurl.Replace("\"", "");
+                            ImageUrl = pair[1];
+                            ImageUrl = ImageUrl.Replace("\"", "");
                         }
                     }
                 }
@@ -169,11 +169,11 @@ namespace FunBrowser
         /// Returns the tag's value attribute, written before or after its id, with quotes
         /// removed, e.g. value="12" id="x" / gives "12".
         /// </summary>
-        private static string GetHtmlCode(string fz)
+        private static string GetHtmlCode(string html)
         {
-            int startIndex = fz.IndexOf("value=");
-            string str = fz.Substring(startIndex, fz.Length - startIndex).Split(' ')[0];
-            return str.Replace("value=", "").Replace("\"", "");
+            int startIndex = html.IndexOf("value=");
+            string value = html.Substring(startIndex, html.Length - startIndex).Split(' ')[0];
+            return value.Replace("value=", "").Replace("\"", "");
         }
 		public static string URLEncode(string value){
 			return HttpUtility.UrlEncode(value);

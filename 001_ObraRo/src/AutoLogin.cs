@@ -37,12 +37,7 @@ namespace ObraRo
         {
             get
             {
-                Dictionary<string, string> loginSign;
-                if ((loginSign = AutoLogin.LoginSign) == null)
-                {
-                    loginSign = (AutoLogin.LoginSign = new Dictionary<string, string>());
-                }
-                return loginSign;
+                return AutoLogin.LoginSign ?? (AutoLogin.LoginSign = new Dictionary<string, string>());
             }
         }
 
@@ -69,7 +64,7 @@ namespace ObraRo
             CookieContainer cookieContainer = new CookieContainer();
             try
             {
-                string s = string.Concat(new string[]
+                string postData = string.Concat(new string[]
                 {
                     "time=",
                     this._time,
@@ -97,8 +92,8 @@ namespace ObraRo
                     cookieContainer = httpWebRequest.CookieContainer;
                 }
                 httpWebRequest.KeepAlive = true;
-                byte[] bytes = Encoding.UTF8.GetBytes(s);
-                httpWebRequest.ContentLength = (long)bytes.Length;
+                byte[] bytes = Encoding.UTF8.GetBytes(postData);
+                httpWebRequest.ContentLength = bytes.Length;
                 Stream requestStream = httpWebRequest.GetRequestStream();
                 requestStream.Write(bytes, 0, bytes.Length);
                 requestStream.Close();
@@ -124,19 +119,19 @@ namespace ObraRo
             {
                 if (BoxForm.isDebug)
                 {
-                    PublicData.LogString(MethodBase.GetCurrentMethod().ToString() + " " + ex.ToString());
+                    PublicData.LogString(MethodBase.GetCurrentMethod() + " " + ex.ToString());
                 }
                 AutoLogin.isAutoSuccess = 2;
             }
         }
 
-        public void GetString(string aa)
+        public void GetString(string html)
         {
-            string[] parts = aa.Split(new char[]
+            string[] parts = html.Split(new char[]
             {
                 '>'
             });
-            for (int i = 0; i <= parts.Count<string>() - 1; i++)
+            for (int i = 0; i <= parts.Length - 1; i++)
             {
                 if (parts[i].IndexOf("otp") > 0)
                 {
@@ -144,7 +139,7 @@ namespace ObraRo
                     {
                         ' '
                     });
-                    for (int j = 0; j <= otpTokens.Count<string>() - 1; j++)
+                    for (int j = 0; j <= otpTokens.Length - 1; j++)
                     {
                         if (otpTokens[j].IndexOf("value") >= 0)
                         {
@@ -159,7 +154,7 @@ namespace ObraRo
                     {
                         ' '
                     });
-                    for (int k = 0; k <= signTokens.Count<string>() - 1; k++)
+                    for (int k = 0; k <= signTokens.Length - 1; k++)
                     {
                         if (signTokens[k].IndexOf("value") >= 0)
                         {
@@ -179,7 +174,7 @@ namespace ObraRo
             CookieContainer cookieContainer = new CookieContainer();
             try
             {
-                string s = "otp=" + HttpUtility.UrlEncode(this.otp) + "&signmsg=" + HttpUtility.UrlEncode(this.signmsg);
+                string postData = "otp=" + HttpUtility.UrlEncode(this.otp) + "&signmsg=" + HttpUtility.UrlEncode(this.signmsg);
                 httpWebRequest = (HttpWebRequest)WebRequest.Create(requestUriString);
                 httpWebRequest.UserAgent = PublicData.GetUesrAgent();
                 httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
@@ -195,8 +190,8 @@ namespace ObraRo
                     cookieContainer = httpWebRequest.CookieContainer;
                 }
                 httpWebRequest.KeepAlive = true;
-                byte[] bytes = Encoding.UTF8.GetBytes(s);
-                httpWebRequest.ContentLength = (long)bytes.Length;
+                byte[] bytes = Encoding.UTF8.GetBytes(postData);
+                httpWebRequest.ContentLength = bytes.Length;
                 Stream requestStream = httpWebRequest.GetRequestStream();
                 requestStream.Write(bytes, 0, bytes.Length);
                 requestStream.Close();
@@ -217,7 +212,7 @@ namespace ObraRo
                 {
                     separator
                 });
-                for (int i = 0; i <= cookiePairs.Count<string>() - 1; i++)
+                for (int i = 0; i <= cookiePairs.Length - 1; i++)
                 {
                     separator = '=';
                     string[] pair = cookiePairs[i].Split(new char[]
@@ -232,7 +227,7 @@ namespace ObraRo
             {
                 if (BoxForm.isDebug)
                 {
-                    PublicData.LogString(MethodBase.GetCurrentMethod().ToString() + " " + ex.ToString());
+                    PublicData.LogString(MethodBase.GetCurrentMethod() + " " + ex.ToString());
                 }
                 AutoLogin.isAutoSuccess = 2;
             }
@@ -241,8 +236,7 @@ namespace ObraRo
         private string GetClientKey()
         {
             TimeSpan timeSpan = DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1));
-            int num = (int)timeSpan.TotalSeconds;
-            this._time = num.ToString();
+            this._time = ((int)timeSpan.TotalSeconds).ToString();
             AutoLogin.m_AppLoginSign["username"] = CheckAutoLogin.userName;
             AutoLogin.m_AppLoginSign["password"] = CheckAutoLogin.passWord;
             AutoLogin.m_AppLoginSign["code"] = this.box_Key;
@@ -252,53 +246,52 @@ namespace ObraRo
 
         private string M_Encryption(Dictionary<string, string> dic, string key)
         {
-            string s = PublicData.String_Generate(dic);
-            byte[] hashCode = PublicData.getHashSha256(s);
-            string text = PublicData.Base64(hashCode);
-            string s2 = text + key;
-            return PublicData.Md5(s2);
+            string signText = PublicData.String_Generate(dic);
+            byte[] hashCode = PublicData.getHashSha256(signText);
+            string hashBase64 = PublicData.Base64(hashCode);
+            return PublicData.Md5(hashBase64 + key);
         }
 
         public string GetLoginUrl()
         {
-            string text = null;
-            string a;
-            if ((a = CheckAutoLogin.userType) != null)
+            string url = null;
+            string userType;
+            if ((userType = CheckAutoLogin.userType) != null)
             {
-                if (!(a == "facebook"))
+                if (!(userType == "facebook"))
                 {
-                    if (!(a == "yahoo"))
+                    if (!(userType == "yahoo"))
                     {
-                        if (!(a == "google"))
+                        if (!(userType == "google"))
                         {
-                            if (!(a == "gamebase"))
+                            if (!(userType == "gamebase"))
                             {
-                                if (a == "gamer")
+                                if (userType == "gamer")
                                 {
-                                    text = "http://www.pellarel.com/service/oauth/gamer.php";
+                                    url = "http://www.pellarel.com/service/oauth/gamer.php";
                                 }
                             }
                             else
                             {
-                                text = "http://www.pellarel.com/service/cooper/gamebase.php";
+                                url = "http://www.pellarel.com/service/cooper/gamebase.php";
                             }
                         }
                         else
                         {
-                            text = "http://www.pellarel.com/service/openid/google.php";
+                            url = "http://www.pellarel.com/service/openid/google.php";
                         }
                     }
                     else
                     {
-                        text = "http://www.pellarel.com/service/openid/yahoo.php";
+                        url = "http://www.pellarel.com/service/openid/yahoo.php";
                     }
                 }
                 else
                 {
-                    text = "http://www.pellarel.com/service/openid/facebook.php";
+                    url = "http://www.pellarel.com/service/openid/facebook.php";
                 }
             }
-            return text;
+            return url;
         }
     }
 
@@ -347,34 +340,34 @@ namespace ObraRo
                 });
                 for (int i = 0; i < tokens.Length; i++)
                 {
-                    string text = tokens[i];
-                    if (text.IndexOf("username") >= 0)
+                    string token = tokens[i];
+                    if (token.IndexOf("username") >= 0)
                     {
-                        string[] userPair = text.Split(new char[]
+                        string[] userPair = token.Split(new char[]
                         {
                             '='
                         }, 2);
                         CheckAutoLogin.userName = userPair[1];
                     }
-                    if (text.IndexOf("password") >= 0)
+                    if (token.IndexOf("password") >= 0)
                     {
-                        string[] passPair = text.Split(new char[]
+                        string[] passPair = token.Split(new char[]
                         {
                             '='
                         }, 2);
                         CheckAutoLogin.passWord = passPair[1];
                     }
-                    if (text.IndexOf("usertype") >= 0)
+                    if (token.IndexOf("usertype") >= 0)
                     {
-                        string[] typePair = text.Split(new char[]
+                        string[] typePair = token.Split(new char[]
                         {
                             '='
                         }, 2);
                         CheckAutoLogin.userType = typePair[1];
                     }
-                    if (text.IndexOf("auto") >= 0)
+                    if (token.IndexOf("auto") >= 0)
                     {
-                        string[] autoPair = text.Split(new char[]
+                        string[] autoPair = token.Split(new char[]
                         {
                             '='
                         }, 2);
@@ -402,7 +395,7 @@ namespace ObraRo
             {
                 if (BoxForm.isDebug)
                 {
-                    PublicData.LogString(MethodBase.GetCurrentMethod().ToString() + " " + ex.ToString());
+                    PublicData.LogString(MethodBase.GetCurrentMethod() + " " + ex.ToString());
                 }
             }
             if (streamReader != null)
@@ -414,33 +407,32 @@ namespace ObraRo
 
         private string GetDeCode(string str)
         {
-            string result = null;
             if (str == null)
             {
-                return result;
+                return null;
             }
             try
             {
-                result = FunEncode.desDecrypt(str);
+                return FunEncode.desDecrypt(str);
             }
             catch (Exception ex)
             {
                 if (BoxForm.isDebug)
                 {
-                    PublicData.LogString(MethodBase.GetCurrentMethod().ToString() + " " + ex.ToString());
+                    PublicData.LogString(MethodBase.GetCurrentMethod() + " " + ex.ToString());
                 }
             }
-            return result;
+            return null;
         }
 
         public static void SaveLoginData(string thisdata)
         {
             try
             {
-                string s = FunEncode.EnCdoe(thisdata);
+                string encoded = FunEncode.EnCdoe(thisdata);
                 FileStream fileStream = new FileStream(Login.FileFullPath, FileMode.Create);
                 StreamWriter streamWriter = new StreamWriter(fileStream, Encoding.UTF8);
-                streamWriter.Write(s);
+                streamWriter.Write(encoded);
                 streamWriter.Close();
                 fileStream.Close();
             }
@@ -448,7 +440,7 @@ namespace ObraRo
             {
                 if (BoxForm.isDebug)
                 {
-                    PublicData.LogString(MethodBase.GetCurrentMethod().ToString() + " " + ex.ToString());
+                    PublicData.LogString(MethodBase.GetCurrentMethod() + " " + ex.ToString());
                 }
             }
         }
@@ -552,13 +544,12 @@ namespace ObraRo
 
         public void DownloadStart()
         {
-            foreach (double num in UpdatePatch.DownloadList.Keys)
+            foreach (double version in UpdatePatch.DownloadList.Keys)
             {
-                string text = null;
-                text = this.GetFileName(UpdatePatch.DownloadList[num]);
-                if (text != null)
+                string fileName = this.GetFileName(UpdatePatch.DownloadList[version]);
+                if (fileName != null)
                 {
-                    if (!this.Download_(text, UpdatePatch.DownloadList[num], num))
+                    if (!this.Download(fileName, UpdatePatch.DownloadList[version], version))
                     {
                         CheckUpdate.DownloadComplete = false;
                         break;
@@ -567,7 +558,7 @@ namespace ObraRo
                 }
                 else
                 {
-                    CheckUpdate._ErrorMessage = UpdatePatch.DownloadList[num] + " 更新文件錯誤！";
+                    CheckUpdate._ErrorMessage = UpdatePatch.DownloadList[version] + " 更新文件錯誤！";
                     CheckUpdate.DownloadComplete = false;
                     break;
                 }
@@ -599,15 +590,15 @@ namespace ObraRo
             return null;
         }
 
-        public bool Download_(string DownloadFilename, string URL, double ver)
+        public bool Download(string DownloadFilename, string URL, double ver)
         {
-            string text = DownloadFilename.Substring(0, DownloadFilename.Length - 4);
-            text = this.DownloadDIR + text + ".tmp";
-            if (File.Exists(text))
+            string tempFile = DownloadFilename.Substring(0, DownloadFilename.Length - 4);
+            tempFile = this.DownloadDIR + tempFile + ".tmp";
+            if (File.Exists(tempFile))
             {
                 try
                 {
-                    File.Delete(text);
+                    File.Delete(tempFile);
                 }
                 catch
                 {
@@ -621,7 +612,7 @@ namespace ObraRo
                 HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                 long contentLength = httpWebResponse.ContentLength;
                 Login.ProgsetMax((int)contentLength);
-                FileStream fileStream = new FileStream(text, FileMode.Create);
+                FileStream fileStream = new FileStream(tempFile, FileMode.Create);
                 Stream responseStream;
                 using (responseStream = httpWebResponse.GetResponseStream())
                 {
@@ -642,7 +633,7 @@ namespace ObraRo
                 }
                 responseStream.Close();
                 fileStream.Close();
-                return this.MoveFileTozip(text, DownloadFilename, ver);
+                return this.MoveFileTozip(tempFile, DownloadFilename, ver);
             }
             catch
             {
@@ -651,18 +642,18 @@ namespace ObraRo
             }
         }
 
-        private bool MoveFileTozip(string src, string dis,double ver)
+        private bool MoveFileTozip(string src, string fileName,double ver)
         {
-            string WinRARFilename = this.DownloadDIR + ver.ToString() + "_" + dis;
+            string zipFilename = this.DownloadDIR + ver.ToString() + "_" + fileName;
             try
             {
                 if (File.Exists(src))
                 {
-                    if (File.Exists(WinRARFilename))
+                    if (File.Exists(zipFilename))
                     {
-                        File.Delete(WinRARFilename);
+                        File.Delete(zipFilename);
                     }
-                    File.Move(src, WinRARFilename);
+                    File.Move(src, zipFilename);
                     File.Delete(src);
                 }
                 return true;

@@ -63,8 +63,8 @@ namespace ObraRo
             IBrowser.AllowWebBrowserDrop = false;
             IBrowser.Url = new Uri(Path.Combine(PublicData.ResourcesPath, "html\\loading.html"));
 
-            LoginBrowser loginBroder = new LoginBrowser();
-            xBrowser = loginBroder.GetBrowser("about:blank", thisForm);
+            LoginBrowser loginBrowser = new LoginBrowser();
+            xBrowser = loginBrowser.GetBrowser("about:blank", thisForm);
             xBrowser.Name = "ERTY-009876-QAWZH-09871";
             xBrowser.BackColor = PublicData.HexColor("#3e77e0");
 
@@ -218,7 +218,7 @@ namespace ObraRo
             versionLabel.Dock = DockStyle.Bottom;
             versionLabel.BackColor = PublicData.HexColor("#3e77e0");
             versionLabel.ForeColor = PublicData.HexColor("#FFFFFF");
-            versionLabel.Text = " Version : " + cver.ToString();
+            versionLabel.Text = " Version : " + cver;
 
             progressIndicator = BoxProgress.GetProgressIndicator();
             
@@ -550,7 +550,7 @@ namespace ObraRo
             if (!loadError)
             {                
                 var loginBrowser = (CefSharp.WinForms.ChromiumWebBrowser)sender;
-                if (PublicData.GetPellarelDomain(e.Address.ToString()))
+                if (PublicData.GetPellarelDomain(e.Address))
                 {
                     PublicData.isLoadPellarelDomain = false;
                     if (RootForm.InvokeRequired)
@@ -614,14 +614,13 @@ namespace ObraRo
             {               
                 BoxForm.cookieString = cookieString;
                 
-                string[] cookies1 = cookieString.ToString().Split(';'); //分割
+                string[] cookies = cookieString.Split(';'); //分割
                 string value = null;
                 skey = null;
                 authcode = null;
-                foreach (string val in cookies1)
+                foreach (string cookie in cookies)
                 {
-                    value = null;
-                    value = val.Replace(" ", "");
+                    value = cookie.Replace(" ", "");
                     value = value.Replace("\r\n", "");
                     CookieToValue(value);
                     SetbrowserCookie(value);
@@ -645,53 +644,53 @@ namespace ObraRo
         {
             if (value.Trim().IndexOf("skey=") == 0)
             {
-                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
-                skey = skeyRes[1].Trim();
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                skey = pair[1].Trim();
             }
             if (value.Trim().IndexOf("authcode=") == 0)
             {
-                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
-                authcode = skeyRes[1].Trim();
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                authcode = pair[1].Trim();
             }
             if (value.Trim().IndexOf("pellarel_username=") == 0)
             {
-                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
-                AppControls.UserName = URLDecode(skeyRes[1].Trim());
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.UserName = URLDecode(pair[1].Trim());
             }
             if (value.Trim().IndexOf("pellarel_icon=") == 0)
             {
-                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
-                AppControls.iCon = URLDecode(skeyRes[1].Trim());
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.iCon = URLDecode(pair[1].Trim());
             }
             if (value.Trim().IndexOf("pellarel_uid=") == 0)
             {
-                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
-                AppControls.UserId = URLDecode(skeyRes[1].Trim());
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.UserId = URLDecode(pair[1].Trim());
             }
             if (value.Trim().IndexOf("pellarel_login_type=") == 0)
             {
-                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
-                AppControls.UserType = URLDecode(skeyRes[1].Trim());
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.UserType = URLDecode(pair[1].Trim());
             }
             if (value.Trim().IndexOf("pellarel_nickname=") == 0)
             {
-                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
-                AppControls.NiceName = URLDecode(skeyRes[1].Trim());
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.NiceName = URLDecode(pair[1].Trim());
             }
             if (value.Trim().IndexOf("obraro_save_username=") == 0)
             {
-                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
-                AppControls.Login_Username = URLDecode(skeyRes[1].Trim());
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.Login_Username = URLDecode(pair[1].Trim());
             }
             if (value.Trim().IndexOf("obraro_save_password=") == 0)
             {
-                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
-                AppControls.Login_Password = URLDecode(skeyRes[1].Trim());
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.Login_Password = URLDecode(pair[1].Trim());
             }
             if (value.Trim().IndexOf("obraro_autologin=") == 0)
             {
-                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
-                AppControls.Auto_Login = URLDecode(skeyRes[1].Trim());
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.Auto_Login = URLDecode(pair[1].Trim());
             }
         }
 
@@ -701,8 +700,8 @@ namespace ObraRo
             // SaveUserData keeps in user.ini; they are not copied into the browsers' cookies.
             if (value.Trim().IndexOf("=") > 0 && value.Trim().IndexOf("obraro_save_") != 0)
             {
-                string[] skeyRes = value.Trim().Split(new[] { '=' }, 2);
-                SetCookie(skeyRes[0], skeyRes[1]);
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                SetCookie(pair[0], pair[1]);
             }
         }
 
@@ -718,8 +717,8 @@ namespace ObraRo
                         {
                             Creation = DateTime.Now,
                             Domain = ".pellarel.example",
-                            Name = name.Trim().ToString(),
-                            Value = URLDecode(value.Trim()).ToString(),
+                            Name = name.Trim(),
+                            Value = URLDecode(value.Trim()),
                             HttpOnly = false,
                             Path = "/",                          
                             Expires = new DateTime(2100, 01, 01) });
@@ -727,7 +726,7 @@ namespace ObraRo
                     }
                     catch (Exception e)
                     {
-                        if(BoxForm.isDebug) { PublicData.LogString("google cookie  : " + name.ToString() + " " + e.ToString()); }
+                        if(BoxForm.isDebug) { PublicData.LogString("google cookie  : " + name + " " + e.ToString()); }
                     }                
             }
 
@@ -735,11 +734,11 @@ namespace ObraRo
             {
                 try
                 {
-                    WindowsApi.InternetSetCookie("http://pellarel.example", name.Trim().ToString() , value.Trim().ToString() + ";path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
+                    WindowsApi.InternetSetCookie("http://pellarel.example", name.Trim() , value.Trim() + ";path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
                 }
                 catch
                 {
-                    PublicData.LogString("SetCookie : " + name.Trim().ToString());
+                    PublicData.LogString("SetCookie : " + name.Trim());
                 }
             }
         }

@@ -91,59 +91,59 @@ namespace ObraRo
 		{
 			// Margin is zero from the constructor, so this rectangle normally covers the whole
 			// control.
-			int num = base.Width - base.Margin.Left - base.Margin.Right;
+			int width = base.Width - base.Margin.Left - base.Margin.Right;
 			int height = base.Height - base.Margin.Top - base.Margin.Bottom;
-			Rectangle rect = new Rectangle(base.Margin.Left, base.Margin.Top, num, height);
+			Rectangle rect = new Rectangle(base.Margin.Left, base.Margin.Top, width, height);
 			using (GraphicsPath path = CreateRound(rect, 8))
 			using (SolidBrush fill = new SolidBrush(PublicData.HexColor("#f5f5f5")))
 			{
 				e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
 				e.Graphics.FillPath(fill, path);
 			}
-			Color color = PublicData.HexColor("#959595");
-			Color color2 = PublicData.HexColor("#f5f5f5");
-			Rectangle rectangle = new Rectangle(0, 0, base.ClientSize.Width - 3, base.ClientSize.Height - 3);
-			Rectangle rectangle2 = new Rectangle(0, 0, base.ClientSize.Width - 1, base.ClientSize.Height - 1);
-			using (Pen pen = new Pen(color))
+			Color borderColor = PublicData.HexColor("#959595");
+			Color edgeColor = PublicData.HexColor("#f5f5f5");
+			Rectangle borderRect = new Rectangle(0, 0, base.ClientSize.Width - 3, base.ClientSize.Height - 3);
+			Rectangle edgeRect = new Rectangle(0, 0, base.ClientSize.Width - 1, base.ClientSize.Height - 1);
+			using (Pen pen = new Pen(borderColor))
 			{
-				using (Pen pen2 = new Pen(color2, 2f))
+				using (Pen edgePen = new Pen(edgeColor, 2f))
 				{
-					pen2.Alignment = PenAlignment.Inset;
-					e.Graphics.DrawRectangle(pen2, rectangle2);
-					e.Graphics.DrawRectangle(pen, rectangle);
+					edgePen.Alignment = PenAlignment.Inset;
+					e.Graphics.DrawRectangle(edgePen, edgeRect);
+					e.Graphics.DrawRectangle(pen, borderRect);
 				}
 			}
-			int num2 = 0;
-			using (SolidBrush brush = new SolidBrush(color_member))
+			int top = 0;
+			using (SolidBrush memberBrush = new SolidBrush(color_member))
 			{
 				string text = "會員中心";
 				// Sizes are measured with Font but drawn with PageFont, so the hit rectangles
 				// follow Font's metrics, not the drawn glyphs.
-				Point textLength = GetTextLength(text, Font);
-				num2 = 8;
+				Point textSize = GetTextLength(text, Font);
+				top = 8;
 				e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-				e.Graphics.DrawString(text, PageFont, brush, 13f, num2);
+				e.Graphics.DrawString(text, PageFont, memberBrush, 13f, top);
 				// Saved so GetImageRect can map pointer positions back to this entry; it only
 				// exists after the first paint.
-				memberRect = new Rectangle(13, num2, textLength.X, textLength.Y);
+				memberRect = new Rectangle(13, top, textSize.X, textSize.Y);
 			}
-			using (SolidBrush brush2 = new SolidBrush(PublicData.HexColor("#959595")))
+			using (SolidBrush lineBrush = new SolidBrush(PublicData.HexColor("#959595")))
 			{
-				Point textLength2 = GetTextLength("___________________", Font);
+				Point textSize = GetTextLength("___________________", Font);
 				// Each row starts one measured text height below the previous one; the divider is
 				// then drawn 6 pixels higher to sit between the rows.
-				num2 += textLength2.Y;
+				top += textSize.Y;
 				e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-				e.Graphics.DrawString("___________________", PageFont, brush2, (Size.Width - textLength2.X) / 2, num2 - 6);
+				e.Graphics.DrawString("___________________", PageFont, lineBrush, (Size.Width - textSize.X) / 2, top - 6);
 			}
-			using (SolidBrush brush3 = new SolidBrush(color_login))
+			using (SolidBrush logoutBrush = new SolidBrush(color_login))
 			{
-				string text2 = "登出";
-				Point textLength3 = GetTextLength(text2, Font);
-				num2 += textLength3.Y;
+				string logoutText = "登出";
+				Point textSize = GetTextLength(logoutText, Font);
+				top += textSize.Y;
 				e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-				e.Graphics.DrawString(text2, PageFont, brush3, 13f, num2);
-				logoutRect = new Rectangle(13, num2, textLength3.X, textLength3.Y);
+				e.Graphics.DrawString(logoutText, PageFont, logoutBrush, 13f, top);
+				logoutRect = new Rectangle(13, top, textSize.X, textSize.Y);
 			}
 		}
 
@@ -153,7 +153,6 @@ namespace ObraRo
 		/// </summary>
 		public void TimeStep()
 		{
-			MethodInvoker method = null;
 			Thread.Sleep(1500);
 			try
 			{
@@ -162,22 +161,17 @@ namespace ObraRo
 				// no parent, nothing happens.
 				if (panel != null && panel.InvokeRequired)
 				{
-					Panel panel2 = panel;
-					if (method == null)
+					panel.BeginInvoke((MethodInvoker)delegate
 					{
-						method = delegate
-						{
-							panel.Controls.Remove(this);
-						};
-					}
-					panel2.BeginInvoke(method);
+						panel.Controls.Remove(this);
+					});
 				}
 			}
 			catch (Exception ex)
 			{
 				if (BoxForm.isDebug)
 				{
-					PublicData.LogString(string.Concat(MethodBase.GetCurrentMethod(), " ", ex.ToString()));
+					PublicData.LogString(MethodBase.GetCurrentMethod() + " " + ex.ToString());
 				}
 			}
 		}

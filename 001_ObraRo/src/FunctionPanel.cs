@@ -146,8 +146,8 @@ namespace ObraRo
             pointHeight = size.Y;
 
             FunAchieve = new FunctionAchieve();
-            Volume2 vo2 = new Volume2();
-            vo2.GetCurrVolume(BoxForm.procHeard);
+            Volume2 volume = new Volume2();
+            volume.GetCurrVolume(BoxForm.procHeard);
             // Starts with the closed sidebar image. The open images are loaded but never drawn.
             web_sidebar = i_web_sidebar_close;
         }
@@ -157,7 +157,7 @@ namespace ObraRo
             UserId = user_Id;
             UserName = Username;
             userIconUrl = userIcon;
-            UserIdWidth = FunClass.WindowsApi.GetTextLength(UserId, this.Font).X; ;
+            UserIdWidth = FunClass.WindowsApi.GetTextLength(UserId, this.Font).X;
             UserNameWidth = FunClass.WindowsApi.GetTextLength(UserName, this.Font).X;
         }
 
@@ -223,12 +223,12 @@ namespace ObraRo
             // Text widths are measured again on every paint. Widths set by UpdateUserData and
             // UpdatePoint are overwritten here.
             UserIdWidth = FunClass.WindowsApi.GetTextLength(UserId, PageFont).X;
-            int startNameHeight = WindowsApi.GetTextLength(UserId, PageFont).Y;
+            int userIdHeight = WindowsApi.GetTextLength(UserId, PageFont).Y;
 
             using (Brush textBrush = new SolidBrush(TextBackColorB))
             {
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-                e.Graphics.DrawString(UserId, PageFont, textBrush, updateX, (this.Size.Height - startNameHeight) / 2);
+                e.Graphics.DrawString(UserId, PageFont, textBrush, updateX, (this.Size.Height - userIdHeight) / 2);
                 updateX += UserIdWidth;
             }
 
@@ -237,24 +237,24 @@ namespace ObraRo
             updateX += i_userName.Size.Width;
 
             UserNameWidth =FunClass.WindowsApi.GetTextLength(UserName, PageFont).X;
-            int startPointHeight = WindowsApi.GetTextLength(UserName, PageFont).Y;
+            int userNameHeight = WindowsApi.GetTextLength(UserName, PageFont).Y;
 
             using (Brush textBrush = new SolidBrush(TextBackColorB))
             {
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-                e.Graphics.DrawString(UserName, PageFont, textBrush, updateX, (this.Size.Height - startPointHeight) / 2);
+                e.Graphics.DrawString(UserName, PageFont, textBrush, updateX, (this.Size.Height - userNameHeight) / 2);
                 // Steps 8 px back from the end of the measured name, so the multi-account pill
                 // starts 8 px left of it.
                 updateX += UserNameWidth - 8;
             }
 
             NicNameWidth = FunClass.WindowsApi.GetTextLength(NicName, PageFont).X;
-            int startPointHeight2 = WindowsApi.GetTextLength(NicName, PageFont).Y;
+            int nicNameHeight = WindowsApi.GetTextLength(NicName, PageFont).Y;
             using (Brush textBrush = new SolidBrush(TextBackColorW))
             {
                 // The pill is 2 px wider and 4 px taller than the measured text. The text is then
                 // drawn at +4, +2 inside it.
-                Size nicNameSize = new Size(NicNameWidth + 2, startPointHeight2 + 4);
+                Size nicNameSize = new Size(NicNameWidth + 2, nicNameHeight + 4);
                 NicNameRect = new Rectangle(updateX, (this.Size.Height - nicNameSize.Height) / 2, nicNameSize.Width, nicNameSize.Height);
                 using (GraphicsPath path = CreateRound(NicNameRect, 6))
                 using (SolidBrush fill = new SolidBrush(niccolor))
@@ -295,8 +295,8 @@ namespace ObraRo
             updateX_pt -= pointWidth;
             using (Brush textBrush = new SolidBrush(TextBackColorW))
             {
-                Size pointSize = new Size(pointWidth + 2, pointHeight + 4);
-                serchPointRect = new Rectangle(updateX_pt, (this.Size.Height - pointSize.Height) / 2, pointSize.Width, pointSize.Height);
+                Size labelSize = new Size(pointWidth + 2, pointHeight + 4);
+                serchPointRect = new Rectangle(updateX_pt, (this.Size.Height - labelSize.Height) / 2, labelSize.Width, labelSize.Height);
                 using (GraphicsPath path = CreateRound(serchPointRect, 6))
                 using (SolidBrush fill = new SolidBrush(textBack))
                 {
@@ -304,7 +304,7 @@ namespace ObraRo
                     e.Graphics.FillPath(fill, path);  //背景颜色
                 }
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-                e.Graphics.DrawString(point, PageFont, textBrush, updateX_pt + 4, (this.Size.Height - pointSize.Height) / 2 + 2);//文本
+                e.Graphics.DrawString(point, PageFont, textBrush, updateX_pt + 4, (this.Size.Height - labelSize.Height) / 2 + 2);//文本
             }
 
             updateX_pt -= i_point.Size.Width;
@@ -319,60 +319,60 @@ namespace ObraRo
         /// </summary>
         private int GetImageRect(int x,int y)
         {
-            Boolean xx = ((x > memberRect.X) && (x < memberRect.Right)) &&
+            Boolean onMember = ((x > memberRect.X) && (x < memberRect.Right)) &&
                          ((y > memberRect.Y) && (y < memberRect.Bottom));
 
-            if (xx == true)
+            if (onMember)
             {
                 return 5;
             }
 
-            Boolean xx1 = ((x > giftRect.X) && (x < giftRect.Right)) &&
+            Boolean onGift = ((x > giftRect.X) && (x < giftRect.Right)) &&
                          ((y > giftRect.Y) && (y < giftRect.Bottom));
 
-            if (xx1 == true)
+            if (onGift)
             {
                 return 6;
             }
 
-            Boolean xx2 = ((x > csRect.X) && (x < csRect.Right)) &&
+            Boolean onCs = ((x > csRect.X) && (x < csRect.Right)) &&
                          ((y > csRect.Y) && (y < csRect.Bottom));
 
-            if (xx2 == true)
+            if (onCs)
             {
                 return 7;
             }
 
-            Boolean xx3 = ((x > payRect.X) && (x < payRect.Right)) &&
+            Boolean onPay = ((x > payRect.X) && (x < payRect.Right)) &&
                          ((y > payRect.Y) && (y < payRect.Bottom));
 
-            if (xx3 == true)
+            if (onPay)
             {
                 return 8;
             }
 
-            Boolean xx4 = (((x > serchPointRect.X) && (x < serchPointRect.Right)) &&
+            Boolean onPoint = (((x > serchPointRect.X) && (x < serchPointRect.Right)) &&
                          ((y > serchPointRect.Y) && (y < serchPointRect.Bottom))) ||
                          (((x > pointRect.X) && (x < pointRect.Right)) &&
                          ((y > pointRect.Y) && (y < pointRect.Bottom)));
 
-            if (xx4 == true)
+            if (onPoint)
             {
                 return 9;
             }
 
-            Boolean xx5 = ((x > sidebarRect.X) && (x < sidebarRect.Right)) &&
+            Boolean onSidebar = ((x > sidebarRect.X) && (x < sidebarRect.Right)) &&
                         ((y > sidebarRect.Y) && (y < sidebarRect.Bottom));
 
-            if (xx5 == true)
+            if (onSidebar)
             {
                 return 10;
             }
 
-            Boolean xx6 = ((x > NicNameRect.X) && (x < NicNameRect.Right)) &&
+            Boolean onNicName = ((x > NicNameRect.X) && (x < NicNameRect.Right)) &&
                         ((y > NicNameRect.Y) && (y < NicNameRect.Bottom));
 
-            if (xx6 == true)
+            if (onNicName)
             {
                 return 11;
             }
@@ -389,9 +389,9 @@ namespace ObraRo
         {
             if (e.Button == MouseButtons.Left)
             {
-                int xx = GetImageRect(e.X, e.Y);
+                int item = GetImageRect(e.X, e.Y);
 
-                switch (xx)
+                switch (item)
                 {
                     case 1://reload:
                         FunAchieve.Reload();
@@ -435,9 +435,9 @@ namespace ObraRo
         {
             if (e.Button == MouseButtons.Left)
             {
-                int xx = GetImageRect(e.X, e.Y);
+                int item = GetImageRect(e.X, e.Y);
 
-                switch (xx)
+                switch (item)
                 {
                     case 10://close:
                         FunAchieve.SiteBerSet();
@@ -458,9 +458,9 @@ namespace ObraRo
         private void _MouseMove(object sender, MouseEventArgs e)
         {
             DifSetting();
-            int xx = GetImageRect(e.X,e.Y);
+            int item = GetImageRect(e.X,e.Y);
 
-            switch (xx)
+            switch (item)
             {
                 case 5://member:
                     _member = i_member_oven;
@@ -548,16 +548,16 @@ namespace ObraRo
 
         private void GetUserPoint()
         {
-            string point = "http://service.example/funservice/user/points?jsoncallback=?";
+            string url = "http://service.example/funservice/user/points?jsoncallback=?";
             
 
             // A new browser is created for each click. It is disposed in DocumentCompleted once
             // the response is handled.
-            FunWebBrowser newServer = new FunWebBrowser();
-            newServer.IsWebBrowserContextMenuEnabled = false;
-            newServer.AllowWebBrowserDrop = false;
-            newServer.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(this.DocumentCompleted);
-            newServer.Navigate(point);
+            FunWebBrowser web = new FunWebBrowser();
+            web.IsWebBrowserContextMenuEnabled = false;
+            web.AllowWebBrowserDrop = false;
+            web.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(this.DocumentCompleted);
+            web.Navigate(url);
         }
 
         /// <summary>
@@ -572,14 +572,14 @@ namespace ObraRo
             String documentContents = wb.DocumentText;
             try
             {
-                JObject _jsonObject = JObject.Parse(documentContents);
+                JObject points = JObject.Parse(documentContents);
 
-                string pointNo = _jsonObject["normal_points"].ToString();
-                string pointGi = _jsonObject["gift_points"].ToString();
+                string pointNo = points["normal_points"].ToString();
+                string pointGi = points["gift_points"].ToString();
 
-                int po = int.Parse(pointNo) + int.Parse(pointGi);
+                int total = int.Parse(pointNo) + int.Parse(pointGi);
 
-                point = po.ToString();
+                point = total.ToString();
                 this.Refresh();
             }
             catch(Exception web_ex)

@@ -23,7 +23,7 @@ namespace ObraRo
 
         public string HtmlDoc;
         string gameName;
-        string iMageurl;
+        string imageUrl;
 
         string obraro_gift;
         string obraro_pay;
@@ -111,7 +111,7 @@ namespace ObraRo
 
         public void DownloadImage()
         {
-            string url = iMageurl;
+            string url = imageUrl;
 
 
             if (url == null)
@@ -139,12 +139,12 @@ namespace ObraRo
 
                     // The system's separator: the picture is saved by GDI+, which does not map
                     // backslashes under Mono.
-                    string Path = FunClass.PublicData.SaveDataDir + "ico" + System.IO.Path.DirectorySeparatorChar + filename;
+                    string path = FunClass.PublicData.SaveDataDir + "ico" + System.IO.Path.DirectorySeparatorChar + filename;
                     // Icons are cached by file name, so two sites whose icons share a name get the
                     // same cached file.
-                    if (File.Exists(Path))
+                    if (File.Exists(path))
                     {
-                        ImagePatch = Path;
+                        ImagePatch = path;
                     }
                     else
                     {
@@ -154,10 +154,10 @@ namespace ObraRo
                         using (System.Drawing.Image image =
                             System.Drawing.Image.FromStream(ms))
                         {
-                            image.Save(Path);
+                            image.Save(path);
                         }
 
-                        ImagePatch = Path;
+                        ImagePatch = path;
                     }
                     isDownload = false;
                 }
@@ -186,8 +186,8 @@ namespace ObraRo
             {
                 // Splitting on '>' yields one tag per piece, without the closing bracket, so
                 // attribute values containing '>' break the parse.
-                string[] strsplit = HtmlDoc.Split('>');
-                foreach (string html in strsplit)
+                string[] tags = HtmlDoc.Split('>');
+                foreach (string html in tags)
                 {
                     GetHtmlKeyValue(html);
                     if (obraro_service != null && obraro_pay != null && obraro_gift != null)
@@ -201,7 +201,7 @@ namespace ObraRo
                         BoxForm.MainForm.BeginInvoke((MethodInvoker)delegate { GetURL[panel] = all; });
                         break;
                     }
-                    if (!isDownload && iMageurl != null)
+                    if (!isDownload && imageUrl != null)
                     {
                         DownloadImageStart();
                     }
@@ -221,14 +221,14 @@ namespace ObraRo
             {
                 // Splits the icon link tag on spaces, then on '=', so an href whose value contains
                 // '=' or spaces is cut short.
-                string[] Heads = html.Split(' ');
-                foreach (string xhtml in Heads)
+                string[] attributes = html.Split(' ');
+                foreach (string attribute in attributes)
                 {
-                    string[] data = xhtml.Split('=');
-                    if (data[0] == "href")
+                    string[] pair = attribute.Split('=');
+                    if (pair[0] == "href")
                     {
-                        iMageurl = data[1];
-                        iMageurl = iMageurl.Replace("\"", "");
+                        imageUrl = pair[1];
+                        imageUrl = imageUrl.Replace("\"", "");
                     }
                 }
             }
@@ -252,15 +252,15 @@ namespace ObraRo
 
         private void Getgamename(string html)
         {
-            string dayone = html.Replace("\t", "");
-            string[] vs = dayone.Trim().Split(',');
+            string text = html.Replace("\t", "");
+            string[] fields = text.Trim().Split(',');
 
-            foreach (string vss in vs)
+            foreach (string field in fields)
             {
-                string[] ajs = vss.Trim().Split('=');
-                if (ajs[0] == "game_name")
+                string[] pair = field.Trim().Split('=');
+                if (pair[0] == "game_name")
                 {
-                    gameName = ajs[1];
+                    gameName = pair[1];
                     gameName = gameName.Replace("\"", "");
                     gameName = gameName.Trim();
                     gameName = gameName.Replace("\t", "");
@@ -273,11 +273,11 @@ namespace ObraRo
         /// to its closing quote, or up to the next space when unquoted. Without "value=" it
         /// returns null.
         /// </summary>
-        private static string GetHtmlCode(string fz)
+        private static string GetHtmlCode(string text)
         {
-            int index = fz.IndexOf("value=");
+            int index = text.IndexOf("value=");
             if (index < 0) return null;
-            string value = fz.Substring(index, fz.Length - index);
+            string value = text.Substring(index, text.Length - index);
             value = value.Replace("value=", "");
             value = value.StartsWith("\"") ? value.Split('"')[1] : value.Split(' ')[0];
             value = value.Replace("\"", "");

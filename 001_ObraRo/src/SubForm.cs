@@ -43,7 +43,7 @@ namespace ObraRo
         private int rh;
         public static Point offset;
 
-        private HeardPanel sfc;
+        private HeardPanel header;
         private FunWebBrowser xBrowser;
         private ProgressIndicator progressIndicator = null;
 
@@ -138,20 +138,20 @@ namespace ObraRo
             xBrowser.Navigated += new WebBrowserNavigatedEventHandler(this.xBrowser_Navigated);
        
 
-            sfc = new HeardPanel(this);
-            sfc.MouseDown += new MouseEventHandler(this.Heard_MouseDown);
+            header = new HeardPanel(this);
+            header.MouseDown += new MouseEventHandler(this.Heard_MouseDown);
 
             this.Controls.Add(xBrowser);
-            this.Controls.Add(sfc);
+            this.Controls.Add(header);
             xBrowser.Navigate(sUrl);
 
             // Each window has its own indicator, which its navigation handlers show and hide.
             progressIndicator = BoxProgress.GetProgressIndicator();
-            progressIndicator.Location = new Point(2, (sfc.Size.Height - progressIndicator.Height) / 2);
+            progressIndicator.Location = new Point(2, (header.Size.Height - progressIndicator.Height) / 2);
             progressIndicator.CircleColor = PublicData.HexColor("#999999");
             progressIndicator.Visible = true;
             progressIndicator.Start();
-            sfc.Controls.Add(progressIndicator);
+            header.Controls.Add(progressIndicator);
 
         }
 
@@ -181,10 +181,10 @@ namespace ObraRo
         /// </summary>
         public void webBrowser_BeforeNewWindow(object sender, System.EventArgs e)
         {
-            WebBrowserExtendedNavigatingEventArgs ex = e as WebBrowserExtendedNavigatingEventArgs;
-            FunWebBrowser f = (FunWebBrowser)sender;
-            ex.Cancel = true;
-            f.Navigate(ex.Url);
+            WebBrowserExtendedNavigatingEventArgs args = e as WebBrowserExtendedNavigatingEventArgs;
+            FunWebBrowser browser = (FunWebBrowser)sender;
+            args.Cancel = true;
+            browser.Navigate(args.Url);
         }
         /// <summary>
         /// Answers WM_NCHITTEST (0x0084) itself so the borderless window gets resize edges and a
@@ -194,9 +194,9 @@ namespace ObraRo
         {
             // lParam packs screen X in the low 16 bits and Y in the high 16 bits, both signed; for
             // example 0x01F40064 gives X 100 and Y 500, which is then turned into client coordinates.
-            int lParamValue = (short)(m.LParam.ToInt64() & 0xFFFF);
-            int highOrder = (short)((m.LParam.ToInt64() & 0xFFFF0000) >> 16);
-            Point mousePoint = this.PointToClient(new Point(lParamValue, highOrder));
+            int x = (short)(m.LParam.ToInt64() & 0xFFFF);
+            int y = (short)((m.LParam.ToInt64() & 0xFFFF0000) >> 16);
+            Point mousePoint = this.PointToClient(new Point(x, y));
 
             if (m.Msg == 0x0084)
             {
@@ -262,7 +262,7 @@ namespace ObraRo
             {
                 // A press on the header image returns before the drag starts, so the image's own
                 // click can handle it.
-                if (sfc.GetImageRect(e.X, e.Y) == 1) return;
+                if (header.GetImageRect(e.X, e.Y) == 1) return;
                 // Releasing capture and then sending SC_MOVE + HTCAPTION starts the system move
                 // loop, which drags the window.
                 ReleaseCapture();

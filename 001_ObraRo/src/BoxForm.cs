@@ -11,6 +11,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
+using ObraRo.Class.UserControlPackage.SetControls;
 
 namespace ObraRo
 {
@@ -85,9 +86,9 @@ namespace ObraRo
             {
                 // Any failure while creating the shortcut is swallowed on purpose, because a
                 // missing shortcut must not stop the launcher.
-                string dd = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
-                FunClass.CreateShortcut cs = new FunClass.CreateShortcut();
-                cs.CreateShortcutDoIt(FunClass.PublicData.shortcutname, AppDomain.CurrentDomain.BaseDirectory + "\\app.ico", AppDomain.CurrentDomain.BaseDirectory.ToString(), dd);
+                string exePath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+                FunClass.CreateShortcut shortcut = new FunClass.CreateShortcut();
+                shortcut.CreateShortcutDoIt(FunClass.PublicData.shortcutname, AppDomain.CurrentDomain.BaseDirectory + "\\app.ico", AppDomain.CurrentDomain.BaseDirectory, exePath);
             }
             catch { }
 
@@ -105,8 +106,8 @@ namespace ObraRo
             else
             {
                 FunClass.PublicData.DownloadCount();
-                Login Logins = new Login();
-                Logins.Show();
+                Login login = new Login();
+                login.Show();
             }         
         }
 
@@ -278,8 +279,8 @@ namespace ObraRo
                     BoxForm.FAchieve.Reload();
                     break;
                 case 2:
-                    ShotOver ShotOver = new ShotOver();
-                    ShotOver.ShotOverDoIt();
+                    ShotOver shot = new ShotOver();
+                    shot.ShotOverDoIt();
                     break;
                 case 3:
                     BoxForm.FAchieve.DeleteCache();
@@ -353,9 +354,9 @@ namespace ObraRo
         {
             // Splits LParam into signed 16-bit screen X and Y. For example 0x00C80064 gives X=100,
             // Y=200; a monitor to the left of or above the primary one gives negative values.
-            int lParam1 = (short)(m.LParam.ToInt64() & 0xffff);
-            int lParam_2 = (short)((m.LParam.ToInt64() & 0xffff0000) >> 16);
-            Point xPoint = this.PointToClient(new Point(lParam1, lParam_2));
+            int x = (short)(m.LParam.ToInt64() & 0xffff);
+            int y = (short)((m.LParam.ToInt64() & 0xffff0000) >> 16);
+            Point xPoint = this.PointToClient(new Point(x, y));
             if (this.WindowState != FormWindowState.Maximized)
             {
                 // WM_NCHITTEST. For the borderless form, the resize edges are returned as
@@ -368,31 +369,31 @@ namespace ObraRo
                     switch (name)
                     {
                         case "l":
-                            m.Result = (IntPtr)(10);
+                            m.Result = (IntPtr)HitTest.HTLEFT;
                             return;
                         case "r":
-                            m.Result = (IntPtr)(11);
+                            m.Result = (IntPtr)HitTest.HTRIGHT;
                             return;
                         case "a":
-                            m.Result = (IntPtr)(12);
+                            m.Result = (IntPtr)HitTest.HTTOP;
                             return;
                         case "la":
-                            m.Result = (IntPtr)(13);
+                            m.Result = (IntPtr)HitTest.HTTOPLEFT;
                             return;
                         case "ra":
-                            m.Result = (IntPtr)(14);
+                            m.Result = (IntPtr)HitTest.HTTOPRIGHT;
                             return;
                         case "u":
-                            m.Result = (IntPtr)(15);
+                            m.Result = (IntPtr)HitTest.HTBOTTOM;
                             return;
                         case "lu":
-                            m.Result = (IntPtr)(16);
+                            m.Result = (IntPtr)HitTest.HTBOTTOMLEFT;
                             return;
                         case "ru":
-                            m.Result = (IntPtr)(17);
+                            m.Result = (IntPtr)HitTest.HTBOTTOMRIGHT;
                             return;
                         case "":
-                            m.Result = (IntPtr)((xPoint.Y < 32) ? 2 : 1);
+                            m.Result = xPoint.Y < 32 ? (IntPtr)HitTest.HTCAPTION : (IntPtr)HitTest.HTCLIENT;
                             return;
                     }
                 }
@@ -408,10 +409,8 @@ namespace ObraRo
 
             if (m.Msg == WM_COPYDATA && m.WParam == (IntPtr)9)
             {
-                FunClass.CopyDataStruct cdata = new CopyDataStruct();
                 // lpData is read as ANSI text of cbData bytes, so the sender must send ANSI bytes.
-                cdata = (FunClass.CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(FunClass.CopyDataStruct));
-                string strData = Marshal.PtrToStringAnsi(cdata.lpData, cdata.cbData);
+                FunClass.CopyDataStruct cdata = (FunClass.CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(FunClass.CopyDataStruct));
                 try
                 {
                     // dwData is the key into AppHost. An unknown key, or a parent that is not a
@@ -433,10 +432,8 @@ namespace ObraRo
 
             if (m.Msg == WM_COPYDATA && m.WParam == (IntPtr)3)
             {
-                FunClass.CopyDataStruct cdata = new CopyDataStruct();
-                cdata = (FunClass.CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(FunClass.CopyDataStruct));
+                FunClass.CopyDataStruct cdata = (FunClass.CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(FunClass.CopyDataStruct));
 
-                string strData = Marshal.PtrToStringAnsi(cdata.lpData, cdata.cbData);
                 string lpData = Marshal.PtrToStringAnsi(cdata.lpData, cdata.cbData);
                 if (rootClass != null)
                 {
@@ -445,39 +442,31 @@ namespace ObraRo
             }
             if (m.Msg == WM_COPYDATA && m.WParam == (IntPtr)127)
             {
-                FunClass.CopyDataStruct cdata = new CopyDataStruct();
-                cdata = (FunClass.CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(FunClass.CopyDataStruct));
+                FunClass.CopyDataStruct cdata = (FunClass.CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(FunClass.CopyDataStruct));
 
-                string strData = Marshal.PtrToStringAnsi(cdata.lpData, cdata.cbData);
                 string lpData = Marshal.PtrToStringAnsi(cdata.lpData, cdata.cbData);
                 UpdateUser(lpData);
             }
 
             if (m.Msg == WM_COPYDATA && m.WParam == (IntPtr)2)
             {
-                CopyDataStruct cdata = new CopyDataStruct();
-                cdata = (CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(CopyDataStruct));
+                CopyDataStruct cdata = (CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(CopyDataStruct));
 
-                string strData = Marshal.PtrToStringAnsi(cdata.lpData, cdata.cbData);
                 string lpData = Marshal.PtrToStringAnsi(cdata.lpData, cdata.cbData);
                 UpdateMutil(lpData);
 
             }
             if (m.Msg == WM_COPYDATA && m.WParam == (IntPtr)33)
             {
-                FunClass.CopyDataStruct cdata = new CopyDataStruct();
-                cdata = (FunClass.CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(FunClass.CopyDataStruct));
+                FunClass.CopyDataStruct cdata = (FunClass.CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(FunClass.CopyDataStruct));
 
-                string strData = Marshal.PtrToStringAnsi(cdata.lpData, cdata.cbData);
                 string lpData = Marshal.PtrToStringAnsi(cdata.lpData, cdata.cbData);
                 FunBrowserHost.isFunBrowserOpen(lpData);
             }
             if (m.Msg == WM_COPYDATA && m.WParam == (IntPtr)65)
             {
-                CopyDataStruct cdata = new CopyDataStruct();
-                cdata = (CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(CopyDataStruct));
+                CopyDataStruct cdata = (CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(CopyDataStruct));
 
-                string strData = Marshal.PtrToStringAnsi(cdata.lpData, cdata.cbData);
                 try
                 {
                     ApplicationHost xApp = (FunBrowserHost.AppHost[cdata.dwData]);
@@ -490,10 +479,8 @@ namespace ObraRo
             }
             if (m.Msg == WM_COPYDATA && m.WParam == (IntPtr)81)
             {
-                CopyDataStruct cdata = new CopyDataStruct();
-                cdata = (CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(CopyDataStruct));
+                CopyDataStruct cdata = (CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(CopyDataStruct));
 
-                string strData = Marshal.PtrToStringAnsi(cdata.lpData, cdata.cbData);
                 try
                 {
                     ApplicationHost xApp = (FunBrowserHost.AppHost[cdata.dwData]);

@@ -69,10 +69,9 @@ namespace ObraRo
         }
         private void SettingLoadingBarStart(FunPanel fpanel)
         {
-            MethodInvoker rootmethod = null;
             if (RootForm.InvokeRequired)
             {
-                RootForm.BeginInvoke(rootmethod = delegate
+                RootForm.BeginInvoke((MethodInvoker)delegate
                 {
                     // LoadingBarstat records whether the bar is already attached to the panel, so
                     // it is added only once and removed only once.
@@ -93,10 +92,9 @@ namespace ObraRo
         }
         private void SettingLoadingBarStop(FunPanel fpanel)
         {
-            MethodInvoker rootmethod = null;
             if (RootForm.InvokeRequired)
             {
-                RootForm.BeginInvoke(rootmethod = delegate
+                RootForm.BeginInvoke((MethodInvoker)delegate
                 {
                     if (LoadingBarstat == 1)
                     {
@@ -119,16 +117,13 @@ namespace ObraRo
             if (e.Frame.IsMain && e.ErrorCode != CefErrorCode.Aborted)
             {
                 ChromiumWebBrowser Thiswebview = (ChromiumWebBrowser)sender;
-                FunPanel fpanel;
-                fpanel = OBJDictionary.GetWebBrowserFunPanel(Thiswebview);
+                FunPanel fpanel = OBJDictionary.GetWebBrowserFunPanel(Thiswebview);
 
-                MethodInvoker rootmethod = null;
-                MethodInvoker rootmethod2 = null;
                 if (fpanel != null)
                 {
                     if (RootForm.InvokeRequired)
                     {
-                        RootForm.BeginInvoke(rootmethod = delegate
+                        RootForm.BeginInvoke((MethodInvoker)delegate
                         {
                             fpanel.Controls.Remove(LoadprogressBar);
                         });
@@ -136,13 +131,13 @@ namespace ObraRo
                 }
                 // The message box is shown from the browser callback thread and blocks it until
                 // the user closes it.
-                var r = MessageBox.Show("暫時無法連接 : \n " + e.FailedUrl, "ObraRo", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                var result = MessageBox.Show("暫時無法連接 : \n " + e.FailedUrl, "ObraRo", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-                if (r == DialogResult.OK)
+                if (result == DialogResult.OK)
                 {
                     if (RootForm.InvokeRequired)
                     {
-                        RootForm.BeginInvoke(rootmethod2 = delegate
+                        RootForm.BeginInvoke((MethodInvoker)delegate
                         {
                             if (fpanel != null)
                             {
@@ -160,23 +155,22 @@ namespace ObraRo
 
         private void OnBrowserAddressChanged(object sender, AddressChangedEventArgs e)
         {
-            var IsOpenWindows = BoxLifespanHandler.IsOpenWindowsType(e.Address);
-            MethodInvoker rootmethod = null;
+            var type = BoxLifespanHandler.IsOpenWindowsType(e.Address);
             // Mode 5 addresses are moved to the helper process: this browser's tab is closed and
             // reopened as a helper-hosted tab at the same address.
-            if (IsOpenWindows == 5)
+            if (type == 5)
             {
                 if (BoxForm.MainForm.InvokeRequired)
                 {
-                    BoxForm.MainForm.BeginInvoke(rootmethod = delegate
+                    BoxForm.MainForm.BeginInvoke((MethodInvoker)delegate
                     {
                         isSleep = false;
                         BoxForm.MainForm.SuspendLayout();
-                        FunPanel CurrentpageId = OBJDictionary.GetWebBrowserFunPanel((ChromiumWebBrowser)sender);
-                        FunPanelControls.xCloserPage(CurrentpageId);
+                        FunPanel currentPage = OBJDictionary.GetWebBrowserFunPanel((ChromiumWebBrowser)sender);
+                        FunPanelControls.xCloserPage(currentPage);
                         BoxForm.MainForm.ResumeLayout(false);
-                        ApplicationHost w = FunBrowserHost.GetAppBrowser(e.Address.ToString());
-                        FunPanelControls.xCreateNewTabPanel(e.Address, null, w);
+                        ApplicationHost host = FunBrowserHost.GetAppBrowser(e.Address);
+                        FunPanelControls.xCreateNewTabPanel(e.Address, null, host);
                     });
                 }
             }
@@ -195,7 +189,7 @@ namespace ObraRo
                     task.ContinueWith(taskHtml =>
                     {
                         string html = taskHtml.Result;
-                        SaveHTML(browser, html.ToString());
+                        SaveHTML(browser, html);
                     });
                 }
             }
@@ -205,11 +199,10 @@ namespace ObraRo
         {
             try
             {
-                FunPanel CurrentpageId = FunPanelControls.SelectPage;
+                FunPanel currentPage = FunPanelControls.SelectPage;
                 // Throws when the selected page has no browser; the catch turns this into a null
                 // result.
-                ChromiumWebBrowser webbrowser = OBJDictionary.TabToBrowser[CurrentpageId];
-                return webbrowser;
+                return OBJDictionary.TabToBrowser[currentPage];
             }
             catch (Exception q)
             {
@@ -226,16 +219,15 @@ namespace ObraRo
             if (isSleep)
             {
                 var chromeBrowser = (ChromiumWebBrowser)sender;
-                MethodInvoker rootmethod = null;
                 if (chromeBrowser != null && chromeBrowser.IsBrowserInitialized)
                 {
                     if (chromeBrowser.IsLoading)
                     {
                         if (RootForm.InvokeRequired)
                         {
-                            RootForm.BeginInvoke(rootmethod = delegate
+                            RootForm.BeginInvoke((MethodInvoker)delegate
                             {
-                                AppControls.UpdateTitel(null, chromeBrowser, args.Title.ToString());
+                                AppControls.UpdateTitel(null, chromeBrowser, args.Title);
                             });
                         }
                     }
@@ -245,10 +237,9 @@ namespace ObraRo
 
         public void SaveHTML(ChromiumWebBrowser browser, string html)
         {
-            MethodInvoker rootmethod = null;
             if (RootForm.InvokeRequired)
             {
-                RootForm.BeginInvoke(rootmethod = delegate
+                RootForm.BeginInvoke((MethodInvoker)delegate
                 {
                     var bh = new BrowserHtml();
                     // Assumes the browser's parent is a GeckoPanel; any other parent throws an

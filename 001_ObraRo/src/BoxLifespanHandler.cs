@@ -51,9 +51,9 @@ namespace ObraRo
             newBrowser = null;
             // The type comes from GetAppConfig.CheckExcludeUrl: 1 owned popup window, 2 sub-form,
             // 3 tab, 5 app-host tab. Any other value cancels the popup.
-            int downloadApp = IsOpenWindowsType(targetUrl.ToString());//focus,exclude,tab
+            int type = IsOpenWindowsType(targetUrl);//focus,exclude,tab
             //框架层打开,在框架层中打开
-            if (downloadApp == 1)
+            if (type == 1)
             {
                 var chromiumWebBrowser = (ChromiumWebBrowser)browserControl;
                 ChromiumWebBrowser chromiumBrowser = null;
@@ -78,7 +78,7 @@ namespace ObraRo
                     // own window.
                     chromiumBrowser.SetAsPopup();
 
-                    Form x = new Form
+                    Form form = new Form
                     {
                         Left = windowX,
                         Top = windowY,
@@ -93,34 +93,34 @@ namespace ObraRo
 
                     // Owning the form keeps it above the parent and minimizes it along with the
                     // parent.
-                    pForm.AddOwnedForm(x);
-                    x.Controls.Add(chromiumBrowser);
-                    x.Show();
+                    pForm.AddOwnedForm(form);
+                    form.Controls.Add(chromiumBrowser);
+                    form.Show();
                 }));
                 newBrowser = chromiumBrowser;
                 return false;
             }
             //盒子层打开
-            if (downloadApp == 2)
+            if (type == 2)
             {
                 newBrowser = null;
-                                OpenWindowsToSunForm(targetUrl.ToString());
+                                OpenWindowsToSunForm(targetUrl);
                                 // Returning true cancels CEF's own popup after the URL has been
                                 // passed to the main form.
                                 return true;
             }
 
             //Tab里打开
-            if (downloadApp == 3)
+            if (type == 3)
             {
                 newBrowser = null;
-                OpenWindowsToTab(targetUrl.ToString());
+                OpenWindowsToTab(targetUrl);
                 return true;
             }
-            if (downloadApp == 5)
+            if (type == 5)
             {
                 newBrowser = null;
-                OpenWindowsToIE(targetUrl.ToString());
+                OpenWindowsToIE(targetUrl);
                 return true;
             }
             return true;
@@ -128,43 +128,40 @@ namespace ObraRo
 
         public void OpenWindowsToSunForm(string url)
         {
-            MethodInvoker invoker = null;
             // The work is only queued when called off the UI thread; a call made on the UI thread
             // does nothing.
             if (BoxForm.MainForm.InvokeRequired)
             {
-                BoxForm.MainForm.BeginInvoke(invoker ?? (invoker = delegate
+                BoxForm.MainForm.BeginInvoke((MethodInvoker)delegate
                 {
-                    FunctionAchieve Func = new FunctionAchieve();                  
-                    Func.OpenSubFormInGame(url.ToString());
-                }));
+                    FunctionAchieve achieve = new FunctionAchieve();                  
+                    achieve.OpenSubFormInGame(url);
+                });
             }
         }
 
         public void OpenWindowsToTab(string url)
         {
-            MethodInvoker invoker = null;
             if (BoxForm.MainForm.InvokeRequired)
             {
-                BoxForm.MainForm.BeginInvoke(invoker ?? (invoker = delegate
+                BoxForm.MainForm.BeginInvoke((MethodInvoker)delegate
                 {
                     BoxBrowser NewBrowser = new BoxBrowser();
-                    ChromiumWebBrowser xNewBrowser = NewBrowser.GetBrowser(url.ToString(), BoxForm.MainForm);
-                    FunPanelControls.xCreateNewTabPanel(url.ToString(), xNewBrowser, null);
-                }));
+                    ChromiumWebBrowser xNewBrowser = NewBrowser.GetBrowser(url, BoxForm.MainForm);
+                    FunPanelControls.xCreateNewTabPanel(url, xNewBrowser, null);
+                });
             }
         }
 
         public void OpenWindowsToIE(string url)
         {
-            MethodInvoker invoker = null;
             if (BoxForm.MainForm.InvokeRequired)
             {
-                BoxForm.MainForm.BeginInvoke(invoker ?? (invoker = delegate
+                BoxForm.MainForm.BeginInvoke((MethodInvoker)delegate
                 {
-                    ApplicationHost AppHost = FunBrowserHost.GetAppBrowser(url);
-                    FunPanelControls.xCreateNewTabPanel(url, null, AppHost);
-                }));
+                    ApplicationHost host = FunBrowserHost.GetAppBrowser(url);
+                    FunPanelControls.xCreateNewTabPanel(url, null, host);
+                });
             }
         }
 
@@ -210,8 +207,7 @@ namespace ObraRo
 
         public static int IsOpenWindowsType(string url)
         {
-            int isdownapp = GetAppConfig.CheckExcludeUrl(url.ToString());
-            return isdownapp;
+            return GetAppConfig.CheckExcludeUrl(url);
 
         }
     }

@@ -21,7 +21,6 @@ namespace ObraRo
         public static void ViewAllCookies()
         {
             var sb = new System.Text.StringBuilder();
-            var sbFail = new System.Text.StringBuilder();
 
             var visitor = new CookieMonster(all_cookies =>
                        {

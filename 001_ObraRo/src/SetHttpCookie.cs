@@ -10,22 +10,22 @@ namespace ObraRo {
         public static string LoginAuthCode;
         public static bool isStartup =true;
         public static void Start() {
-            Thread th = new Thread(HttpCookie);
-            th.Start();
+            Thread thread = new Thread(HttpCookie);
+            thread.Start();
         }
 
         public static void HttpCookie() {
             myCookieContainer = new CookieContainer();
             try {
-                Cookie ck_skey = new Cookie("skey", LoginSkey);
-                ck_skey.Domain = ".pellarel.example";
-                myCookieContainer.Add(ck_skey);
-                ck_skey = new Cookie("authcode", LoginAuthCode);
-                ck_skey.Domain = ".pellarel.example";
-                myCookieContainer.Add(ck_skey);
-                ck_skey = new Cookie("clienttype", "1");
-                ck_skey.Domain = ".pellarel.example";
-                myCookieContainer.Add(ck_skey);
+                Cookie cookie = new Cookie("skey", LoginSkey);
+                cookie.Domain = ".pellarel.example";
+                myCookieContainer.Add(cookie);
+                cookie = new Cookie("authcode", LoginAuthCode);
+                cookie.Domain = ".pellarel.example";
+                myCookieContainer.Add(cookie);
+                cookie = new Cookie("clienttype", "1");
+                cookie.Domain = ".pellarel.example";
+                myCookieContainer.Add(cookie);
             } catch {
                 PublicData.LogString("SetCookie Error");
             }

@@ -30,51 +30,51 @@ namespace ObraRo {
         public void _Navigated(object sender, WebBrowserNavigatedEventArgs e) {
         }
         public void webBrowser_BeforeNewWindow(object sender, EventArgs e) {
-            WebBrowserExtendedNavigatingEventArgs ee = e as WebBrowserExtendedNavigatingEventArgs;
-            ee.Cancel = true;
-            int isWindowsType = IsOpenWindowsType(ee.Url.ToString());
+            WebBrowserExtendedNavigatingEventArgs args = e as WebBrowserExtendedNavigatingEventArgs;
+            args.Cancel = true;
+            int isWindowsType = IsOpenWindowsType(args.Url);
             if (isWindowsType == 1) {
-                openInGoogle(ee.Url.ToString());
+                openInGoogle(args.Url);
             }else if (isWindowsType == 2) {
-                OpenWindowsToSunForm(ee.Url.ToString());
+                OpenWindowsToSunForm(args.Url);
             }else if(isWindowsType == 3) {
-                OpenWindowsToTab(ee.Url.ToString());
+                OpenWindowsToTab(args.Url);
             }
         }
         //另開外著視器
         private void openInGoogle(string targetUrl)
         {
-            int Width = 800;
-            int Height = 600;
+            int formWidth = 800;
+            int formHeight = 600;
             var browser = new ChromiumWebBrowser(targetUrl)
             {
                 Dock = DockStyle.Fill,
                 LifeSpanHandler = new BoxLifespanHandler()
             };
-            var Dialog = new Form
+            var form = new Form
             {
-                Width = Width,
-                Height = Height,
+                Width = formWidth,
+                Height = formHeight,
                 ShowIcon = false,
                 MaximizeBox = true,
                 MinimizeBox = false,
                 StartPosition = FormStartPosition.CenterScreen
             };
             //使用面板載入       
-            Dialog.Controls.Add(browser);
-            Dialog.Show();
+            form.Controls.Add(browser);
+            form.Show();
             browser.Load(targetUrl);
         }
         //開啟子視窗
         public void OpenWindowsToSunForm(string url) {
             FunctionAchieve funMethod = new FunctionAchieve();
-            funMethod.OpenSubFormInGame(url.ToString());            
+            funMethod.OpenSubFormInGame(url);            
         }
         //開啟頁籤
         public void OpenWindowsToTab(string url) {
             BoxBrowser xbrowser = new BoxBrowser();
-            ChromiumWebBrowser newTabBrowser = xbrowser.GetBrowser(url.ToString(), BoxForm.MainForm);
-            FunPanelControls.xCreateNewTabPanel(url.ToString(), newTabBrowser, null);
+            ChromiumWebBrowser newTabBrowser = xbrowser.GetBrowser(url, BoxForm.MainForm);
+            FunPanelControls.xCreateNewTabPanel(url, newTabBrowser, null);
         }
         //判断Url在新視窗打開類型  
         // Report 0 不打開網址
@@ -87,14 +87,14 @@ namespace ObraRo {
                 return 1;
             }
             //exclue config
-            return GetAppConfig.CheckExcludeUrl(url.ToString());
+            return GetAppConfig.CheckExcludeUrl(url);
         }
         public void _DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e) {
-            FunWebBrowser webBrowserNow = (FunWebBrowser)sender;
-            if (webBrowserNow.ReadyState == WebBrowserReadyState.Complete) {
-                string html = webBrowserNow.DocumentText;
+            FunWebBrowser web = (FunWebBrowser)sender;
+            if (web.ReadyState == WebBrowserReadyState.Complete) {
+                string html = web.DocumentText;
             }
-            ((FunWebBrowser)sender).Document.Window.Error += new HtmlElementErrorEventHandler(Window_Error);
+            web.Document.Window.Error += new HtmlElementErrorEventHandler(Window_Error);
         }
         public void Window_Error(object sender, HtmlElementErrorEventArgs e) {
             e.Handled = true;

@@ -47,19 +47,18 @@ namespace ObraRo
 		/// </summary>
 		public static void CloseAllSubForm()
 		{
-			xSendMessage xSendMessage = new xSendMessage();
+			xSendMessage message = new xSendMessage();
 			if (GET_SUBPROGRESS.Count > 0)
 			{
-				foreach (nint value in GET_SUBPROGRESS.Values)
+				foreach (nint handle in GET_SUBPROGRESS.Values)
 				{
-					long value2 = 1L;
-					xSendMessage.send(value, value2.ToString(), 8, BoxForm.MainForm.Handle);
+					message.send(handle, "1", 8, BoxForm.MainForm.Handle);
 				}
 			}
-			BSQLHandle bSQLHandle = new BSQLHandle();
+			BSQLHandle sqlHandle = new BSQLHandle();
 			string sql = "UPDATE multiUser SET isauto =0 ,  ps =\"可用\";";
-			bSQLHandle.SQLiteInsertUpdateDelete(sql);
-			bSQLHandle = null;
+			sqlHandle.SQLiteInsertUpdateDelete(sql);
+			sqlHandle = null;
 		}
 
 		public static Dictionary<string, GeckoPanel> GET_SUBFORM => _GET_SUBFORM ?? (_GET_SUBFORM = new Dictionary<string, GeckoPanel>());
@@ -74,20 +73,20 @@ namespace ObraRo
 		/// </summary>
 		public static void PagelistOrderBy()
 		{
-			Dictionary<int, FunPanel> dictionary = new Dictionary<int, FunPanel>();
-			int num = 0;
+			Dictionary<int, FunPanel> byIndex = new Dictionary<int, FunPanel>();
+			int index = 0;
 			foreach (FunPanel key in _PageList.Keys)
 			{
-				dictionary.Add(num, key);
-				num++;
+				byIndex.Add(index, key);
+				index++;
 			}
-			dictionary = (from o in dictionary
+			byIndex = (from o in byIndex
 			orderby o.Key
 			select o).ToDictionary(o => o.Key, p => p.Value);
 			_PageList.Clear();
-			foreach (int key2 in dictionary.Keys)
+			foreach (int position in byIndex.Keys)
 			{
-				_PageList.Add(dictionary[key2], key2);
+				_PageList.Add(byIndex[position], position);
 			}
 		}
 

@@ -22,8 +22,8 @@ namespace ObraRo
         public void LogoutMessage()
         {
             // Only Yes logs out; No or closing the box leaves the session unchanged.
-            DialogResult rsl = MessageBox.Show("是否確定登出？", "ObraRo", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-            if (rsl == DialogResult.Yes)
+            DialogResult result = MessageBox.Show("是否確定登出？", "ObraRo", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            if (result == DialogResult.Yes)
             {
                 LogOutDo();
             }
@@ -38,13 +38,13 @@ namespace ObraRo
                 // Removing user.ini drops the saved login. A "deletecookie" marker file is written
                 // in the program's folder with an encoded "1", where BCefSetting.Init reads it at
                 // the next start.
-                string patch = PublicData.UserDataDir + "user.ini";
-                File.Delete(patch);
+                string userFile = PublicData.UserDataDir + "user.ini";
+                File.Delete(userFile);
                 // deletecookie
                 FileStream fs = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "deletecookie", FileMode.Create);
                 StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
-                string newvalue = FunEncode.EnCdoe("1");
-                sw.Write(newvalue);
+                string encoded = FunEncode.EnCdoe("1");
+                sw.Write(encoded);
                 sw.Close();
                 fs.Close();
             }
@@ -74,15 +74,15 @@ namespace ObraRo
 
                 // GetImageRect maps the click point to a menu item: 1 opens the member page in a
                 // new tab, 2 asks to log out, and any other value is ignored.
-                int postion = mp.GetImageRect(e.X, e.Y);
-                switch (postion)
+                int item = mp.GetImageRect(e.X, e.Y);
+                switch (item)
                 {
                     case 1: // 會員資料
-                        BoxBrowser xBrowser = new BoxBrowser();
+                        BoxBrowser boxBrowser = new BoxBrowser();
 
-                        ChromiumWebBrowser RootWebBrpwser = xBrowser.GetBrowser(PublicData.RootMemberUrl,BoxForm.MainForm);
-                        RootWebBrpwser.Load(PublicData.RootMemberUrl);
-                        FunPanelControls.xCreateNewTabPanel(PublicData.RootMemberUrl, RootWebBrpwser,null);
+                        ChromiumWebBrowser memberBrowser = boxBrowser.GetBrowser(PublicData.RootMemberUrl,BoxForm.MainForm);
+                        memberBrowser.Load(PublicData.RootMemberUrl);
+                        FunPanelControls.xCreateNewTabPanel(PublicData.RootMemberUrl, memberBrowser,null);
                         break;
                     case 2:
                         LogoutMessage();
@@ -314,11 +314,10 @@ namespace ObraRo
             {  
                 if(tp!=null)
                 {
-                    MethodInvoker fmi = null;
                     GeckoPanel panel = (GeckoPanel)tp.Parent;
                     if (panel!=null && panel.InvokeRequired)
                     {
-                        panel.BeginInvoke(fmi = new MethodInvoker(delegate()
+                        panel.BeginInvoke(new MethodInvoker(delegate()
                         {
                             panel.Controls.Remove(tp);
                         }));
@@ -445,21 +444,17 @@ namespace ObraRo
             try
             {
                 FunPanel CurrentPage = FunPanelControls.SelectPage;
-                ChromiumWebBrowser xBrowser;
-                ApplicationHost appBrowser;
 
                 BrowserType = OBJDictionary.GetBrowserType(CurrentPage);
 
                 
                 if (BrowserType == 1)
                 {
-                    xBrowser = OBJDictionary.GetWebBrowser(CurrentPage);
-                    return xBrowser;
+                    return OBJDictionary.GetWebBrowser(CurrentPage);
                 } 
                 else if (BrowserType == 2)
                 {
-                    appBrowser = OBJDictionary.GetAppHost(CurrentPage);
-                    return appBrowser;
+                    return OBJDictionary.GetAppHost(CurrentPage);
                 }            
             }
             catch (Exception ex)

@@ -236,17 +236,17 @@ namespace ObraRo
                 {
                     if (tp != SelectPage)
                     {
-                        ChromiumWebBrowser Browser = OBJDictionary.TabToBrowser[tp];
+                        ChromiumWebBrowser browser = OBJDictionary.TabToBrowser[tp];
                         Panel p = OBJDictionary.GetTabToBPanel(tp);
                         p.Visible = false;
-                        Browser.Hide();
+                        browser.Hide();
                     }
                     else
                     {
-                        ChromiumWebBrowser Browser = OBJDictionary.TabToBrowser[tp];
+                        ChromiumWebBrowser browser = OBJDictionary.TabToBrowser[tp];
                         Panel p = OBJDictionary.GetTabToBPanel(tp);
                         p.Visible = true;
-                        Browser.Show();
+                        browser.Show();
                     }
                 }
             }
@@ -258,69 +258,69 @@ namespace ObraRo
         /// </summary>
         public static void ReSelectPage(FunPanel mainpanel)
         {
-            int getselect = 0;
+            int selectIndex = 0;
             // Index-to-tab map. When two tabs share an index, the later one wins.
-            Dictionary<int, FunPanel> _Pagelist = new Dictionary<int, FunPanel>();
+            Dictionary<int, FunPanel> pagesByIndex = new Dictionary<int, FunPanel>();
             foreach (FunPanel tp in OBJDictionary._PageList.Keys)
             {
                 if (tp == mainpanel)
                 {
-                    getselect = OBJDictionary._PageList[tp];
+                    selectIndex = OBJDictionary._PageList[tp];
                 }
                 try
                 {
-                    _Pagelist.Remove(OBJDictionary._PageList[tp]);
-                    _Pagelist.Add(OBJDictionary._PageList[tp], tp);
+                    pagesByIndex.Remove(OBJDictionary._PageList[tp]);
+                    pagesByIndex.Add(OBJDictionary._PageList[tp], tp);
                 }
                 catch(Exception ex)
                 {
                     PublicData.LogString(MethodBase.GetCurrentMethod() + " " + ex.ToString());
                 }
             }
-            // getselect is mainpanel's index (0 if it was not found). Moving past the last index
+            // selectIndex is mainpanel's index (0 if it was not found). Moving past the last index
             // steps back instead.
-            if (getselect + 1 > _Pagelist.Count - 1)
+            if (selectIndex + 1 > pagesByIndex.Count - 1)
             {
-                getselect--;
+                selectIndex--;
             }
             else
             {
-                getselect++;
+                selectIndex++;
             }
             // A result of -1 happens only when the list had a single entry, and then nothing is
             // selected.
-            if (getselect > -1)
+            if (selectIndex > -1)
             {
-                foreach (int ditem in _Pagelist.Keys)
+                foreach (int index in pagesByIndex.Keys)
                 {
-                    if (getselect == ditem)
+                    if (selectIndex == index)
                     {
-                        SetSelectPage(_Pagelist[ditem]);
-                        int Type = OBJDictionary.GetBrowserType(_Pagelist[ditem]);
-                        if (Type == 1)
+                        SetSelectPage(pagesByIndex[index]);
+                        int browserType = OBJDictionary.GetBrowserType(pagesByIndex[index]);
+                        if (browserType == 1)
                         {
-                            ChromiumWebBrowser Browser = OBJDictionary.GetWebBrowser(_Pagelist[ditem]);
-                            if (Browser != null)
+                            ChromiumWebBrowser browser = OBJDictionary.GetWebBrowser(pagesByIndex[index]);
+                            if (browser != null)
                             {
-                                Browser.BringToFront();
+                                browser.BringToFront();
                             }
 
-                            newSelectPanel = _Pagelist[ditem];
-                            OBJDictionary.TabToBPanel[_Pagelist[ditem]].BringToFront();
-                            _Pagelist[ditem].BringToFront();
-                            _Pagelist[ditem].Refresh();
+                            newSelectPanel = pagesByIndex[index];
+                            OBJDictionary.TabToBPanel[pagesByIndex[index]].BringToFront();
+                            pagesByIndex[index].BringToFront();
+                            pagesByIndex[index].Refresh();
                             UpdateOTHE();
                             break;
                         }
-                        else if (Type == 2)
+                        else if (browserType == 2)
                         {
-                            OBJDictionary.TabToIE[_Pagelist[ditem]].BringToFront();
-                            OBJDictionary.TabToIE[_Pagelist[ditem]].Refresh();
+                            OBJDictionary.TabToIE[pagesByIndex[index]].BringToFront();
+                            OBJDictionary.TabToIE[pagesByIndex[index]].Refresh();
                            
-                            newSelectPanel = _Pagelist[ditem];
-                            OBJDictionary.TabToBPanel[_Pagelist[ditem]].BringToFront();
-                            _Pagelist[ditem].BringToFront();
-                            _Pagelist[ditem].Refresh();
+                            newSelectPanel = pagesByIndex[index];
+                            OBJDictionary.TabToBPanel[pagesByIndex[index]].BringToFront();
+                            pagesByIndex[index].BringToFront();
+                            pagesByIndex[index].Refresh();
                             UpdateOTHE();
                             break;
                         }
@@ -348,33 +348,33 @@ namespace ObraRo
             RootPanel.Controls.Remove(panel);
             try
             {
-                int Type = OBJDictionary.GetBrowserType(panel);
-                if (Type == 1)
+                int browserType = OBJDictionary.GetBrowserType(panel);
+                if (browserType == 1)
                 {
-                    ChromiumWebBrowser cwb11 = OBJDictionary.GetWebBrowser(panel);
-                    if (cwb11 != null)
+                    ChromiumWebBrowser browser = OBJDictionary.GetWebBrowser(panel);
+                    if (browser != null)
                     {
                         // The browser is renamed, moved to about:blank and force-closed before its
                         // mappings are dropped.
-                        cwb11.Name = "AVC-089-077-12AZ";
-                        cwb11.Load("about:blank");
-                        cwb11.GetBrowser().CloseBrowser(true);
+                        browser.Name = "AVC-089-077-12AZ";
+                        browser.Load("about:blank");
+                        browser.GetBrowser().CloseBrowser(true);
 
-                        OBJDictionary.BrowserToTab.Remove(cwb11);
+                        OBJDictionary.BrowserToTab.Remove(browser);
                     }
                 }
-                else if (Type == 2)
+                else if (browserType == 2)
                 {
-                    ApplicationHost AB = OBJDictionary.GetAppHost(panel);
-                    if (AB != null)
+                    ApplicationHost host = OBJDictionary.GetAppHost(panel);
+                    if (host != null)
                     {
-                        OBJDictionary.IEToTab.Remove(AB);
+                        OBJDictionary.IEToTab.Remove(host);
 
                         // The hosted application is sent a message through its stored window
                         // handle, with this form's handle passed along.
-                        IntPtr gptr = FunBrowserHost.AppClientId[AB];
+                        IntPtr hwnd = FunBrowserHost.AppClientId[host];
                         xSendMessage xs = new xSendMessage();
-                        xs.send(gptr, "1", 4, BoxForm.ThisHwnd);
+                        xs.send(hwnd, "1", 4, BoxForm.ThisHwnd);
                     }
                 }
                 // Steps that fail here are logged. The tab is still removed from AppPageList and
@@ -414,9 +414,9 @@ namespace ObraRo
         /// </summary>
         public static void CloserPage(FunPanel panel)
         {
-            DialogResult drs = MessageBox.Show("是否確定關閉頁面？", "ObraRo", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            DialogResult result = MessageBox.Show("是否確定關閉頁面？", "ObraRo", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
-            if (drs == DialogResult.Yes)
+            if (result == DialogResult.Yes)
             {
                 xCloserPage(panel);
             }
@@ -465,8 +465,8 @@ namespace ObraRo
                     TotelSize += GetBaseSize(tp.Text);
                 }
 
-                int Xlocation;
-                int tmpSum = 0;
+                int tabWidth;
+                int nextX = 0;
                 foreach (FunPanel tp in OBJDictionary._PageList.Keys)
                 {
                     // AutoScroll is off while a tab is moved, so the panel does not rescroll
@@ -474,17 +474,17 @@ namespace ObraRo
                     RootPanel.AutoScroll = false;
                     if (tp.Handle == rootPage)
                     {
-                        Xlocation = GetBaseSize(tp.Text);
-                        tp.Size = new Size(Xlocation, PageHeight);
+                        tabWidth = GetBaseSize(tp.Text);
+                        tp.Size = new Size(tabWidth, PageHeight);
                         tp.Location = new Point(0, HeightLocation);
-                        tmpSum = Xlocation;
+                        nextX = tabWidth;
                     }
                     else
                     {
-                        Xlocation = GetBaseSize(tp.Text);
-                        tp.Size = new Size(Xlocation, PageHeight);
-                        tp.Location = new Point(tmpSum, HeightLocation);
-                        tmpSum += Xlocation;
+                        tabWidth = GetBaseSize(tp.Text);
+                        tp.Size = new Size(tabWidth, PageHeight);
+                        tp.Location = new Point(nextX, HeightLocation);
+                        nextX += tabWidth;
                     }
                     RootPanel.AutoScroll = true;
                     RootPanel.AutoScrollOffset = new Point(-TotelSize, 0);
@@ -519,16 +519,16 @@ namespace ObraRo
         public static int GetBaseSize(string value)
         {
             testLabel.Text = value;
-            int mmlen = FunClass.WindowsApi.GetTextLength(testLabel.Text, testLabel.Font).X + 46;
-            if (mmlen > 200)
+            int width = FunClass.WindowsApi.GetTextLength(testLabel.Text, testLabel.Font).X + 46;
+            if (width > 200)
             {
                 return 200;
             }
-            else if (mmlen < 100)
+            else if (width < 100)
             {
                 return 100;
             }
-            return mmlen;
+            return width;
 
         }
         public static void FormResize()

@@ -25,7 +25,7 @@ namespace ObraRo {
             if (InternalIP != null && ThisIPAddress !=null) {
                 try {
                     string[] InternalIps = InternalIP.Split('\n');
-                    if (InternalIps.Count() > 0) {
+                    if (InternalIps.Length > 0) {
                         foreach (string ip in InternalIps) {
 
                             if (ip.Trim().Equals(ThisIPAddress.Trim())) {
@@ -67,9 +67,9 @@ namespace ObraRo {
             }
 
             foreach (String item in _Config) {
-                int value = item.IndexOf('=');
-                string firstValue = item.Substring(0, value);
-                string lastValue = item.Substring(value + 1, item.Length - (value + 1));
+                int equalsAt = item.IndexOf('=');
+                string firstValue = item.Substring(0, equalsAt);
+                string lastValue = item.Substring(equalsAt + 1, item.Length - (equalsAt + 1));
 
                 if (url.IndexOf(lastValue) >= 0 && firstValue.Equals("facebook")) {
                     return 1;
@@ -85,7 +85,7 @@ namespace ObraRo {
         }
 
         public void start() {
-            td = new Thread(dOit);
+            td = new Thread(DoIt);
             td.Start();
         }
         public void GetConfigCheckComplete() {
@@ -96,23 +96,23 @@ namespace ObraRo {
                         BoxForm.DirectCloseForm(0);
                         return;
                     }
-                    Thread Ath = new Thread(GetMyIPAddress);
-                    Ath.Start();
+                    Thread ipThread = new Thread(GetMyIPAddress);
+                    ipThread.Start();
                     CheckUpdate funUpdate = new CheckUpdate();
                     funUpdate.Start();
                 }));
             }
         }
-        private void dOit() {
+        private void DoIt() {
             string patchUrl = UpdatePatch.ReadPachURL();
             if (patchUrl ==null) {
                 MessageBox.Show("配置文件錯誤！");
                 Login.thisForm.BeginInvoke(new MethodInvoker(() => BoxForm.DirectCloseForm(0)));
                 return;
             }
-            String tMP = PublicData.GetCookieTime().ToString();
-            String Url = patchUrl + "/config.ini" + "?value=" + tMP;
-            String html = HttpDownload(Url);
+            String time = PublicData.GetCookieTime().ToString();
+            String url = patchUrl + "/config.ini" + "?value=" + time;
+            String html = HttpDownload(url);
             if (html !=null && ExcludeDoIt(html)) {
                 isError = false;
                 GetConfigCheckComplete();
@@ -131,15 +131,15 @@ namespace ObraRo {
         private bool ExcludeDoIt(String Html) {
             if (Html != null) {
 
-                string[] tims = Html.Split('\n');
-                foreach (string item in tims) {
-                    string vms = item.Replace("\r", "");
-                    vms = vms.Trim();
-                    if (vms.Length > 0) {
-                        if (!vms.Substring(0, 1).Equals("#") && vms.IndexOf('=') > 0) {
-                            int value = vms.IndexOf('=');
-                            string firstValue = StringReplace(vms.Substring(0, value));
-                            string lastValue = StringReplace(vms.Substring(value+1, vms.Length -(value+1)));
+                string[] lines = Html.Split('\n');
+                foreach (string item in lines) {
+                    string line = item.Replace("\r", "");
+                    line = line.Trim();
+                    if (line.Length > 0) {
+                        if (!line.Substring(0, 1).Equals("#") && line.IndexOf('=') > 0) {
+                            int equalsAt = line.IndexOf('=');
+                            string firstValue = StringReplace(line.Substring(0, equalsAt));
+                            string lastValue = StringReplace(line.Substring(equalsAt+1, line.Length -(equalsAt+1)));
                             if (firstValue.Length > 0 && lastValue.Length > 0) {
                                 if (firstValue.Equals("index")) {
                                     if (lastValue.IndexOf("pellarel.example") > 0) {
@@ -188,11 +188,10 @@ namespace ObraRo {
         }
 
         private String HttpDownload(String URL) {
-            WebClient dowClient = new WebClient();
-            dowClient.Proxy = null;
+            WebClient client = new WebClient();
+            client.Proxy = null;
             try {
-                string html = dowClient.DownloadString(URL);
-                return html;
+                return client.DownloadString(URL);
             } catch {
 
             }
@@ -200,9 +199,9 @@ namespace ObraRo {
         }
 
         private string StringReplace(string value) {
-            string timsValue = value.Replace("\r\n", "");
-            timsValue = timsValue.Replace("\r", "");
-            return timsValue.Trim();
+            string trimmed = value.Replace("\r\n", "");
+            trimmed = trimmed.Replace("\r", "");
+            return trimmed.Trim();
         }
     }
 }

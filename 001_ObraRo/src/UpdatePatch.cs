@@ -38,25 +38,25 @@ namespace ObraRo
         }
         public void Start()
         {
-            string urlData = null;
+            string indexText = null;
             string time = PublicData.GetCookieTime().ToString();
-            string updateStatus = ReadPachURL();
+            string patchUrl = ReadPachURL();
             LocalVersion = double.Parse(ReadLocalVersion());
-            if (updateStatus == null)
+            if (patchUrl == null)
             {
                 Error_Message = "讀取更新服務器位置失敗！";
                 EventCall(false, Error_Message, LocalVersion.ToString());
                 return;
             }
-            updateStatus += "/index.ini?value=" + time;
+            patchUrl += "/index.ini?value=" + time;
 
-            WebClient urlStatus = new WebClient
+            WebClient client = new WebClient
             {
                 Proxy = null
             };
             try
             {
-                urlData = urlStatus.DownloadString(updateStatus);
+                indexText = client.DownloadString(patchUrl);
             }
             catch
             {
@@ -65,9 +65,9 @@ namespace ObraRo
                 return;
             }
 
-            if (urlData != null)
+            if (indexText != null)
             {
-                AddDownloadList(urlData);
+                AddDownloadList(indexText);
             }
             if (_downloadlist.Count > 0)
             {
@@ -90,18 +90,18 @@ namespace ObraRo
         {
             if (value.Length > 0 && value.IndexOf(';') > 0)
             {
-                var sl = value.Split(';');
-                foreach (var status in sl)
+                var entries = value.Split(';');
+                foreach (var entry in entries)
                 {
-                    if (status.Trim().Length > 5 && !status.Trim().Substring(0, 1).Equals("#") && status.IndexOf(',') > 0)
+                    if (entry.Trim().Length > 5 && !entry.Trim().Substring(0, 1).Equals("#") && entry.IndexOf(',') > 0)
                     {
-                        var sp = status.Split(',');
-                        var VersionURL = sp[1].Replace("url=", "");
-                        VersionURL = VersionURL.Replace("\r\n", "");
-                        double vnumber = StringToDouble(sp[0]);
-                        if (vnumber > 0 && vnumber > LocalVersion)
+                        var fields = entry.Split(',');
+                        var versionUrl = fields[1].Replace("url=", "");
+                        versionUrl = versionUrl.Replace("\r\n", "");
+                        double version = StringToDouble(fields[0]);
+                        if (version > 0 && version > LocalVersion)
                         {
-                            DownloadList.Add(vnumber, VersionURL.Trim());
+                            DownloadList.Add(version, versionUrl.Trim());
                         }
                     }
                 }
@@ -109,17 +109,17 @@ namespace ObraRo
         }
         private double StringToDouble(string value)
         {
-            double vnumber = 0.0;
+            double version = 0.0;
             value = value.Replace("ver=", "");
             if (value != null)
             {
                 try
                 {
-                    vnumber = double.Parse(value);
+                    version = double.Parse(value);
                 }
                 catch { }
             }
-            return vnumber;
+            return version;
         }
         public string ReadLocalVersion()
         {
@@ -128,9 +128,9 @@ namespace ObraRo
             {
                 try
                 {
-                    var Data = new StreamReader(PublicData.VersionDoc);
-                    line = Data.ReadLine();
-                    Data.Close();
+                    var reader = new StreamReader(PublicData.VersionDoc);
+                    line = reader.ReadLine();
+                    reader.Close();
                     if (line != null)
                     {
                         return line;
@@ -144,18 +144,18 @@ namespace ObraRo
         //讀取升級服務器
         public static string ReadPachURL()
         {
-            var Data = new StreamReader(ConfigDoc, Encoding.UTF8);
+            var reader = new StreamReader(ConfigDoc, Encoding.UTF8);
             string line;
-            string mbuffer = null;
-            while ((line = Data.ReadLine()) != null)
+            string patchUrl = null;
+            while ((line = reader.ReadLine()) != null)
             {
                 if (line.IndexOf('#') != 0)
                 {
-                    mbuffer += FunEncode.desDecrypt(line);
+                    patchUrl += FunEncode.desDecrypt(line);
                 }
             }
-            Data.Close();
-            return mbuffer;
+            reader.Close();
+            return patchUrl;
         }
         #endregion update
     }

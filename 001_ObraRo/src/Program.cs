@@ -24,9 +24,9 @@ namespace ObraRo
 		private static extern bool PostMessage(nint hwnd, int msg, nint wparam, nint lparam);
 
 		[STAThread]
-		private static void Main(string[] a)
+		private static void Main(string[] args)
 		{
-			httpdata = a;
+			httpdata = args;
 			ProcessHeard processHeard = new ProcessHeard();
 			// True means another instance appears to be running, and this process only hands over
 			// its arguments.
@@ -39,9 +39,8 @@ namespace ObraRo
 					InitCefSharp();
 					return;
 				}
-				if (a.Count() > 0)
+				if (args.Length > 0)
 				{
-					httpdata = a;
 					// Only the first argument is saved; the broadcast with the fixed wparam/lparam
 					// pair tells the running copy to read the file.
 					SaveHttpData(httpdata);
@@ -95,13 +94,13 @@ namespace ObraRo
 
 		private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
 		{
-			PublicData.LogString(string.Concat(MethodBase.GetCurrentMethod(), " ", e.ExceptionObject.ToString()));
+			PublicData.LogString(MethodBase.GetCurrentMethod() + " " + e.ExceptionObject.ToString());
 			MessageBox.Show((e.ExceptionObject as Exception).Message);
 		}
 
 		private static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
 		{
-			PublicData.LogString(string.Concat(MethodBase.GetCurrentMethod(), " ", e.Exception.ToString()));
+			PublicData.LogString(MethodBase.GetCurrentMethod() + " " + e.Exception.ToString());
 			MessageBox.Show(e.Exception.Message);
 		}
 
@@ -111,10 +110,10 @@ namespace ObraRo
 			{
 				// The link is written encoded to the hand-over file; any failure is swallowed, so
 				// the broadcast still goes out without data.
-				string s = FunEncode.EnCdoe(thisdata[0]);
+				string encoded = FunEncode.EnCdoe(thisdata[0]);
 				FileStream fileStream = new FileStream(PublicData.GetWebhttp, FileMode.Create);
 				StreamWriter streamWriter = new StreamWriter(fileStream, Encoding.UTF8);
-				streamWriter.Write(s);
+				streamWriter.Write(encoded);
 				streamWriter.Close();
 				fileStream.Close();
 			}

@@ -21,23 +21,23 @@ namespace ObraRo
         public static bool ShowWindows()
         {
 
-            string slinks = null;
+            string link = null;
             if (File.Exists(PublicData.GetWebhttp))
             {
-                StreamReader _SReader = new StreamReader(PublicData.GetWebhttp);
-                while (!_SReader.EndOfStream)
+                StreamReader reader = new StreamReader(PublicData.GetWebhttp);
+                while (!reader.EndOfStream)
                 {
-                    // Lines are joined with no separator. For an empty file slinks stays null when
+                    // Lines are joined with no separator. For an empty file link stays null when
                     // it is passed to desDecrypt.
-                    slinks += _SReader.ReadLine();
+                    link += reader.ReadLine();
                 }
-                _SReader.Close();
-                slinks = FunEncode.desDecrypt(slinks);
-                slinks = slinks.Replace("funbox://", "");
+                reader.Close();
+                link = FunEncode.desDecrypt(link);
+                link = link.Replace("funbox://", "");
                 File.Delete(PublicData.GetWebhttp);
-                if (slinks != null && slinks.Length > 0)
+                if (link != null && link.Length > 0)
                 {
-                    RunIndex = slinks;
+                    RunIndex = link;
                     return true;
                 }
             }
@@ -66,48 +66,48 @@ namespace ObraRo
         /// <returns></returns>
         public static bool SettingDownloadName()
         {
-            string cnt = null;
+            string content = null;
             if (File.Exists(PublicData.IniFilePatch))
             {
-                StreamReader _SReader = new StreamReader(PublicData.IniFilePatch);
-                while (!_SReader.EndOfStream)
+                StreamReader reader = new StreamReader(PublicData.IniFilePatch);
+                while (!reader.EndOfStream)
                 {
                     // A ';' is added after each line so the Split below keeps the lines apart.
-                    cnt += _SReader.ReadLine() + ";";
+                    content += reader.ReadLine() + ";";
                 }
-                _SReader.Close();
-                string Gamename = null;
+                reader.Close();
+                string gameCode = null;
                 string GameType = null;
                 string GameServerName = null;
 
 
-                if (cnt != null && cnt.Length > 0)
+                if (content != null && content.Length > 0)
                 {
-                    string[] strArr = cnt.Split(';');
-                    foreach (string str in strArr)
+                    string[] lines = content.Split(';');
+                    foreach (string line in lines)
                     {
-                        if (str.IndexOf("GameCode=") == 0)
+                        if (line.IndexOf("GameCode=") == 0)
                         {
-                            Gamename = str;
+                            gameCode = line;
                             break;
                         }
                     }
 
                 }
-                if (Gamename != null && Gamename.IndexOf("_") >= 0)
+                if (gameCode != null && gameCode.IndexOf("_") >= 0)
                 {
-                    Gamename = Gamename.Replace(".exe", "");
-                    string[] str = Gamename.Split('_');
-                    if (str.Count() >= 3)
+                    gameCode = gameCode.Replace(".exe", "");
+                    string[] parts = gameCode.Split('_');
+                    if (parts.Length >= 3)
                     {
-                        GameServerName = str[str.Count() - 1];
-                        GameType = str[str.Count() - 2];
+                        GameServerName = parts[parts.Length - 1];
+                        GameType = parts[parts.Length - 2];
                     }
                     else
                     {
                         // With exactly two parts, only the type is set, so a server-list URL is
                         // built.
-                        GameType = str[str.Count() - 1];
+                        GameType = parts[parts.Length - 1];
                     }
                 }
                 if (GameServerName != null && GameType != null)
@@ -137,17 +137,17 @@ namespace ObraRo
         /// <returns></returns>
         public static void MessageToCreateNewTab()
         {
-            string slinks = null;
+            string link = null;
             if (File.Exists(PublicData.GetWebhttp))
             {
-                StreamReader _SReader = new StreamReader(PublicData.GetWebhttp);
-                while (!_SReader.EndOfStream)
+                StreamReader reader = new StreamReader(PublicData.GetWebhttp);
+                while (!reader.EndOfStream)
                 {
-                    slinks += _SReader.ReadLine();
+                    link += reader.ReadLine();
                 }
-                _SReader.Close();
-                slinks = FunEncode.desDecrypt(slinks);
-                slinks = slinks.Replace("funbox://", "");
+                reader.Close();
+                link = FunEncode.desDecrypt(link);
+                link = link.Replace("funbox://", "");
                 File.Delete(PublicData.GetWebhttp);
             }
             // Links are only opened while the main form is running, but the file has already been
@@ -159,10 +159,10 @@ namespace ObraRo
                     BoxForm.MainForm.WindowState = FormWindowState.Maximized;
                 }
 
-                if (slinks != null && slinks.Length > 0)
+                if (link != null && link.Length > 0)
                 {
 
-                    isOpenPage(slinks);
+                    isOpenPage(link);
                 }
             }
 
@@ -186,9 +186,9 @@ namespace ObraRo
             }
             else
             {
-                BoxBrowser xBrowser = new BoxBrowser();
-                ChromiumWebBrowser xCBrowser = xBrowser.GetBrowser(URL.ToString(), BoxForm.MainForm);
-                FunPanelControls.xCreateNewTabPanel(URL.ToString(), xCBrowser, null);
+                BoxBrowser boxBrowser = new BoxBrowser();
+                ChromiumWebBrowser browser = boxBrowser.GetBrowser(URL, BoxForm.MainForm);
+                FunPanelControls.xCreateNewTabPanel(URL, browser, null);
             }
 
         }

@@ -20,44 +20,44 @@ namespace ObraRo
         {
             // Mode values 1 and 2 both open a sub-form, 3 opens a Chromium tab and 5 opens the
             // external helper process; any other value does nothing.
-            int IsOpenWindows = BoxLifespanHandler.IsOpenWindowsType(URL);
-            if (IsOpenWindows == 1)
+            int type = BoxLifespanHandler.IsOpenWindowsType(URL);
+            if (type == 1)
             {
-                OpenWindowsToSunForm(URL.ToString());
+                OpenWindowsToSunForm(URL);
             }
             else
 
-                if (IsOpenWindows == 2)
+                if (type == 2)
             {
-                OpenWindowsToSunForm(URL.ToString());
+                OpenWindowsToSunForm(URL);
             }
-            else if (IsOpenWindows == 3)
+            else if (type == 3)
             {
-                OpenWindowsToTab(URL.ToString());
+                OpenWindowsToTab(URL);
             }
-            else if (IsOpenWindows == 5)
+            else if (type == 5)
             {
-                OpenWindowsToIE(URL.ToString());
+                OpenWindowsToIE(URL);
             }
         }
 
         public static void OpenWindowsToSunForm(string url)
         {
-            FunctionAchieve bf = new FunctionAchieve();
-            bf.OpenSubFormInGame(url.ToString());
+            FunctionAchieve achieve = new FunctionAchieve();
+            achieve.OpenSubFormInGame(url);
         }
 
         public static void OpenWindowsToTab(string url)
         {
-            BoxBrowser bf = new BoxBrowser();
-            CefSharp.WinForms.ChromiumWebBrowser r = bf.GetBrowser(url.ToString(), BoxForm.MainForm);
-            FunPanelControls.xCreateNewTabPanel(url.ToString(), r, null);
+            BoxBrowser boxBrowser = new BoxBrowser();
+            CefSharp.WinForms.ChromiumWebBrowser browser = boxBrowser.GetBrowser(url, BoxForm.MainForm);
+            FunPanelControls.xCreateNewTabPanel(url, browser, null);
         }
 
         public static void OpenWindowsToIE(string url)
         {
-            ApplicationHost r = GetAppBrowser(url);
-            FunPanelControls.xCreateNewTabPanel(url, null, r);
+            ApplicationHost host = GetAppBrowser(url);
+            FunPanelControls.xCreateNewTabPanel(url, null, host);
         }
 
         /// <summary>
@@ -75,8 +75,8 @@ namespace ObraRo
             }
             // The URL is escaped because a space or quote in it would shift the positions of every
             // later argument.
-            string AbsoluteUrl = BoxForm.MainForm.Handle + " " + EscapeUrlArgument(URL) + " " + SetHttpCookie.LoginSkey + " " +
-                                 SetHttpCookie.LoginAuthCode + " " + MuteIsOpen.ToString() +
+            string arguments = BoxForm.MainForm.Handle + " " + EscapeUrlArgument(URL) + " " + SetHttpCookie.LoginSkey + " " +
+                                 SetHttpCookie.LoginAuthCode + " " + MuteIsOpen +
                                  " " + PublicData.currentProcessId;
             ApplicationHost newhost = new ApplicationHost();
             newhost.Name = AppHostId;
@@ -85,7 +85,7 @@ namespace ObraRo
             newhost.File = ApplicationName;
             newhost.ProcessLoaded += host_ProcessLoaded;
             newhost.ProcessUnLoaded += host_ProcessUnLoaded;
-            newhost.Arguments = AbsoluteUrl;
+            newhost.Arguments = arguments;
             newhost.Dock = DockStyle.Fill;
             return newhost;
         }
@@ -112,12 +112,12 @@ namespace ObraRo
         {
             if (AppHost != null && AppHost.Count > 0)
             {
-                var r = new xSendMessage();
+                var message = new xSendMessage();
                 foreach (IntPtr key in AppHost.Keys)
                 {
                     // Every running helper gets message code 5, with this window's handle as the
                     // sender.
-                    r.send(key, "1", 5, BoxForm.ThisHwnd);
+                    message.send(key, "1", 5, BoxForm.ThisHwnd);
                 }
             }
         }
@@ -128,8 +128,8 @@ namespace ObraRo
             {
                 foreach (IntPtr key in AppHost.Keys)
                 {
-                    var r = new xSendMessage();
-                    r.send(key, "1", 4, BoxForm.ThisHwnd);
+                    var message = new xSendMessage();
+                    message.send(key, "1", 4, BoxForm.ThisHwnd);
                 }
             }
         }

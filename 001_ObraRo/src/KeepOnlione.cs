@@ -64,11 +64,11 @@ namespace ObraRo {
             ChromiumWebBrowser chromiumWebBrowser = (ChromiumWebBrowser)sender;
             chromiumWebBrowser.GetSourceAsync().ContinueWith(taskHtml => {
                 string myHtml = taskHtml.Result;
-                RsyncLog(myHtml.ToString());
+                RsyncLog(myHtml);
             });
         }
         private void RsyncLog(String value) {
-            PublicData.LogString("WebBrowserFrameLoadEnded Keeponline   = " + value.ToString());
+            PublicData.LogString("WebBrowserFrameLoadEnded Keeponline   = " + value);
         }
         public FunWebBrowser CreateBrowser() {
             webBrowser = new FunWebBrowser();
@@ -80,7 +80,6 @@ namespace ObraRo {
             return webBrowser;
         }
         private void _DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e) {
-            FunWebBrowser webBrowserNow = (FunWebBrowser)sender;
             this.iswebBrowser = false;
         }
 

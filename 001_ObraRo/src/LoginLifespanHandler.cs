@@ -16,12 +16,12 @@ namespace ObraRo
         /// </summary>
         public bool OnBeforePopup(IWebBrowser browserControl, IBrowser browser, IFrame frame, string targetUrl, string targetFrameName, WindowOpenDisposition targetDisposition, bool userGesture, IPopupFeatures popupFeatures,IWindowInfo windowInfo, IBrowserSettings browserSettings, ref bool noJavascriptAccess, out IWebBrowser newBrowser)
         {
-            if (targetUrl.ToString().IndexOf("module=license") >=0)
+            if (targetUrl.IndexOf("module=license") >=0)
             {
                 try
                 {
                     Uri licenseUri;
-                    if (Uri.TryCreate(targetUrl.ToString(), UriKind.Absolute, out licenseUri)
+                    if (Uri.TryCreate(targetUrl, UriKind.Absolute, out licenseUri)
                         && (licenseUri.Scheme == Uri.UriSchemeHttp || licenseUri.Scheme == Uri.UriSchemeHttps))
                     {
                         System.Diagnostics.Process.Start(licenseUri.AbsoluteUri);

@@ -18,28 +18,28 @@ namespace ObraRo {
         }
 
         private void DebugBox_FormClosing(object sender, FormClosingEventArgs e) {
-           RootFormTools.Debigcount =1;
+           RootFormTools.Debugcount =1;
         }
 
 
         private string GetTestUrl() {
-            string timsUrl = textBox1.Text.Trim();
-            if (timsUrl.Length > 7) {
-                if (timsUrl.Substring(0, 7).Equals("http://")) {
-                    return timsUrl;
-                }else if (timsUrl.Length > 8 && timsUrl.Substring(0, 8).Equals("https://")) {
-                    return timsUrl;
+            string url = textBox1.Text.Trim();
+            if (url.Length > 7) {
+                if (url.Substring(0, 7).Equals("http://")) {
+                    return url;
+                }else if (url.Length > 8 && url.Substring(0, 8).Equals("https://")) {
+                    return url;
                 } else {
-                    return timsUrl;
+                    return url;
                 }
             }
             return null;
         }
 
         public void LoadURL() {
-            string getUrl = GetTestUrl();
-            if (getUrl != null) {
-                RootFormTools.StartDebugLoading(getUrl);
+            string url = GetTestUrl();
+            if (url != null) {
+                RootFormTools.StartDebugLoading(url);
             }
             else {
                 this.Text = "輪入不正確！";

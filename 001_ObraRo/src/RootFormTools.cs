@@ -35,9 +35,9 @@ namespace ObraRo
         /// <param name="URL"></param>
         public static void StartDebugLoading(string URL)
         {
-            BoxBrowser xBrowser = new BoxBrowser();
-            ChromiumWebBrowser xCBrowser = xBrowser.GetBrowser(URL, BoxForm.MainForm);
-            FunPanelControls.xCreateNewTabPanel(URL, xCBrowser, null);
+            BoxBrowser boxBrowser = new BoxBrowser();
+            ChromiumWebBrowser browser = boxBrowser.GetBrowser(URL, BoxForm.MainForm);
+            FunPanelControls.xCreateNewTabPanel(URL, browser, null);
         }
         private static DebugBox thisDebugForm = null;
         public static void ShowDebugBox()
@@ -142,16 +142,16 @@ namespace ObraRo
         /// The argument is ignored; a new hidden label is always returned.
         /// </summary>
         public Label GetTipLabel(Label TipLabel) {
-            Label la = new Label();
-            la.Visible = false;
-            la.Font = FunPanel.PageFont;
-            la.BorderStyle = BorderStyle.None;
-            la.ForeColor = PublicData.HexColor("FFFFFF");
-            la.BackColor = PublicData.HexColor("#3e77e0");
-            la.Padding = new Padding(0);
-            la.Margin = new Padding(0);
-            la.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
-            return la;
+            Label label = new Label();
+            label.Visible = false;
+            label.Font = FunPanel.PageFont;
+            label.BorderStyle = BorderStyle.None;
+            label.ForeColor = PublicData.HexColor("FFFFFF");
+            label.BackColor = PublicData.HexColor("#3e77e0");
+            label.Padding = new Padding(0);
+            label.Margin = new Padding(0);
+            label.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            return label;
         }
 
 
@@ -182,7 +182,7 @@ namespace ObraRo
 
         }
 
-        public static int Debigcount = 1;
+        public static int Debugcount = 1;
         /// <summary>
         /// 窗口事件設置
         /// </summary>
@@ -210,11 +210,11 @@ namespace ObraRo
         /// </summary>
         public void FollowVolume()
         {
-            Volume2 vc = new Volume2();
+            Volume2 volume = new Volume2();
             try
             {
                 // Any volume read error is swallowed; the error is logged only in debug mode.
-                vc.GetCurrVolume(BoxForm.procHeard);
+                volume.GetCurrVolume(BoxForm.procHeard);
             }
             catch (Exception ex)
             {
@@ -238,12 +238,12 @@ namespace ObraRo
 
             // Hotkeys act only while a control whose name is BoxBrowser.BrowserId has focus; keys
             // pressed in any other control are ignored.
-            string setcontrolname = GetFocusedCtrlName();
-            if (setcontrolname == null)
+            string focusedName = GetFocusedCtrlName();
+            if (focusedName == null)
             {
                 return;
             }
-            if (setcontrolname.Equals(BoxBrowser.BrowserId)) //判断控件是否是浏览器
+            if (focusedName.Equals(BoxBrowser.BrowserId)) //判断控件是否是浏览器
             {
 
                 if (e.Keys.ToString().Equals("F3"))
@@ -265,15 +265,15 @@ namespace ObraRo
         /// </summary>
         public string GetFocusedCtrlName()
         {
-            Control setControl = null;
+            Control focused = null;
             try
             {
-                setControl = WindowsApi.GetFocusedControl();
-                if (setControl == null)
+                focused = WindowsApi.GetFocusedControl();
+                if (focused == null)
                 {
                     return null;
                 }
-                if (setControl.Name == null)
+                if (focused.Name == null)
                 {
                     return null;
                 }
@@ -286,7 +286,7 @@ namespace ObraRo
                 }
                 return null;
             }
-            return setControl.Name;
+            return focused.Name;
         }
         /// <summary>
         /// Key功能对应
@@ -314,8 +314,8 @@ namespace ObraRo
             }
             else if (keycode.Equals("F6"))
             {
-                Volume2 vc = new Volume2();
-                vc.MuteSetting(BoxForm.procHeard);
+                Volume2 volume = new Volume2();
+                volume.MuteSetting(BoxForm.procHeard);
             }
             else if (keycode.Equals("F1"))
             {
@@ -330,9 +330,9 @@ namespace ObraRo
         public void BoxFormDeactivate(object sender, EventArgs e)
         {//窗体失去焦点
 
-            Form fm = (Form)sender;
+            Form form = (Form)sender;
 
-            if (fm.WindowState == FormWindowState.Minimized)
+            if (form.WindowState == FormWindowState.Minimized)
             {
                 if (KeyPassHock.Enabled)
                 {
@@ -347,8 +347,8 @@ namespace ObraRo
         /// </summary>
         public void BoxFormSizeChanged(object sender, EventArgs e)
         {
-            Form fm = (Form)sender;
-            if (fm.WindowState == FormWindowState.Maximized || fm.WindowState == FormWindowState.Normal)
+            Form form = (Form)sender;
+            if (form.WindowState == FormWindowState.Maximized || form.WindowState == FormWindowState.Normal)
             {
                 if (!KeyPassHock.Enabled)
                 {

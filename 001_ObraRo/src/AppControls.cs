@@ -110,10 +110,10 @@ namespace ObraRo
             // closed browser leaves the page unchanged without an error.
             try
             {
-                ChromiumWebBrowser RefreashWebBrowsen = OBJDictionary.GetWebBrowser(panel);
-                if (RefreashWebBrowsen != null)
+                ChromiumWebBrowser browser = OBJDictionary.GetWebBrowser(panel);
+                if (browser != null)
                 {
-                    RefreashWebBrowsen.Refresh();
+                    browser.Refresh();
                 }
             }
             catch (Exception ex)
@@ -194,7 +194,7 @@ namespace ObraRo
                     }
                     else
                     {
-                        FunPanel tab = OBJDictionary.GetAppHostFunPanel(AppBrowser); ;
+                        FunPanel tab = OBJDictionary.GetAppHostFunPanel(AppBrowser);
                         if (tab != null)
                         {
                             tab.WebIco = Image.FromFile(imagePatch);

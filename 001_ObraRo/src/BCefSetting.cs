@@ -77,10 +77,10 @@ namespace ObraRo
             // before then.
             Cef.GetGlobalCookieManager().SetSupportedSchemes("chrome-devtools", "http", "https");
             Cef.GetGlobalCookieManager().SetStoragePath(FunClass.PublicData.MainCookie, true);
-            var r = Cef.GetGlobalCookieManager().SetCookieAsync("http://.portal.example", new Cookie(){ Creation = DateTime.Now, Domain = ".portal.example", Name = "clienttype", Value = "1", HttpOnly = false, Path = "/", Expires = new DateTime(2100, 1, 1) });
+            var clientTypeSet = Cef.GetGlobalCookieManager().SetCookieAsync("http://.portal.example", new Cookie(){ Creation = DateTime.Now, Domain = ".portal.example", Name = "clienttype", Value = "1", HttpOnly = false, Path = "/", Expires = new DateTime(2100, 1, 1) });
             // The client-type cookie is written synchronously so it exists before any browser
             // loads; the session cookie deletions after it are not awaited.
-            r.Wait();
+            clientTypeSet.Wait();
             Cef.GetGlobalCookieManager().DeleteCookiesAsync("http://.pellarel.example", "skey");
             Cef.GetGlobalCookieManager().DeleteCookiesAsync("http://.pellarel.example", "authcode");
             return true;

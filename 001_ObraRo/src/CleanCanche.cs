@@ -10,9 +10,9 @@ namespace ObraRo
 {
     public partial class CleanCanche : Form
     {
-        private string DoWorkString;
+        private string resultText;
 
-        private string Dostring;
+        private string sizeText;
 
         public CleanCanche(int Formwidth, int FunctionPanel_Y)
         {
@@ -50,14 +50,14 @@ namespace ObraRo
             // handled, and then the failure message shows.
             if (e.Error == null && (bool)e.Result)
             {
-                DoWorkString = "清除完畢，部份緩存需要重啟後生效，現在重啟嗎？";
+                resultText = "清除完畢，部份緩存需要重啟後生效，現在重啟嗎？";
             }
             else
             {
-                DoWorkString = "清除失敗，請稍後重試";
+                resultText = "清除失敗，請稍後重試";
             }
-            DialogResult dr = MessageBox.Show(DoWorkString, "", MessageBoxButtons.YesNo, MessageBoxIcon.Information);
-            if (dr == DialogResult.Yes)
+            DialogResult result = MessageBox.Show(resultText, "", MessageBoxButtons.YesNo, MessageBoxIcon.Information);
+            if (result == DialogResult.Yes)
             {
                 BoxForm.DirectCloseForm(1);
             }
@@ -111,7 +111,7 @@ namespace ObraRo
         private void CompletedDo(object sender, RunWorkerCompletedEventArgs e)
         {
             progressBar1.Visible = false;
-            label1.Text = Dostring;
+            label1.Text = sizeText;
         }
 
         private void GetDirSpace(object sender, DoWorkEventArgs e)
@@ -119,13 +119,13 @@ namespace ObraRo
             Int64 size = 0;
             try
             {
-                var asize = DirectoryLength.GetDirectorySpace(PublicData.CacheDir);
+                var bytes = DirectoryLength.GetDirectorySpace(PublicData.CacheDir);
                 // Integer division rounds down, so anything under 1 MB shows as 0 MB, and a failed
                 // size read also shows 0.
-                size = asize / 1024 / 1024;
+                size = bytes / 1024 / 1024;
             }
             catch { }
-            Dostring = "緩存文件數量 : " + size.ToString() + "MB";
+            sizeText = "緩存文件數量 : " + size.ToString() + "MB";
         }
 
         private void CleanCanche_Load(object sender, EventArgs e)

@@ -23,10 +23,10 @@ namespace ObraRo
         /// </summary>
         public static void GetUserIcon(string usericon)
         {
-            var downFavicon = new BackgroundWorker();
-            downFavicon.RunWorkerCompleted += RootFormTools.DownloadUserImageComplete;
-            downFavicon.DoWork += DownloadUserIcon;
-            downFavicon.RunWorkerAsync(usericon);
+            var worker = new BackgroundWorker();
+            worker.RunWorkerCompleted += RootFormTools.DownloadUserImageComplete;
+            worker.DoWork += DownloadUserIcon;
+            worker.RunWorkerAsync(usericon);
         }
 
         public static void DownloadUserIcon(object sender, DoWorkEventArgs e)
@@ -66,8 +66,8 @@ namespace ObraRo
             if (url == null) return;
             try
             {
-                int n = url.LastIndexOfAny(new[] { '/', '\\' });
-                string filename = url.Substring(n, url.Length - n);
+                int slash = url.LastIndexOfAny(new[] { '/', '\\' });
+                string filename = url.Substring(slash, url.Length - slash);
                 filename = filename.Replace("/", "").Replace("\\", "");
                 string filepatch = PublicData.SaveDataDir + "ico\\" + filename;
                 Console.WriteLine(" Filename " + filepatch);
@@ -108,20 +108,20 @@ namespace ObraRo
             try
             {
                 string retString = null;
-                var vhtml = _webDoc.Split('>');
-                foreach (var html in vhtml)
+                var tags = _webDoc.Split('>');
+                foreach (var html in tags)
                 {
                     if (html.IndexOf("image/x-icon") >= 0)
                     {
-                        var vihtml = html.Split(' ');
-                        foreach (var ihtml in vihtml)
+                        var attributes = html.Split(' ');
+                        foreach (var attribute in attributes)
                         {
                             // An href written with spaces around '=' is missed, and a value
                             // containing '=' is cut at the first '='.
-                            var vihtml2 = ihtml.Split('=');
-                            if (vihtml2[0] == "href")
+                            var pair = attribute.Split('=');
+                            if (pair[0] == "href")
                             {
-                                retString = vihtml2[1];
+                                retString = pair[1];
                                 retString = retString.Replace("\"", "");
                                 return retString;
                             }

@@ -121,16 +121,16 @@ namespace ObraRo
         {
             if (isAdd) {
                 if (message.Equals("1")) {
-                    var f = new RegForm();
-                    f.FormClosed += new FormClosedEventHandler(this.SubForm_FormClosed);
-                    f.ShowDialog();
+                    var form = new RegForm();
+                    form.FormClosed += new FormClosedEventHandler(this.SubForm_FormClosed);
+                    form.ShowDialog();
                     return;
                 }
                 if (message.Equals("0"))
                 {
-                    var f = new MLogin();
-                    f.FormClosed += new FormClosedEventHandler(SubForm_FormClosed);
-                    f.ShowDialog();
+                    var form = new MLogin();
+                    form.FormClosed += new FormClosedEventHandler(SubForm_FormClosed);
+                    form.ShowDialog();
                     return;
                 }      
             }
@@ -155,14 +155,14 @@ namespace ObraRo
                     String sql = "SELECT * FROM multiUser WHERE isauto =0 AND username= \"" + SqlEscape(message.Trim(), '"') + "\"";
                     DataTable dt = sql_data.GetDataTable(sql);
                     sql_data = null;
-                    string temp_password = null; string temp_username = null;
+                    string password = null; string arguments = null;
                     if (dt.Rows.Count>0)
                     {
-                        temp_password =dt.Rows[0]["password"].ToString();
-                        temp_username = message + " " + FunEncode.desDecrypt(temp_password) + " " + BoxForm.MainForm.Handle.ToString() + " " + PublicData.currentProcessId;
+                        password =dt.Rows[0]["password"].ToString();
+                        arguments = message + " " + FunEncode.desDecrypt(password) + " " + BoxForm.MainForm.Handle.ToString() + " " + PublicData.currentProcessId;
                         var psi = new ProcessStartInfo();
                         psi.FileName = "GameBrowser.exe";
-                        psi.Arguments = temp_username + " skey authcode " + message.Trim();
+                        psi.Arguments = arguments + " skey authcode " + message.Trim();
                         Process.Start(psi);
                         UpdateUser(message.Trim());
                     }

@@ -496,7 +496,7 @@ namespace ObraRo
 
         private void cp_onCallBack(object sender, UpdatePatchEvent e)
         {
-            CheckUpdate.MyVersion = e.CVer.ToString();
+            CheckUpdate.MyVersion = e.CVer;
             if (e.ErrorMessage != null)
             {
                 if (Login.thisForm.InvokeRequired)

@@ -1,703 +1,777 @@
-using CefSharp;
-using CefSharp.WinForms;
-using FunClass;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
+using System.ComponentModel;
 using System.IO;
-using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Security.Cryptography;
-using System.Text;
+using System.Security.Permissions;
 using System.Threading;
 using System.Web;
 using System.Windows.Forms;
+using FunClass;
+using CefSharp;
+using CefSharp.WinForms;
+using System.Drawing;
 
 namespace ObraRo
 {
-    internal class AutoLogin
+    public class Login : Form
     {
-        public string box_Key = "YOUR_BOX_KEY";
 
-        private string _time;
+        public static string FilePath = PublicData.UserDataDir;
+        public static string FileFullPath = FilePath + "user.ini";
 
-        private static Dictionary<string, string> LoginSign;
+      
+        public static string downloadHtml = PublicData.ResourcesPath + "\\html\\download.html"; 
 
-        private string otp;
+        public const int WM_SYSCOMMAND = 0x0112;
+        public const int SC_MOVE = 0xF010;
+        public const int HTCAPTION = 0x0002;
+        private const int WS_MINIMIZEBOX = 0x00020000;// Winuser.h中定义
+        private const int WS_SYSMENU = 0x00080000;
 
-        private string signmsg;
+        [DllImport("user32.dll")]
+        public static extern bool ReleaseCapture();
+        [DllImport("user32.dll")]
+        public static extern bool SendMessage(IntPtr hwnd, int wMsg, int wParam, int lParam);
 
-        public static int isAutoSuccess;
+        public static Form thisForm;
+        public static System.Windows.Forms.ProgressBar progressBar;
+        public static System.Windows.Forms.ProgressBar LoadprogressBar;
+        private string htmlresPath = PublicData.ResourcesPath + "\\html\\loading.html";
+        private static HeardPanel Hcont;
+        public static CefSharp.WinForms.ChromiumWebBrowser xBrowser;
+        public static FunWebBrowser IBrowser;
+        private static Panel browserPanel;
+        private static ProgressIndicator progressIndicator;
 
-        public static string AutologinCookie;
-
-        public static Dictionary<string, string> m_AppLoginSign
+        public Login() //主窗口构造函数
         {
-            get
+            this.InitializeComponent();
+            this.DoubleBuffered = true;
+            thisForm = this;
+            Icon = PublicData.IconImage;
+            BackColor = PublicData.HexColor("#3e77e0");
+            Name = "QET-098-ZXC-0IUTY";
+            Shown += Login_Show;
+            Closing += new CancelEventHandler(this_Closing);
+
+            IBrowser = new FunWebBrowser();
+            IBrowser.Dock = System.Windows.Forms.DockStyle.Fill;
+            IBrowser.ScriptErrorsSuppressed = true;
+            IBrowser.IsWebBrowserContextMenuEnabled = false;
+            IBrowser.AllowWebBrowserDrop = false;
+            IBrowser.Url = new Uri(Path.Combine(PublicData.ResourcesPath, "html\\loading.html"));
+
+            LoginBrowser loginBrowser = new LoginBrowser();
+            xBrowser = loginBrowser.GetBrowser("about:blank", thisForm);
+            xBrowser.Name = "ERTY-009876-QAWZH-09871";
+            xBrowser.BackColor = PublicData.HexColor("#3e77e0");
+
+            browserPanel = new Panel();
+            browserPanel.BackColor = PublicData.HexColor("#3e77e0");
+            browserPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+
+            progressBar = new System.Windows.Forms.ProgressBar();
+            progressBar.Dock = System.Windows.Forms.DockStyle.Bottom;
+            progressBar.Name = "progressBar1";
+            progressBar.TabIndex = 0;
+            progressBar.Visible = false;
+
+            browserPanel.Controls.Add(IBrowser);
+            this.Controls.Add(browserPanel);
+            thisForm.Controls.Add(progressBar);
+
+            Hcont = new HeardPanel(thisForm);
+
+            //控件加载事件 - 窗口拖动
+            Hcont.MouseDown += new System.Windows.Forms.MouseEventHandler(Heard_MouseDown);
+            Hcont.MouseUp += new System.Windows.Forms.MouseEventHandler(Heard_MouseUp);
+            this.Controls.Add(Hcont);
+            BoxForm.isRuning = false;
+           
+
+            //开启线程,验证目录建立情况
+            Thread tThread = new Thread(new ThreadStart(RootFormTools.DirectorySet));
+            tThread.Start();
+
+            //获取服务器APP配置文件
+            // Its answer comes back through BeginInvoke, which needs this window's handle: made here,
+            // before the fetch starts, so that a quick answer is not dropped.
+            CreateHandle();
+            GetAppConfig tAppCfg = new GetAppConfig();
+            tAppCfg.start();
+
+            thisForm.Deactivate += new System.EventHandler(thisForm_Deactivate);
+            thisForm.SizeChanged += new System.EventHandler(thisForm_SizeChanged);
+
+        }
+
+        public static void StartCheckUPDATE()
+        {
+            CheckUpdate tCheck = new CheckUpdate();
+            tCheck.Start();
+        }
+
+
+        #region 窗口 - 拖动事件
+        ////窗口拖动
+        private void Heard_MouseUp(object sender, MouseEventArgs e)
+        {
+            if (PublicData.isLoadPellarelDomain)
             {
-                Dictionary<string, string> loginSign;
-                if ((loginSign = AutoLogin.LoginSign) == null)
-                {
-                    loginSign = (AutoLogin.LoginSign = new Dictionary<string, string>());
-                }
-                return loginSign;
+                DirectCloseForm(0, null);
+                return;
+            }
+            xBrowser.Load(GetAppConfig.LoginURL);
+            thisForm.Size = new Size(600, 550);           
+            int center_height;
+            int center_width;
+            
+            center_height = (Screen.PrimaryScreen.Bounds.Height - thisForm.Size.Height) / 2;
+            center_width = (Screen.PrimaryScreen.Bounds.Width - thisForm.Size.Width) / 2;            
+            thisForm.Location = new Point(center_width, center_height);
+            browserPanel.Refresh();
+            return;
+        }
+
+        public static void thisForm_Deactivate(object sender, System.EventArgs e)
+        {
+            Form tForm = (Form)sender;
+            
+            if (tForm.WindowState == System.Windows.Forms.FormWindowState.Minimized
+                    && KeyPassHock.Enabled)
+            {
+                 KeyPassHock.Enabled = false;
+                 KeyPassHock.GlobalKeyUp -= new EventHandler<KeyPassHock.KeyEventArgs>(KeyPassHock_GlobalKeyUp);
             }
         }
 
-        public void start()
+        private static void KeyPassHock_GlobalKeyUp(object sender, KeyPassHock.KeyEventArgs e)
         {
-        }
-
-        public void Tdstart()
-        {
-            AutoLogin.isAutoSuccess = 0;
-            Thread thread = new Thread(new ThreadStart(this.AutoLoginDo));
-            thread.Start();
-        }
-
-        public void AutoLoginDo()
-        {
-            HttpWebRequest httpWebRequest = null;
-            HttpWebResponse wr = null;
-            string clientKey = this.GetClientKey();
-            Console.WriteLine(" Key " + clientKey);
-            Console.WriteLine(" time " + this._time);
-            Console.WriteLine(" username " + CheckAutoLogin.userName);
-            string requestUriString = "https://login.pellarel.com/widget/login/main&do=login";
-            CookieContainer cookieContainer = new CookieContainer();
+            Control focusedControl = null;
             try
             {
-                string s = string.Concat(new string[]
-                {
-                    "time=",
-                    this._time,
-                    "&code=",
-                    clientKey,
-                    "&username=",
-                    HttpUtility.UrlEncode(CheckAutoLogin.userName),
-                    "&password=",
-                    HttpUtility.UrlEncode(CheckAutoLogin.passWord),
-                    "&login_type=",
-                    CheckAutoLogin.userType
-                });
-                httpWebRequest = (HttpWebRequest)WebRequest.Create(requestUriString);
-                httpWebRequest.UserAgent = PublicData.GetUesrAgent();
-                httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
-                httpWebRequest.Method = "POST";
-                httpWebRequest.ContentType = "application/x-www-form-urlencoded";
-                if (cookieContainer != null)
-                {
-                    httpWebRequest.CookieContainer = cookieContainer;
-                }
-                else
-                {
-                    httpWebRequest.CookieContainer = new CookieContainer();
-                    cookieContainer = httpWebRequest.CookieContainer;
-                }
-                httpWebRequest.KeepAlive = true;
-                byte[] bytes = Encoding.UTF8.GetBytes(s);
-                httpWebRequest.ContentLength = (long)bytes.Length;
-                Stream requestStream = httpWebRequest.GetRequestStream();
-                requestStream.Write(bytes, 0, bytes.Length);
-                requestStream.Close();
-                wr = (HttpWebResponse)httpWebRequest.GetResponse();
-                string resultstring;
-                using (StreamReader streamReader = new StreamReader(wr.GetResponseStream(), Encoding.GetEncoding("utf-8")))
-                {
-                    resultstring = streamReader.ReadToEnd();
-                }
-                httpWebRequest.Abort();
-                wr.Close();
-                this.GetString(resultstring);
-                if (this.otp == null || this.signmsg == null)
-                {
-                    AutoLogin.isAutoSuccess = 2;
-                }
-                else
-                {
-                    this.next();
-                }
+                focusedControl = WindowsApi.GetFocusedControl();
+                if (focusedControl == null) { return; }
+                if (focusedControl.Name == null) { return; }
             }
             catch (Exception ex)
             {
-                if (BoxForm.isDebug)
-                {
-                    PublicData.LogString(MethodBase.GetCurrentMethod().ToString() + " " + ex.ToString());
-                }
-                AutoLogin.isAutoSuccess = 2;
+                if(BoxForm.isDebug) { PublicData.LogString(MethodBase.GetCurrentMethod() + " " + ex);  }
+                return;
             }
+              
+            if (focusedControl.Name.Equals(xBrowser.Name) && e.Keys.ToString() == "F5")
+            {  
+                        xBrowser.GetBrowser().Reload();             
+            }
+
         }
 
-        public void GetString(string aa)
+        public static void thisForm_SizeChanged(object sender, System.EventArgs e)
         {
-            string[] parts = aa.Split(new char[]
+            Form tForm = (Form)sender;
+            if (tForm.WindowState == System.Windows.Forms.FormWindowState.Maximized | tForm.WindowState == System.Windows.Forms.FormWindowState.Normal)
             {
-                '>'
-            });
-            for (int i = 0; i <= parts.Count<string>() - 1; i++)
-            {
-                if (parts[i].IndexOf("otp") > 0)
+                if (!KeyPassHock.Enabled)
                 {
-                    string[] otpTokens = parts[i].Split(new char[]
-                    {
-                        ' '
-                    });
-                    for (int j = 0; j <= otpTokens.Count<string>() - 1; j++)
-                    {
-                        if (otpTokens[j].IndexOf("value") >= 0)
-                        {
-                            this.otp = otpTokens[j].Replace("value=", "");
-                            this.otp = this.otp.Replace("'", "");
-                        }
-                    }
-                }
-                if (parts[i].IndexOf("signmsg") > 0)
-                {
-                    string[] signTokens = parts[i].Split(new char[]
-                    {
-                        ' '
-                    });
-                    for (int k = 0; k <= signTokens.Count<string>() - 1; k++)
-                    {
-                        if (signTokens[k].IndexOf("value") >= 0)
-                        {
-                            this.signmsg = signTokens[k].Replace("value=", "");
-                            this.signmsg = this.signmsg.Replace("'", "");
-                        }
-                    }
+                    KeyPassHock.Enabled = true;
+                    KeyPassHock.GlobalKeyUp += new EventHandler<KeyPassHock.KeyEventArgs>(KeyPassHock_GlobalKeyUp);
                 }
             }
         }
 
-        public void next()
+        public void ShowWindows()
         {
-            HttpWebRequest httpWebRequest = null;
-            HttpWebResponse wr = null;
-            string requestUriString = "https://passport.pellarel.com/index.php?method=login";
-            CookieContainer cookieContainer = new CookieContainer();
-            try
+            if (StartPage.ShowWindows())
             {
-                string s = "otp=" + HttpUtility.UrlEncode(this.otp) + "&signmsg=" + HttpUtility.UrlEncode(this.signmsg);
-                httpWebRequest = (HttpWebRequest)WebRequest.Create(requestUriString);
-                httpWebRequest.UserAgent = PublicData.GetUesrAgent();
-                httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
-                httpWebRequest.Method = "POST";
-                httpWebRequest.ContentType = "application/x-www-form-urlencoded";
-                if (cookieContainer != null)
-                {
-                    httpWebRequest.CookieContainer = cookieContainer;
-                }
-                else
-                {
-                    httpWebRequest.CookieContainer = new CookieContainer();
-                    cookieContainer = httpWebRequest.CookieContainer;
-                }
-                httpWebRequest.KeepAlive = true;
-                byte[] bytes = Encoding.UTF8.GetBytes(s);
-                httpWebRequest.ContentLength = (long)bytes.Length;
-                Stream requestStream = httpWebRequest.GetRequestStream();
-                requestStream.Write(bytes, 0, bytes.Length);
-                requestStream.Close();
-                wr = (HttpWebResponse)httpWebRequest.GetResponse();
-                string resultstring;
-                using (StreamReader streamReader = new StreamReader(wr.GetResponseStream(), Encoding.GetEncoding("utf-8")))
-                {
-                    resultstring = streamReader.ReadToEnd();
-                }
-                httpWebRequest.Abort();
-                wr.Close();
-                wr.Cookies = httpWebRequest.CookieContainer.GetCookies(httpWebRequest.RequestUri);
-                AutoLogin.AutologinCookie = httpWebRequest.CookieContainer.GetCookieHeader(httpWebRequest.RequestUri);
-                httpWebRequest.Abort();
-                wr.Close();
-                char separator = ';';
-                string[] cookiePairs = AutoLogin.AutologinCookie.Split(new char[]
-                {
-                    separator
-                });
-                for (int i = 0; i <= cookiePairs.Count<string>() - 1; i++)
-                {
-                    separator = '=';
-                    string[] pair = cookiePairs[i].Split(new char[]
-                    {
-                        separator
-                    }, 2);
-                    WindowsApi.InternetSetCookie("http://pellarel.com", pair[0], pair[1] + ";path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
-                }
-                AutoLogin.isAutoSuccess = 1;
-            }
-            catch (Exception ex)
-            {
-                if (BoxForm.isDebug)
-                {
-                    PublicData.LogString(MethodBase.GetCurrentMethod().ToString() + " " + ex.ToString());
-                }
-                AutoLogin.isAutoSuccess = 2;
+                WindowsApi.ShowWindow(this.Handle, 1);
+                WindowsApi.SetForegroundWindow(this.Handle);
             }
         }
 
-        private string GetClientKey()
+        private void Login_Show(object sender, EventArgs e)
         {
-            TimeSpan timeSpan = DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1));
-            int num = (int)timeSpan.TotalSeconds;
-            this._time = num.ToString();
-            AutoLogin.m_AppLoginSign["username"] = CheckAutoLogin.userName;
-            AutoLogin.m_AppLoginSign["password"] = CheckAutoLogin.passWord;
-            AutoLogin.m_AppLoginSign["code"] = this.box_Key;
-            AutoLogin.m_AppLoginSign["time"] = this._time;
-            return this.M_Encryption(AutoLogin.LoginSign, this.box_Key);
+
         }
 
-        private string M_Encryption(Dictionary<string, string> dic, string key)
+        public static void showHeidLoadprogressBar(bool show)
         {
-            string s = PublicData.String_Generate(dic);
-            byte[] hashCode = PublicData.getHashSha256(s);
-            string text = PublicData.Base64(hashCode);
-            string s2 = text + key;
-            return PublicData.Md5(s2);
-        }
-
-        public string GetLoginUrl()
-        {
-            string text = null;
-            string a;
-            if ((a = CheckAutoLogin.userType) != null)
+            if (show)
             {
-                if (!(a == "facebook"))
+                progressIndicator.Visible = true;
+            }
+            else
+            {
+                progressIndicator.Visible = false;
+            }
+           
+        } 
+
+        /// <summary>
+        /// 如果存在自动登陆标识 会调用此函数
+        /// </summary>
+        public static void AutoLoginStart(string cver)
+        {         
+            Label versionLabel = new Label();
+            versionLabel.Dock = DockStyle.Bottom;
+            versionLabel.BackColor = PublicData.HexColor("#3e77e0");
+            versionLabel.ForeColor = PublicData.HexColor("#FFFFFF");
+            versionLabel.Text = " Version : " + cver;
+
+            progressIndicator = BoxProgress.GetProgressIndicator();
+            
+            progressIndicator.Location = new Point(2, (Hcont.Size.Height - progressIndicator.Size.Height) / 2);
+            progressIndicator.CircleColor = PublicData.HexColor("#999999");           
+            progressIndicator.Visible = false;
+            progressIndicator.Start();
+
+            Hcont.Controls.Add(progressIndicator);
+            thisForm.Controls.Add(versionLabel);
+                        
+            thisForm.Size = new Size(600, 550);
+            int center_height = (Screen.PrimaryScreen.Bounds.Height - thisForm.Size.Height) / 2;
+            int center_width = (Screen.PrimaryScreen.Bounds.Width - thisForm.Size.Width) / 2;
+            thisForm.Location = new Point(center_width, center_height);
+            browserPanel.Refresh();
+            CheckAutoLogin checkAutoLogin = new CheckAutoLogin();
+            checkAutoLogin.start();
+
+        }
+
+        public static void DirectCloseForm(int type, string error)
+        {
+            if(type == 1)
+            {
+                //有错误 输出错误信息
+                DialogResult dialogResult = MessageBox.Show(error, PublicData.AppName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                if (dialogResult == DialogResult.OK)
                 {
-                    if (!(a == "yahoo"))
+                    CloseLoginForm();
+                }
+            }
+            else
+            {
+                CloseLoginForm();
+            }
+        }
+
+        /// <summary>
+        /// 关闭/隐藏 登陆界面
+        /// </summary>
+        public static void CloseLoginForm()
+        {   
+            xBrowser.Load("about:blank");
+            xBrowser.Dispose();
+            IBrowser.Dispose();
+            thisForm.Hide();
+            thisForm.Close();
+            if (KeyPassHock.Enabled)
+            {
+                KeyPassHock.Enabled = false;
+                KeyPassHock.GlobalKeyUp -= KeyPassHock_GlobalKeyUp;
+            }                      
+            thisForm.Deactivate -= thisForm_Deactivate;
+            thisForm.SizeChanged -= thisForm_SizeChanged;            
+            BoxForm.DirectCloseForm(0);                                  
+        }
+
+        private static void this_Closing(object sender, CancelEventArgs e)
+        {
+            
+        }
+
+        public static void OpenBox()
+        {
+            xBrowser.Load("about:blank");
+            thisForm.Hide();
+            if (KeyPassHock.Enabled)
+            {
+                KeyPassHock.Enabled = false;
+                KeyPassHock.GlobalKeyUp -= KeyPassHock_GlobalKeyUp;
+            }
+            thisForm.Deactivate -= thisForm_Deactivate;
+            thisForm.SizeChanged -= thisForm_SizeChanged;   
+            BoxForm.ShowBox();
+            thisForm.Close();
+        }
+
+        public static void AutoLoginComplete()
+        {           
+            if (LoginBrowser.LoginCookieCheck(AutoLogin.AutologinCookie))
+            {
+                OpenBox();
+            }
+            else
+            {
+                xBrowser.Load(GetAppConfig.LoginURL);
+                xBrowser.SuspendLayout();
+                thisForm.Controls.Remove(progressBar);
+                browserPanel.Controls.Add(xBrowser);
+                xBrowser.ResumeLayout(false);
+                xBrowser.Refresh();
+                browserPanel.Controls.Remove(IBrowser);
+            }
+        }
+
+        public static void webloginComplet()
+        {
+            OpenBox();
+        }
+
+        public static void LoginDataCheckComplete()
+        {  
+            if(thisForm.InvokeRequired)
+            {
+                thisForm.BeginInvoke(new MethodInvoker(() =>
+                {
+                    if (CheckAutoLogin.isAutoLogin)
                     {
-                        if (!(a == "google"))
-                        {
-                            if (!(a == "gamebase"))
-                            {
-                                if (a == "gamer")
-                                {
-                                    text = "http://www.pellarel.com/service/oauth/gamer.php";
-                                }
-                            }
-                            else
-                            {
-                                text = "http://www.pellarel.com/service/cooper/gamebase.php";
-                            }
-                        }
-                        else
-                        {
-                            text = "http://www.pellarel.com/service/openid/google.php";
-                        }
+                       IBrowser.Url = new Uri(Path.Combine(PublicData.ResourcesPath, "html\\xlogin.html"));
+                        AutoLogin regLogin = new AutoLogin();
+                        regLogin.Tdstart();
+                        Thread thread1 = new Thread(new ThreadStart(AutoLoginCheck));
+                        thread1.Start();
                     }
                     else
                     {
-                        text = "http://www.pellarel.com/service/openid/yahoo.php";
+                        xBrowser.Load(GetAppConfig.LoginURL);
+                        xBrowser.SuspendLayout();
+                        thisForm.Controls.Remove(progressBar);
+                        browserPanel.Controls.Add(xBrowser);
+                        xBrowser.ResumeLayout(false);
+                        xBrowser.Refresh();
+                        browserPanel.Controls.Remove(IBrowser);
+                    }
+                }));               
+            }     
+        }
+
+        private static void AutoLoginCheck()
+        {
+            while(AutoLogin.isAutoSuccess < 1)
+            {
+                Thread.Sleep(1);
+            }
+
+            if (thisForm.InvokeRequired)
+            {
+                thisForm.BeginInvoke(new MethodInvoker(() =>
+                {
+                    AutoLoginComplete();
+                }));
+            }
+        }
+
+        private void Heard_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left)
+            {
+                if (Hcont.GetImageRect(e.X, e.Y) != 1)
+                {
+                    ReleaseCapture();
+                    SendMessage(this.Handle, WM_SYSCOMMAND, SC_MOVE + HTCAPTION, 0);
+                }             
+            }
+        }
+
+        /// <summary>
+        /// 重写窗口属性
+        /// </summary>
+        protected override CreateParams CreateParams
+        {
+            get
+            {
+                CreateParams cp = base.CreateParams;
+                if (!DesignMode)
+                //没有设计模式，则开启最小化功能  
+                {
+                    cp.Style |= WS_MINIMIZEBOX;
+                }
+                return cp;
+            }
+        }
+
+        //监听开启新的窗口
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == WindowsApi.WM_MY_MSG) { ShowWindows(); }
+            if (m.Msg == 0x14) { return; }
+            if (m.Msg == 0x128) { return; }
+            base.WndProc(ref m);
+        }
+
+        public static void UpdatePro(int totalDownloadedByte)
+        {
+            if (progressBar != null && progressBar.InvokeRequired)
+            {
+                progressBar.Invoke(new Action(() => { progressBar.Value = totalDownloadedByte; }));               
+            }
+        }
+
+        public static void UpdateLabel(string value)
+        {
+            if (thisForm != null && thisForm.InvokeRequired)
+            {
+                thisForm.Invoke(new Action(() => { thisForm.Text = "Download :  " + value; }));               
+            }
+        }
+
+        public static void ProgsetMax(int totalDownloadedByte)
+        {          
+            if (progressBar.InvokeRequired)
+            {
+                progressBar.Invoke(new Action(() => { progressBar.Maximum = totalDownloadedByte; }));               
+            }
+        }
+        #endregion
+
+
+        /// <summary>
+        /// 释放资源
+        /// </summary>
+        /// <param name="disposing"></param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (this.components != null))
+            {
+                this.components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            //
+            // WinForm
+            //
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(421, 186);
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+            this.Name = "Login";
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.Text = "Login";
+            this.ResumeLayout(false);
+
+        }
+
+
+
+        private System.ComponentModel.IContainer components;
+
+    }
+
+
+    class LoginBrowser
+    {
+        private static Form RootForm;
+        private bool loadError;
+        private static string skey = null;
+        private static string authcode = null;
+
+        private static long unixTimestamp = PublicData.GetCookieTime();
+  
+
+        public ChromiumWebBrowser GetBrowser(string Url, Form rootForm)
+        {
+            RootForm = rootForm;
+            ChromiumWebBrowser browser = new ChromiumWebBrowser(Url)
+            {
+                Dock = System.Windows.Forms.DockStyle.Fill
+            };
+            browser.LifeSpanHandler = new LoginLifespanHandler();
+            browser.FrameLoadEnd += WebBrowserFrameLoadEnded;
+            browser.AddressChanged += OnBrowserAddressChanged;
+            browser.LoadError += Thisbrowser_LoadError;
+            browser.FrameLoadStart += Thisbrowser_FrameLoadStart;
+            browser.LoadingStateChanged += Thisbrowser_LoadingStateChanged;
+            return browser;
+        }
+
+        private void Thisbrowser_FrameLoadStart(object sender, FrameLoadStartEventArgs e)
+        {
+        }
+
+        private void Thisbrowser_LoadError(object sender, LoadErrorEventArgs e)
+        {
+            if(e.Frame.IsMain && e.ErrorCode != CefErrorCode.Aborted)
+            {
+                loadError = true;
+              DialogResult dialogResult = MessageBox.Show("無法連接 : \n" + e.FailedUrl + " \n\n 是否重新加載頁面？", "ObraRo", MessageBoxButtons.YesNo , MessageBoxIcon.Question);
+                if (dialogResult == DialogResult.Yes)
+                {
+                    ChromiumWebBrowser browser = (ChromiumWebBrowser)sender;
+                    browser.Load(GetAppConfig.LoginURL);                
+                }
+                else
+                {
+                    if (RootForm.InvokeRequired)
+                    {
+                        RootForm.BeginInvoke(new MethodInvoker(() =>
+                        {
+                            Login.CloseLoginForm();
+                        }));
+                    }
+                }
+            }
+        }
+
+        private void Thisbrowser_LoadingStateChanged(object sender, LoadingStateChangedEventArgs e)
+        {
+            if (!e.Browser.IsLoading)
+            {
+                if (RootForm.InvokeRequired)
+                {
+                    RootForm.BeginInvoke(new MethodInvoker(() =>
+                    {
+                       Login.showHeidLoadprogressBar(false);                       
+                    }));
+                }
+                /* 加载已完成 */
+            }
+            else
+            {
+                /* 正在加载 */
+                if (RootForm.InvokeRequired)
+                {
+                    RootForm.BeginInvoke(new MethodInvoker(() =>
+                    {
+                        Login.showHeidLoadprogressBar(true);
+                    }));
+                }
+            }
+        }
+
+        private void OnBrowserAddressChanged(object sender, AddressChangedEventArgs e)
+        {         
+            if (!loadError)
+            {                
+                var loginBrowser = (CefSharp.WinForms.ChromiumWebBrowser)sender;
+                if (PublicData.GetPellarelDomain(e.Address))
+                {
+                    PublicData.isLoadPellarelDomain = false;
+                    if (RootForm.InvokeRequired)
+                    {
+                        RootForm.BeginInvoke(new MethodInvoker(() =>
+                        {
+                            Size tSize = Login.thisForm.Size;
+                            if (tSize.Width < 1280)
+                            {
+                                Login.thisForm.Size = new Size(1280, 720);
+                                int center_height;
+                                int center_width;
+                                center_height = (Screen.PrimaryScreen.Bounds.Height - Login.thisForm.Size.Height) / 2;
+                                center_width = (Screen.PrimaryScreen.Bounds.Width - Login.thisForm.Size.Width) / 2;
+                                Login.thisForm.Location = new Point(center_width, center_height);
+                            }
+                            
+                        }));
                     }
                 }
                 else
                 {
-                    text = "http://www.pellarel.com/service/openid/facebook.php";
-                }
-            }
-            return text;
-        }
-    }
+                    PublicData.isLoadPellarelDomain = true;
+                }  
 
-    internal class CheckAutoLogin
-    {
-        public static string userName;
-
-        public static string passWord;
-
-        public static string userType;
-
-        public static string isAuto;
-
-        public static bool isAutoLogin;
-
-        private Thread thisThread;
-
-        public void start()
-        {
-            this.thisThread = new Thread(new ThreadStart(this.StartHandle));
-            this.thisThread.Start();
-        }
-
-        private void StartHandle()
-        {
-            CheckAutoLogin.isAutoLogin = this.GetLoginData();
-            Login.LoginDataCheckComplete();
-        }
-
-        private bool GetLoginData()
-        {
-            string fileLines = this.GetFileLines(Login.FileFullPath);
-            if (fileLines == null)
-            {
-                return false;
-            }
-            if (!File.Exists(Login.FileFullPath))
-            {
-                return false;
-            }
-            if (fileLines != null && fileLines.Length > 1)
-            {
-                string[] tokens = fileLines.Split(new char[]
-                {
-                    ' '
-                });
-                for (int i = 0; i < tokens.Length; i++)
-                {
-                    string text = tokens[i];
-                    if (text.IndexOf("username") >= 0)
+                CefShareCiikue.ViewAllCookies();
+                if (LoginCookieCheck(CefShareCiikue.cookieString)) {
+                    if (RootForm.InvokeRequired)
                     {
-                        string[] userPair = text.Split(new char[]
+                        RootForm.BeginInvoke(new MethodInvoker(() =>
                         {
-                            '='
-                        }, 2);
-                        CheckAutoLogin.userName = userPair[1];
+                            Login.webloginComplet();
+                        }));
                     }
-                    if (text.IndexOf("password") >= 0)
+                }              
+            }
+        }
+
+        private void WebBrowserFrameLoadEnded(object sender, FrameLoadEndEventArgs e)
+        {
+            
+            CefShareCiikue.ViewAllCookies();//  httponly 取得
+            if (LoginCookieCheck(CefShareCiikue.cookieString))
+            {
+                if (RootForm.InvokeRequired)
+                {
+                    RootForm.BeginInvoke(new MethodInvoker(() =>
                     {
-                        string[] passPair = text.Split(new char[]
+                        Login.webloginComplet();
+                    }));
+                }
+            }
+            loadError = false;
+        }
+
+
+        //解析cookie判断登陆与否
+        public static bool LoginCookieCheck(string cookieString)
+        {
+            if (cookieString != null)
+            {               
+                BoxForm.cookieString = cookieString;
+                
+                string[] cookies = cookieString.Split(';'); //分割
+                string value = null;
+                skey = null;
+                authcode = null;
+                foreach (string cookie in cookies)
+                {
+                    value = cookie.Replace(" ", "");
+                    value = value.Replace("\r\n", "");
+                    CookieToValue(value);
+                    SetbrowserCookie(value);
+                }
+                if(AppControls.UserType == null)
+                {
+                    AppControls.UserType = CheckAutoLogin.userType;
+                }
+                if (skey != null && authcode != null)
+                {                 
+                    SetHttpCookie.LoginSkey = skey;
+                    SetHttpCookie.LoginAuthCode = authcode;
+                    SaveUserData();
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private static void CookieToValue(string value)
+        {
+            if (value.Trim().IndexOf("skey=") == 0)
+            {
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                skey = pair[1].Trim();
+            }
+            if (value.Trim().IndexOf("authcode=") == 0)
+            {
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                authcode = pair[1].Trim();
+            }
+            if (value.Trim().IndexOf("pellarel_username=") == 0)
+            {
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.UserName = URLDecode(pair[1].Trim());
+            }
+            if (value.Trim().IndexOf("pellarel_icon=") == 0)
+            {
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.iCon = URLDecode(pair[1].Trim());
+            }
+            if (value.Trim().IndexOf("pellarel_uid=") == 0)
+            {
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.UserId = URLDecode(pair[1].Trim());
+            }
+            if (value.Trim().IndexOf("pellarel_login_type=") == 0)
+            {
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.UserType = URLDecode(pair[1].Trim());
+            }
+            if (value.Trim().IndexOf("pellarel_nickname=") == 0)
+            {
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.NiceName = URLDecode(pair[1].Trim());
+            }
+            if (value.Trim().IndexOf("obraro_save_username=") == 0)
+            {
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.Login_Username = URLDecode(pair[1].Trim());
+            }
+            if (value.Trim().IndexOf("obraro_save_password=") == 0)
+            {
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.Login_Password = URLDecode(pair[1].Trim());
+            }
+            if (value.Trim().IndexOf("obraro_autologin=") == 0)
+            {
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                AppControls.Auto_Login = URLDecode(pair[1].Trim());
+            }
+        }
+
+        public static void SetbrowserCookie(string value)
+        {
+            // obraro_save_username and obraro_save_password hold the remembered account, which
+            // SaveUserData keeps in user.ini; they are not copied into the browsers' cookies.
+            if (value.Trim().IndexOf("=") > 0 && value.Trim().IndexOf("obraro_save_") != 0)
+            {
+                string[] pair = value.Trim().Split(new[] { '=' }, 2);
+                SetCookie(pair[0], pair[1]);
+            }
+        }
+
+       
+
+        public static void SetCookie(string name,string value)
+        {                                       
+            if(CheckAutoLogin.isAutoLogin)
+            {
+                    try
+                    {
+                        var task = CefSharp.Cef.GetGlobalCookieManager().SetCookieAsync("http://.pellarel.example", new CefSharp.Cookie
                         {
-                            '='
-                        }, 2);
-                        CheckAutoLogin.passWord = passPair[1];
+                            Creation = DateTime.Now,
+                            Domain = ".pellarel.example",
+                            Name = name.Trim(),
+                            Value = URLDecode(value.Trim()),
+                            HttpOnly = false,
+                            Path = "/",                          
+                            Expires = new DateTime(2100, 01, 01) });
+                        task.Wait();
                     }
-                    if (text.IndexOf("usertype") >= 0)
+                    catch (Exception e)
                     {
-                        string[] typePair = text.Split(new char[]
-                        {
-                            '='
-                        }, 2);
-                        CheckAutoLogin.userType = typePair[1];
-                    }
-                    if (text.IndexOf("auto") >= 0)
-                    {
-                        string[] autoPair = text.Split(new char[]
-                        {
-                            '='
-                        }, 2);
-                        CheckAutoLogin.isAuto = autoPair[1];
-                    }
-                }
+                        if(BoxForm.isDebug) { PublicData.LogString("google cookie  : " + name + " " + e.ToString()); }
+                    }                
             }
-            return CheckAutoLogin.userName != null && CheckAutoLogin.passWord != null && CheckAutoLogin.userType != null && CheckAutoLogin.isAuto != null && CheckAutoLogin.isAuto == "1" && CheckAutoLogin.userType == "quick";
-        }
 
-        public string GetFileLines(string filename)
-        {
-            if (!File.Exists(filename))
-            {
-                return null;
-            }
-            string line = null;
-            StreamReader streamReader = null;
-            try
-            {
-                streamReader = new StreamReader(filename);
-                line = streamReader.ReadLine();
-            }
-            catch (Exception ex)
-            {
-                if (BoxForm.isDebug)
-                {
-                    PublicData.LogString(MethodBase.GetCurrentMethod().ToString() + " " + ex.ToString());
-                }
-            }
-            if (streamReader != null)
-            {
-                streamReader.Close();
-            }
-            return this.GetDeCode(line);
-        }
-
-        private string GetDeCode(string str)
-        {
-            string result = null;
-            if (str == null)
-            {
-                return result;
-            }
-            try
-            {
-                result = FunEncode.desDecrypt(str);
-            }
-            catch (Exception ex)
-            {
-                if (BoxForm.isDebug)
-                {
-                    PublicData.LogString(MethodBase.GetCurrentMethod().ToString() + " " + ex.ToString());
-                }
-            }
-            return result;
-        }
-
-        public static void SaveLoginData(string thisdata)
-        {
-            try
-            {
-                string s = FunEncode.EnCdoe(thisdata);
-                FileStream fileStream = new FileStream(Login.FileFullPath, FileMode.Create);
-                StreamWriter streamWriter = new StreamWriter(fileStream, Encoding.UTF8);
-                streamWriter.Write(s);
-                streamWriter.Close();
-                fileStream.Close();
-            }
-            catch (Exception ex)
-            {
-                if (BoxForm.isDebug)
-                {
-                    PublicData.LogString(MethodBase.GetCurrentMethod().ToString() + " " + ex.ToString());
-                }
-            }
-        }
-
-        public static void GetSaveData(string user, string pass, string type, string auto)
-        {
-            string thisdata = string.Concat(new string[]
-            {
-                "username=",
-                user,
-                " password=",
-                pass,
-                " usertype=",
-                type,
-                " auto=",
-                auto
-            });
-            CheckAutoLogin.SaveLoginData(thisdata.Trim());
-        }
-    }
-
-    internal class CheckUpdate
-    {
-        // With this system's separator: the folder is passed to update.exe on its command line.
-        private string DownloadDIR = Path.Combine(PublicData.srcPath, "Download") + Path.DirectorySeparatorChar;
-
-        public string AutoPatchEXEPatch = AppDomain.CurrentDomain.BaseDirectory + "update.exe";
-
-        private static string MyVersion;
-
-        private Thread thisThread;
-
-        public static bool DownloadComplete;
-
-        public static string _ErrorMessage;
-
-        public void Start()
-        {
-            if (!Directory.Exists(this.DownloadDIR))
-            {
-                Directory.CreateDirectory(this.DownloadDIR);
-            }
-            this.thisThread = new Thread(new ThreadStart(this.StartThread));
-            this.thisThread.Start();
-        }
-
-        private void StartThread()
-        {
-            UpdatePatch updatePatch = new UpdatePatch();
-            updatePatch.onCallBack += new UpdatePatch.UpdatePatchEventEventHandler(this.cp_onCallBack);
-            updatePatch.Start();
-        }
-
-        private void cp_onCallBack(object sender, UpdatePatchEvent e)
-        {
-            CheckUpdate.MyVersion = e.CVer.ToString();
-            if (e.ErrorMessage != null)
-            {
-                if (Login.thisForm.InvokeRequired)
-                {
-                    Login.thisForm.BeginInvoke((MethodInvoker)delegate
-                    {
-                        MessageBox.Show(e.ErrorMessage);
-                        Login.AutoLoginStart(CheckUpdate.MyVersion);
-                    });
-                }
-                return;
-            }
-            if (e.isUpdate)
-            {
-                if (Login.thisForm.InvokeRequired)
-                {
-                    Login.thisForm.BeginInvoke((MethodInvoker)delegate
-                    {
-                        Login.progressBar.Visible = true;
-                        ((WebBrowser)Login.IBrowser).Url = new Uri(Path.Combine(PublicData.ResourcesPath, "html\\download.html"));
-                    });
-                }
-                this.DownloadStart();
-                return;
-            }
-            if (Login.thisForm.InvokeRequired)
-            {
-                Login.thisForm.BeginInvoke((MethodInvoker)delegate
-                {
-                    Login.AutoLoginStart(CheckUpdate.MyVersion);
-                });
-            }
-        }
-
-        private void StartPatch()
-        {
-            if (Login.thisForm.InvokeRequired)
-            {
-                Login.thisForm.BeginInvoke((MethodInvoker)delegate
-                {
-                    this.UpdataProcess();
-                });
-            }
-        }
-
-        public void DownloadStart()
-        {
-            foreach (double num in UpdatePatch.DownloadList.Keys)
-            {
-                string text = null;
-                text = this.GetFileName(UpdatePatch.DownloadList[num]);
-                if (text != null)
-                {
-                    if (!this.Download_(text, UpdatePatch.DownloadList[num], num))
-                    {
-                        CheckUpdate.DownloadComplete = false;
-                        break;
-                    }
-                    CheckUpdate.DownloadComplete = true;
-                }
-                else
-                {
-                    CheckUpdate._ErrorMessage = UpdatePatch.DownloadList[num] + " 更新文件錯誤！";
-                    CheckUpdate.DownloadComplete = false;
-                    break;
-                }
-            }
-            if (CheckUpdate.DownloadComplete && CheckUpdate._ErrorMessage == null)
-            {
-                this.StartPatch();
-                return;
-            }
-            if (Login.thisForm.InvokeRequired)
-            {
-                Login.thisForm.BeginInvoke((MethodInvoker)delegate
-                {
-                    MessageBox.Show(CheckUpdate._ErrorMessage);
-                    Login.AutoLoginStart(CheckUpdate.MyVersion);
-                });
-            }
-        }
-
-        public string GetFileName(string URL)
-        {
-            var pos = URL.LastIndexOf("/");
-            var FileName = URL.Substring(pos + 1, URL.Length - (pos + 1));
-            var DotExtension = FileName.Substring(FileName.LastIndexOf(".") + 1);
-            if (FileName.IndexOf(".") > 0 && DotExtension == "zip")
-            {
-                return FileName;
-            }
-            return null;
-        }
-
-        public bool Download_(string DownloadFilename, string URL, double ver)
-        {
-            string text = DownloadFilename.Substring(0, DownloadFilename.Length - 4);
-            text = this.DownloadDIR + text + ".tmp";
-            if (File.Exists(text))
+            if (value.Length > 1)
             {
                 try
                 {
-                    File.Delete(text);
+                    WindowsApi.InternetSetCookie("http://pellarel.example", name.Trim() , value.Trim() + ";path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
                 }
                 catch
                 {
+                    PublicData.LogString("SetCookie : " + name.Trim());
                 }
-            }
-            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(URL);
-            httpWebRequest.Proxy = null;
-            httpWebRequest.AllowAutoRedirect = false;
-            try
-            {
-                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-                long contentLength = httpWebResponse.ContentLength;
-                Login.ProgsetMax((int)contentLength);
-                FileStream fileStream = new FileStream(text, FileMode.Create);
-                Stream responseStream;
-                using (responseStream = httpWebResponse.GetResponseStream())
-                {
-                    byte[] buffer = new byte[512];
-                    int bytesRead = responseStream.Read(buffer, 0, buffer.Length);
-                    int totalRead = 0;
-                    while (bytesRead > 0)
-                    {
-                        totalRead = bytesRead + totalRead;
-
-                        Application.DoEvents();
-                        fileStream.Write(buffer, 0, bytesRead);
-                        Login.UpdatePro(totalRead);
-
-                        bytesRead = responseStream.Read(buffer, 0, buffer.Length);
-                        Application.DoEvents();
-                    }
-                }
-                responseStream.Close();
-                fileStream.Close();
-                return this.MoveFileTozip(text, DownloadFilename, ver);
-            }
-            catch
-            {
-                CheckUpdate._ErrorMessage = URL + " 無法下載更新！";
-                return false;
             }
         }
 
-        private bool MoveFileTozip(string src, string dis,double ver)
+
+
+
+
+        public static string URLDecode(string value)
         {
-            string WinRARFilename = this.DownloadDIR + ver.ToString() + "_" + dis;
-            try
+            return PublicData.URLEncode(value);
+        }
+
+       
+
+        public static void SaveUserData()
+        {
+            if(CheckAutoLogin.isAutoLogin)
             {
-                if (File.Exists(src))
-                {
-                    if (File.Exists(WinRARFilename))
-                    {
-                        File.Delete(WinRARFilename);
-                    }
-                    File.Move(src, WinRARFilename);
-                    File.Delete(src);
-                }
-                return true;
+                AppControls.Auto_Login = "1";
+            }else 
+            {
+                if(AppControls.Auto_Login == null && !"1".Equals(AppControls.Auto_Login)) { AppControls.Auto_Login = "0"; }
             }
-            catch
+            //保存用户密码
+            if(AppControls.Login_Username != null && AppControls.Login_Username.Length > 5
+                && AppControls.Login_Password != null && AppControls.Login_Password.Length > 5)
             {
-                CheckUpdate._ErrorMessage = src + " 移動文件失敗！ ";
-                return false;
+                if(AppControls.UserType == null) { AppControls.UserType = "no"; }
+                CheckAutoLogin.GetSaveData(AppControls.Login_Username, AppControls.Login_Password, AppControls.UserType, AppControls.Auto_Login);
+                
             }
         }
 
-        public void UpdataProcess()
-        {
-            // The launcher's own file, which update.exe starts again (under Mono, MainModule is the runtime).
-            string fileName = Application.ExecutablePath;
-            DialogResult dialogResult = MessageBox.Show("已下載新版本，現在啟動更新！", PublicData.AppName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-            if (dialogResult == DialogResult.OK)
-            {
-                try
-                {
-                    Process currentProcess = Process.GetCurrentProcess();
-                    // Each path is quoted, so a folder with spaces stays one argument; a trailing
-                    // backslash is doubled, or it would escape the closing quote.
-                    Func<string, string> quote = path => "\"" + (path.EndsWith("\\") ? path + "\\" : path) + "\"";
-                    string arguments = currentProcess.Id.ToString() + " " + quote(this.DownloadDIR) + " " + quote(fileName) + " " + quote(PublicData.VersionDoc);
-                    Process.Start(new ProcessStartInfo(this.AutoPatchEXEPatch)
-                    {
-                        Arguments = arguments
-                    });
-                }
-                catch
-                {
-                }
-                Login.DirectCloseForm(0, null);
-            }
-        }
     }
 }

@@ -30,7 +30,7 @@ namespace update
         public static string VersionDoc;
         //自己的封装的上位机头部
 
-        public static HeardPanel sfc;
+        public static HeardPanel header;
 
         //创建线程运行上位机功能函数
         private Thread thisThread;
@@ -124,13 +124,13 @@ namespace update
             progressBar.Style = ProgressBarStyle.Marquee;
             //透明装饰panel
 
-            sfc = new HeardPanel(this);
-            sfc.MouseDown += new MouseEventHandler(Heard_MouseDown);
+            header = new HeardPanel(this);
+            header.MouseDown += new MouseEventHandler(Heard_MouseDown);
 
             // The fill-docked browser was added first, so the bottom bar is laid out before it and
             // the page fills the space that is left.
             this.Controls.Add(progressBar);
-            this.Controls.Add(sfc);
+            this.Controls.Add(header);
         }
 
         public static void ThisClose()
@@ -224,7 +224,7 @@ namespace update
             if (e.Button == MouseButtons.Left)//判断是否点击鼠标左键
             {
                 //关闭 悬停
-                int i = sfc.GetImageRect(e.X, e.Y);
+                int i = header.GetImageRect(e.X, e.Y);
                 // When GetImageRect returns 1, the press is left to the header and does not start
                 // a drag.
                 if (i == 1)

@@ -7,12 +7,12 @@ namespace FunClass
 	public class HeardPanel : Panel
 	{
 		public static string ResourcesPath = PublicData.ResourcesPath;
-		public Image CloseImage = Image.FromFile(Path.Combine(HeardPanel.ResourcesPath, "heard", "window_min_update.png"));
-		public Image CloseOvenImage = Image.FromFile(Path.Combine(HeardPanel.ResourcesPath, "heard", "window_min_hover_update.png"));
-		private Image Close;
+		public Image MinimizeImage = Image.FromFile(Path.Combine(HeardPanel.ResourcesPath, "heard", "window_min_update.png"));
+		public Image MinimizeHoverImage = Image.FromFile(Path.Combine(HeardPanel.ResourcesPath, "heard", "window_min_hover_update.png"));
+		private Image shownImage;
 		private Form ContForm;
 		private int heightSet;
-		private Rectangle closeRect;
+		private Rectangle minimizeRect;
 		public HeardPanel(Form cForm)
 		{
 			base.SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
@@ -25,50 +25,46 @@ namespace FunClass
 			base.MouseUp += new MouseEventHandler(this._MouseUp);
 			base.MouseMove += new MouseEventHandler(this._MouseMove);
 			base.MouseLeave += new EventHandler(this._MouseLeave);
-			this.Close = this.CloseImage;
+			this.shownImage = this.MinimizeImage;
 		}
 		public void _MouseLeave(object sender, EventArgs e)
 		{
-			this.Close = this.CloseImage;
+			this.shownImage = this.MinimizeImage;
 			base.Refresh();
 		}
 		public int GetImageRect(int x, int y)
 		{
-			int Status;
-			if (x > this.closeRect.X && x < this.closeRect.Right && y > this.closeRect.Y && y < this.closeRect.Bottom)
+			if (x > this.minimizeRect.X && x < this.minimizeRect.Right && y > this.minimizeRect.Y && y < this.minimizeRect.Bottom)
 			{
-				Status = 1;
+				return 1;
 			}
 			else
 			{
-				Status = 0;
+				return 0;
 			}
-			return Status;
 		}
-		private void Form_Close()
+		private void Form_Minimize()
 		{
 			this.ContForm.WindowState = FormWindowState.Minimized;
 		}
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			int iCloseX = base.Size.Width - this.Close.Size.Width;
-			e.Graphics.DrawImage(this.Close, iCloseX, this.heightSet, this.Close.Size.Width, this.Close.Size.Height);
-			this.closeRect = new Rectangle(iCloseX, this.heightSet, this.Close.Size.Width, this.Close.Size.Height);
+			int iMinimizeX = base.Size.Width - this.shownImage.Size.Width;
+			e.Graphics.DrawImage(this.shownImage, iMinimizeX, this.heightSet, this.shownImage.Size.Width, this.shownImage.Size.Height);
+			this.minimizeRect = new Rectangle(iMinimizeX, this.heightSet, this.shownImage.Size.Width, this.shownImage.Size.Height);
 		}
 		public void _MouseUp(object sender, MouseEventArgs e)
 		{
-			int ImageStatus = this.GetImageRect(e.X, e.Y);
-			if (ImageStatus == 1)
+			if (this.GetImageRect(e.X, e.Y) == 1)
 			{
-				this.Form_Close();
+				this.Form_Minimize();
 			}
 		}
 		public void _MouseMove(object sender, MouseEventArgs e)
 		{
-			int ImageStatus = this.GetImageRect(e.X, e.Y);
-			if (ImageStatus == 1)
+			if (this.GetImageRect(e.X, e.Y) == 1)
 			{
-				this.Close = this.CloseOvenImage;
+				this.shownImage = this.MinimizeHoverImage;
 				base.Refresh();
 			}
 		}

@@ -45,16 +45,15 @@ namespace FunClass
 		}
 		public bool ReadProcessIdFile()
 		{
-			bool result;
 			if (!Directory.Exists(ProcessHeard.AppdateDir))
 			{
-				result = false;
+				return false;
 			}
 			else
 			{
 				if (!System.IO.File.Exists(ProcessHeard.Processfile))
 				{
-					result = false;
+					return false;
 				}
 				else
 				{
@@ -72,22 +71,20 @@ namespace FunClass
 					{
 						try
 						{
-							int num = int.Parse(ProcessId);
-							Process.GetProcessById(num);
-							result = true;
+							Process.GetProcessById(int.Parse(ProcessId));
+							return true;
 						}
 						catch
 						{
-							result = false;
+							return false;
 						}
 					}
 					else
 					{
-						result = false;
+						return false;
 					}
 				}
 			}
-			return result;
 		}
 		/// <summary>
 		/// Whether this program is muted, as GetCurrVolume read it or AsetRootisMute last set it.

@@ -64,8 +64,7 @@ namespace FunClass
 
         public static bool IsConnectInternet()
         {
-            int Description = 0;
-            return InternetGetConnectedState(Description, 0);
+            return InternetGetConnectedState(0, 0);
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-// The namespaces that WebView.cs, BrowserHost.cs.cs and others import; nothing from them is used.
+// The namespaces that WebView.cs and BrowserHost.cs import; nothing from them is used.
 namespace Options
 {
 }

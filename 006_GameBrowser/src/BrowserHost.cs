@@ -35,19 +35,19 @@ namespace GameBrowser
             int FormtypeNum = BoxLifespanHandler.IsOpenWindowsType(URL);
             if (FormtypeNum == 1) //facebook
             {
-                OpenWindowsToSunForm(URL.ToString());
+                OpenWindowsToSunForm(URL);
             }
             else if (FormtypeNum == 2) //新窗口
             {
-                OpenWindowsToSunForm(URL.ToString());
+                OpenWindowsToSunForm(URL);
             }
             else if (FormtypeNum == 3)//标签栏
             {
-                OpenWindowsToTab(URL.ToString());
+                OpenWindowsToTab(URL);
             }
             else if (FormtypeNum == 5)//IE浏览器
             {
-                OpenWindowsToIE(URL.ToString());
+                OpenWindowsToIE(URL);
             }
         }
         /// <summary>
@@ -79,7 +79,7 @@ namespace GameBrowser
             Process proc = Process.GetCurrentProcess();
 
             //各参数用空格隔开
-            string args = GameBrowser.MainForm.Handle.ToString() + " " + URL + " " + SetHttpCookie.LoginSkey + " " + SetHttpCookie.LoginAuthCode + " " + Mute + " " + proc.Id.ToString() + " " + GameBrowser.Skeyname + " " + GameBrowser.AuthCodename;
+            string args = GameBrowser.MainForm.Handle + " " + URL + " " + SetHttpCookie.LoginSkey + " " + SetHttpCookie.LoginAuthCode + " " + Mute + " " + proc.Id + " " + GameBrowser.Skeyname + " " + GameBrowser.AuthCodename;
 
             ApplicationHost host = new ApplicationHost();
             host.Name = AppHostId;                                            //子进程名称
@@ -101,11 +101,11 @@ namespace GameBrowser
             if (AppHost != null && AppHost.Count > 0)
             {
                 xSendMessage xsend = new xSendMessage();
-                foreach (IntPtr Ints in AppHost.Keys)
+                foreach (IntPtr childWindow in AppHost.Keys)
                 {
                     // Every child window registered in AppHost gets command 5, with the main
                     // window handle as the sender.
-                    xsend.send(Ints, "1", 5, GameBrowser.MainForm.Handle);
+                    xsend.send(childWindow, "1", 5, GameBrowser.MainForm.Handle);
                 }
             }
         }
@@ -119,11 +119,11 @@ namespace GameBrowser
             // nothing is sent before any child has loaded.
             if (_HostProcessList != null && _HostProcessList.Count > 0)
             {
-                foreach (IntPtr Ints in AppHost.Keys)
+                foreach (IntPtr childWindow in AppHost.Keys)
                 {
                     xSendMessage xsend = new xSendMessage();
                     // Command 33 tells each child to reload.
-                    xsend.send(Ints, "1", 33, GameBrowser.MainForm.Handle);
+                    xsend.send(childWindow, "1", 33, GameBrowser.MainForm.Handle);
                 }
             }
         }
@@ -136,12 +136,12 @@ namespace GameBrowser
         {
             if (_HostProcessList != null && _HostProcessList.Count > 0)
             {
-                foreach (IntPtr Ints in AppHost.Keys)
+                foreach (IntPtr childWindow in AppHost.Keys)
                 {
                     xSendMessage xsend = new xSendMessage();
                     // Command 4 tells each child to close; the entries are removed only when each
                     // process reports unloading.
-                    xsend.send(Ints, "1", 4, GameBrowser.MainForm.Handle);
+                    xsend.send(childWindow, "1", 4, GameBrowser.MainForm.Handle);
                 }
             }
         }

@@ -60,14 +60,14 @@ namespace GameBrowser
 
         private void Thisbrowser_FrameLoadStart(object sender, FrameLoadStartEventArgs e)
         {
-            int type = BoxLifespanHandler.IsOpenWindowsType(e.Url.ToString());
+            int type = BoxLifespanHandler.IsOpenWindowsType(e.Url);
             switch (type) { 
                 case 6:
                     if (GameBrowser.MainForm.InvokeRequired)
                     {
                         GameBrowser.MainForm.BeginInvoke(new MethodInvoker(() =>
                         {
-                            BrowserHost.CreateAppHost(e.Url.ToString(), GetConfig.PluginName);
+                            BrowserHost.CreateAppHost(e.Url, GetConfig.PluginName);
                             GameBrowser.xbrowser.Load("about:blank");
                         }));
                     }
@@ -94,11 +94,9 @@ namespace GameBrowser
             {
                 GameBrowser.MainForm.BeginInvoke(new MethodInvoker(() =>
                 {
-                    var process = System.Diagnostics.Process.GetCurrentProcess();
-                    string parameter = GetConfig.PluginAge;
-                    var stHomePage = new System.Diagnostics.ProcessStartInfo(GetConfig.PluginName);
-                    stHomePage.Arguments = parameter;
-                    System.Diagnostics.Process.Start(stHomePage);
+                    var startInfo = new System.Diagnostics.ProcessStartInfo(GetConfig.PluginName);
+                    startInfo.Arguments = GetConfig.PluginAge;
+                    System.Diagnostics.Process.Start(startInfo);
                 }));
             }
         }
@@ -119,7 +117,7 @@ namespace GameBrowser
         private void OnBrowserAddressChanged(object sender, AddressChangedEventArgs e)
         {
             
-            int type = BoxLifespanHandler.IsOpenWindowsType(e.Address.ToString());
+            int type = BoxLifespanHandler.IsOpenWindowsType(e.Address);
             //5:ie 打开
             //IE 打开
             if (type == 5 && !isruning)
@@ -130,7 +128,7 @@ namespace GameBrowser
                     GameBrowser.MainForm.BeginInvoke(new MethodInvoker(() =>
                     {
 
-                        BrowserHost.CreateAppHost(e.Address.ToString(), PublicData.FunBrowserName);
+                        BrowserHost.CreateAppHost(e.Address, PublicData.FunBrowserName);
                         GameBrowser.xbrowser.Load("about:blank");
                         isruning = false;
                     }));
@@ -169,7 +167,7 @@ namespace GameBrowser
                 {
                     var html = taskHtml.Result;
                     //缓存页面需要 重新设置大写...仅仅保存html 文件
-                    SaveHTML(browser, html.ToString());
+                    SaveHTML(browser, html);
                 });
             }
         }
@@ -195,7 +193,7 @@ namespace GameBrowser
             {
                 RootForm.BeginInvoke(new MethodInvoker(() =>
                 {
-                    GameBrowser.MainForm.Text = PublicData.TitelStringSet(args.Title.ToString());
+                    GameBrowser.MainForm.Text = PublicData.TitelStringSet(args.Title);
                     GameBrowser.MainForm.Refresh();
                 }));
             }

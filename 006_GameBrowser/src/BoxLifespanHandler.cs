@@ -18,7 +18,7 @@ namespace GameBrowser
         {
             newBrowser = null;
       
-            int type = IsOpenWindowsType(targetUrl.ToString());
+            int type = IsOpenWindowsType(targetUrl);
             switch (type) {
                 case 1:
 
@@ -67,7 +67,7 @@ namespace GameBrowser
                     return false;
                 case 2://JS方式转跳URL
                     newBrowser = null;
-                    OpenWindowsToSunForm(targetUrl.ToString()); 
+                    OpenWindowsToSunForm(targetUrl); 
                     return true;
                 case 3://iframe 页面 - -JS方式转跳URL
                     newBrowser = browserControl; //必须添加此项才能打开子窗口
@@ -75,20 +75,20 @@ namespace GameBrowser
                     return true;
                 case 5:
                     newBrowser = null;
-                    OpenWindowsToIE(targetUrl.ToString());
+                    OpenWindowsToIE(targetUrl);
 
                     return true;
                 case 6:
 
                     newBrowser = null;
-                    OpenWindowsToPluginHost(targetUrl.ToString());
+                    OpenWindowsToPluginHost(targetUrl);
 
                     return true;
                 case 7: 
                     newBrowser = null; 
                     try
                     {
-                        OpenWindowsToExternal(targetUrl.ToString());
+                        OpenWindowsToExternal(targetUrl);
                         browser.GoBack();
                     }
                     catch
@@ -198,7 +198,7 @@ namespace GameBrowser
         /// <returns></returns>
         public static int IsOpenWindowsType(string url)
         {
-            return GetConfig.CheckExcludeUrl(url.ToString());
+            return GetConfig.CheckExcludeUrl(url);
         }
     }
 }

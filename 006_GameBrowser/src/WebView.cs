@@ -45,18 +45,18 @@ namespace GameBrowser
             // The native popup is always cancelled; the URL is then routed by type, and types
             // other than 1 to 3 are dropped.
             exNewEvent.Cancel = true;//阻止新开窗口
-            int FormtypeNum = IsOpenWindowsType(exNewEvent.Url.ToString());
+            int FormtypeNum = IsOpenWindowsType(exNewEvent.Url);
             if (FormtypeNum == 1) //facebook
             {
-                openInGoogle(exNewEvent.Url.ToString());
+                openInGoogle(exNewEvent.Url);
             }
             else if (FormtypeNum == 2) //新窗口
             {
-                OpenWindowsToSunForm(exNewEvent.Url.ToString());
+                OpenWindowsToSunForm(exNewEvent.Url);
             }
             else if (FormtypeNum == 3)//标签栏
             {
-                OpenWindowsToTab(exNewEvent.Url.ToString());
+                OpenWindowsToTab(exNewEvent.Url);
             }
         }
 
@@ -110,7 +110,7 @@ namespace GameBrowser
             else
             {
                 // Every other URL is classified by the configured exclusion list.
-                return GetConfig.CheckExcludeUrl(url.ToString());
+                return GetConfig.CheckExcludeUrl(url);
             }
         }
         public void _DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
@@ -120,10 +120,9 @@ namespace GameBrowser
             {
                 var doc = web.DocumentText;
             }
-            var browser = (FunWebBrowser)sender;
             // Attached on every document completion, including frames, so one window can collect
             // several handlers.
-            var windowObject = browser.Document.Window;
+            var windowObject = web.Document.Window;
             windowObject.Error += new HtmlElementErrorEventHandler(Window_Error);
         }
 

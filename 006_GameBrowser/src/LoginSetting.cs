@@ -33,17 +33,17 @@ namespace GameBrowser
         {
             if (cookieString != null)
             {
-                var logstring = cookieString.ToString().Split(';');
+                var cookies = cookieString.Split(';');
                 // Clears values left from an earlier check, so stale keys cannot make this call
                 // succeed.
                 skey = null;
                 authcode = null;
-                foreach (var o in logstring)
+                foreach (var cookie in cookies)
                 {
                     // Removes every space, including any inside a value, as well as line breaks.
-                    var ss = o.Replace(" ", "").Replace("\r\n", "");
-                    CookieToValue(ss);
-                    SetbrowserCookie(ss);
+                    var pair = cookie.Replace(" ", "").Replace("\r\n", "");
+                    CookieToValue(pair);
+                    SetbrowserCookie(pair);
                 }
 
 
@@ -60,8 +60,8 @@ namespace GameBrowser
 
         public static bool isSkey(string value)
         {
-            var Skeyname = GameBrowser.Skeyname + "=";
-            if (value.Trim().IndexOf(Skeyname) == 0)
+            var prefix = GameBrowser.Skeyname + "=";
+            if (value.Trim().IndexOf(prefix) == 0)
             {
                 return true;
             }
@@ -71,8 +71,8 @@ namespace GameBrowser
 
         public static bool isAuthcode(string value)
         {
-            var Authcodename = GameBrowser.AuthCodename + "=";
-            if (value.Trim().IndexOf(Authcodename) == 0)
+            var prefix = GameBrowser.AuthCodename + "=";
+            if (value.Trim().IndexOf(prefix) == 0)
             {
                 return true;
             }
@@ -97,13 +97,12 @@ namespace GameBrowser
 
             if (value.Trim().IndexOf("pellarel_username=") == 0)
             {
-                // URLEncode actually decodes the value.
-                Uaername = URLEncode(value.Trim().Split(new[] { '=' }, 2)[1].Trim());
+                Uaername = URLDecode(value.Trim().Split(new[] { '=' }, 2)[1].Trim());
             }
 
             if (value.Trim().IndexOf("pellarel_uid=") == 0)
             {
-                UserId = URLEncode(value.Trim().Split(new[] { '=' }, 2)[1].Trim());
+                UserId = URLDecode(value.Trim().Split(new[] { '=' }, 2)[1].Trim());
             }
 
             if (value.Trim().IndexOf("pellarel_login_type=") == 0)
@@ -113,7 +112,7 @@ namespace GameBrowser
 
             if (value.Trim().IndexOf("pellarel_icon=") == 0)
             {
-                iCon = URLEncode(value.Trim().Split(new[] { '=' }, 2)[1].Trim());
+                iCon = URLDecode(value.Trim().Split(new[] { '=' }, 2)[1].Trim());
             }
         }
 
@@ -122,8 +121,8 @@ namespace GameBrowser
             // A pair must have a name before '='. Pieces with no '=' or an empty name are skipped.
             if (value.Trim().IndexOf("=") > 0)
             {
-                var cookiestring = value.Trim().Split(new[] { '=' }, 2);
-                SetCookie(cookiestring[0], cookiestring[1]);
+                var pair = value.Trim().Split(new[] { '=' }, 2);
+                SetCookie(pair[0], pair[1]);
             }
         }
 
@@ -137,8 +136,8 @@ namespace GameBrowser
                 {
                     Creation = DateTime.Now,
                     Domain = ".pellarel.example",
-                    Name = name.Trim().ToString(),
-                    Value = value.Trim().ToString(),
+                    Name = name.Trim(),
+                    Value = value.Trim(),
                     HttpOnly = false,
                     Path = "/",
                     Expires = new DateTime(2100, 1, 1)
@@ -154,18 +153,18 @@ namespace GameBrowser
             {
                 try
                 {
-                    WindowsApi.InternetSetCookie("https://pellarel.com", name.Trim().ToString(),
-                        value.Trim().ToString() + ";path=/;expires=Thu,01-Jan-2099 00:00:01 GMT");
+                    WindowsApi.InternetSetCookie("https://pellarel.com", name.Trim(),
+                        value.Trim() + ";path=/;expires=Thu,01-Jan-2099 00:00:01 GMT");
                 }
                 catch
                 {
-                    PublicData.LogString("SetCookie : " + name.Trim().ToString());
+                    PublicData.LogString("SetCookie : " + name.Trim());
                 }
             }
         }
 
 
-        public static string URLEncode(string value)
+        public static string URLDecode(string value)
         {
             return PublicData.URLEncode(value);
         }
@@ -175,10 +174,10 @@ namespace GameBrowser
         /// </summary>
         public static void GetUserIcon(string usericon)
         {
-            var DownloadUserImage = new BackgroundWorker();
-            DownloadUserImage.RunWorkerCompleted += DownloadUserImageComplete;
-            DownloadUserImage.DoWork += DownloadUserIcon;
-            DownloadUserImage.RunWorkerAsync(usericon);
+            var worker = new BackgroundWorker();
+            worker.RunWorkerCompleted += DownloadUserImageComplete;
+            worker.DoWork += DownloadUserIcon;
+            worker.RunWorkerAsync(usericon);
         }
         
 
@@ -200,8 +199,8 @@ namespace GameBrowser
                 // Sets a process-wide callback that affects every later HTTPS request, not only
                 // this download.
                 ServicePointManager.ServerCertificateValidationCallback = ValidateRemoteCertificate;
-                var MyWebClient = new WebClient();
-                var stream = new MemoryStream(MyWebClient.DownloadData(url));
+                var client = new WebClient();
+                var stream = new MemoryStream(client.DownloadData(url));
                 var icon = Image.FromStream(stream);
                 icon.Save(PublicData.UserDataDir + "xz.png");
             }
@@ -230,8 +229,8 @@ namespace GameBrowser
         {
             try
             {
-                var MyImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(PublicData.UserDataDir + "xz.png")));
-                GameBrowser.logoBox.Image = MyImage;
+                var image = Image.FromStream(new MemoryStream(File.ReadAllBytes(PublicData.UserDataDir + "xz.png")));
+                GameBrowser.logoBox.Image = image;
             }
             catch
             {

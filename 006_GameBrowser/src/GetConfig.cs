@@ -21,11 +21,11 @@ namespace GameBrowser
         /// </summary>
         public static int GetPluginType(string value)
         {
-            string[] plugintype = value.Split(',');
-            if (plugintype.Length == 3)
+            string[] fields = value.Split(',');
+            if (fields.Length == 3)
             {
-                PluginName = plugintype[1];
-                if (plugintype[2].Equals("1"))
+                PluginName = fields[1];
+                if (fields[2].Equals("1"))
                     return 6;
                 else
                     return 7;
@@ -40,21 +40,21 @@ namespace GameBrowser
             {
                 return null;
             }
-            int a = value.IndexOf(',');
-            if (a == -1)
+            int comma = value.IndexOf(',');
+            if (comma == -1)
             {
                 return null;
             }
 
 
-            return value.Substring(0, a);
+            return value.Substring(0, comma);
 
 
         }
 
         /// <summary>
         /// Checks entries in file order and the first match wins: facebook 1, exclude 2, ieconfig
-        /// 5, pluginconfig 6 or 7; no match or an empty config gives 3.
+        /// 5, pluginconfig 6 or 7; no match gives 3 and an empty config 0.
         /// </summary>
         public static int CheckExcludeUrl(string url)
         {
@@ -90,8 +90,8 @@ namespace GameBrowser
                 }
                 // For pluginconfig only the part before the first comma is matched against the
                 // URL.
-                string tmpValue = GetArrayValue(getConfigValue);
-                if (tmpValue != null && url.IndexOf(tmpValue) >= 0 && key.Equals("pluginconfig"))
+                string matchValue = GetArrayValue(getConfigValue);
+                if (matchValue != null && url.IndexOf(matchValue) >= 0 && key.Equals("pluginconfig"))
                 {
                     PluginAge = url;
                     return GetPluginType(getConfigValue);
@@ -107,7 +107,7 @@ namespace GameBrowser
         /// </summary>
         public static bool Start()
         {
-            string Html = null;
+            string configText = null;
             if (File.Exists(PublicData.SaveDataDir + @"\config"))
             {
                 StreamReader sr = new StreamReader(PublicData.SaveDataDir + @"\config", Encoding.UTF8);
@@ -116,11 +116,11 @@ namespace GameBrowser
                 {
                     if (line.IndexOf('#') != 0)
                     {
-                        Html = Html + line + "\n";
+                        configText = configText + line + "\n";
                     }
                 }
                 sr.Close();
-                return ExcludeDoIt(Html);
+                return ExcludeDoIt(configText);
 
 
             }
@@ -128,12 +128,12 @@ namespace GameBrowser
             return false;
         }
 
-        public static bool ExcludeDoIt(string Html)
+        public static bool ExcludeDoIt(string configText)
         {
-            if (Html != null)
+            if (configText != null)
             {
                 foreach (String str
-                         in Html.Split('\n'))
+                         in configText.Split('\n'))
                 {
                     string trimStr = str.Replace("\r", "");
                     trimStr = trimStr.Trim();

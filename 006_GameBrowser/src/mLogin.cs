@@ -63,22 +63,22 @@ namespace GameBrowser
 
             // GetClientKey must run before _time is used below, because it is what sets _time to
             // the same timestamp that went into the signature.
-            var AppLoginSign = GetClientKey();
-            PublicData.LogString(" Key " + AppLoginSign);
+            var clientKey = GetClientKey();
+            PublicData.LogString(" Key " + clientKey);
             PublicData.LogString(" time " + _time);
             PublicData.LogString(" username " + userName);
 
-            var epWs =
+            var url =
                 "https://login.pellarel.com/widget/login/main&do=login";
             var autologinCookiec = new CookieContainer();
             try
             {
                 // Only the user name and password are URL-encoded. time and code are sent as they
                 // are, and a login type that is not "uid" keeps whatever userName was already set.
-                var autologinPostData = "time=" + _time + "&code=" + AppLoginSign +
+                var autologinPostData = "time=" + _time + "&code=" + clientKey +
                                         "&username=" + HttpUtility.UrlEncode(userName) + "&password=" + HttpUtility.UrlEncode(passWord) + "&login_type=" + userType;
 
-                autologincon = (HttpWebRequest) WebRequest.Create(epWs);
+                autologincon = (HttpWebRequest) WebRequest.Create(url);
                 autologincon.UserAgent = PublicData.GetUesrAgent();
                 autologincon.Credentials = CredentialCache.DefaultCredentials;
                 autologincon.Method = "POST";
@@ -105,29 +105,29 @@ namespace GameBrowser
 
                 autologinres = (HttpWebResponse) autologincon.GetResponse();
 
-                string AppStr;
+                string body;
                 //讀取回傳的資料  
-                using (var AppSr = new StreamReader(autologinres.GetResponseStream(), Encoding.GetEncoding("utf-8")))
+                using (var reader = new StreamReader(autologinres.GetResponseStream(), Encoding.GetEncoding("utf-8")))
                 {
-                    AppStr = AppSr.ReadToEnd();
+                    body = reader.ReadToEnd();
                 }
 
-                // The body has already been read into AppStr, so the connection can be released
+                // The body has already been read, so the connection can be released
                 // before parsing.
                 autologincon.Abort();
                 autologinres.Close();
 
-                PublicData.LogString(AppStr);
+                PublicData.LogString(body);
                 // A non-null result means the server answered with an alert page instead of the
                 // login form, so there are no tokens to read.
-                ErrorMess = GetErrorMessage(AppStr);
+                ErrorMess = GetErrorMessage(body);
                 if (ErrorMess != null)
                 {
                     isAutoSuccess = 2;
                 }
                 else
                 {
-                    GetString(AppStr);
+                    GetString(body);
                     // Both tokens must have been found, or the second post would be sent with
                     // empty fields.
                     if (otp == null || signmsg == null)
@@ -155,12 +155,12 @@ namespace GameBrowser
         /// </summary>
         public string GetErrorMessage(string value)
         {
-            var str1 = "<meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\">" +
+            var prefix = "<meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\">" +
                        "<script language=\"javascript\">alert(\"";
-            var str2 = "\");</script><script language=\"javascript\">history.go(-1);</script>";
-            if (value.IndexOf(str1) == 0)
+            var suffix = "\");</script><script language=\"javascript\">history.go(-1);</script>";
+            if (value.IndexOf(prefix) == 0)
             {
-                return value.Replace(str1, "").Replace(str2, "");
+                return value.Replace(prefix, "").Replace(suffix, "");
             }
 
             return null;
@@ -172,32 +172,32 @@ namespace GameBrowser
         /// "value=" and without single quotes. Double quotes are kept, and a later match replaces
         /// an earlier one.
         /// </summary>
-        public void GetString(string aa)
+        public void GetString(string page)
         {
-            var text = aa.Split('>');
-            for (var i = 0; i <= text.Count() - 1; i++)
+            var parts = page.Split('>');
+            for (var i = 0; i <= parts.Count() - 1; i++)
             {
-                if (text[i].IndexOf("otp") > 0)
+                if (parts[i].IndexOf("otp") > 0)
                 {
-                    var count = text[i].Split(' ');
-                    for (var t = 0; t <= count.Count() - 1; t++)
+                    var tokens = parts[i].Split(' ');
+                    for (var t = 0; t <= tokens.Count() - 1; t++)
                     {
-                        if (count[t].IndexOf("value") >= 0)
+                        if (tokens[t].IndexOf("value") >= 0)
                         {
-                            otp = count[t].Replace("value=", "");
+                            otp = tokens[t].Replace("value=", "");
                             otp = otp.Replace("'", "");
                         }
                     }
                 }
 
-                if (text[i].IndexOf("signmsg") > 0)
+                if (parts[i].IndexOf("signmsg") > 0)
                 {
-                    var count = text[i].Split(' ');
-                    for (var t = 0; t <= count.Count() - 1; t++)
+                    var tokens = parts[i].Split(' ');
+                    for (var t = 0; t <= tokens.Count() - 1; t++)
                     {
-                        if (count[t].IndexOf("value") >= 0)
+                        if (tokens[t].IndexOf("value") >= 0)
                         {
-                            signmsg = count[t].Replace("value=", "");
+                            signmsg = tokens[t].Replace("value=", "");
                             signmsg = signmsg.Replace("'", "");
                         }
                     }
@@ -214,14 +214,14 @@ namespace GameBrowser
             HttpWebRequest autologincon = null;
             HttpWebResponse autologinres = null;
 
-            var epWs = "https://passport.pellarel.com/index.php?method=login";
+            var url = "https://passport.pellarel.com/index.php?method=login";
             var autologinCookiec = new CookieContainer();
             try
             {
                 var autologinPostData = "otp=" + HttpUtility.UrlEncode(otp) +
                                         "&signmsg=" + HttpUtility.UrlEncode(signmsg);
 
-                autologincon = (HttpWebRequest) WebRequest.Create(epWs);
+                autologincon = (HttpWebRequest) WebRequest.Create(url);
                 autologincon.UserAgent = PublicData.GetUesrAgent();
                 autologincon.Credentials = CredentialCache.DefaultCredentials;
                 autologincon.Method = "POST";
@@ -248,11 +248,11 @@ namespace GameBrowser
 
                 autologinres = (HttpWebResponse) autologincon.GetResponse();
 
-                string AppStr;
+                string body;
                 //讀取回傳的資料  
-                using (var AppSr = new StreamReader(autologinres.GetResponseStream(), Encoding.GetEncoding("utf-8")))
+                using (var reader = new StreamReader(autologinres.GetResponseStream(), Encoding.GetEncoding("utf-8")))
                 {
-                    AppStr = AppSr.ReadToEnd();
+                    body = reader.ReadToEnd();
                 }
 
                 autologincon.Abort();

@@ -94,15 +94,15 @@ namespace GameBrowser
             var rectGap1 = new Rectangle(0, 0, ClientSize.Width - 3, ClientSize.Height - 3);
             //物件第二層外框大小
             var rectGap = new Rectangle(0, 0, ClientSize.Width - 1, ClientSize.Height - 1);
-            using (var brush = new Pen(border_color1))
+            using (var pen = new Pen(border_color1))
             using (var pen2 = new Pen(border_color2, 2))
             {
                 pen2.Alignment = PenAlignment.Inset; //内部边框
                 e.Graphics.DrawRectangle(pen2, rectGap);
-                e.Graphics.DrawRectangle(brush, rectGap1);
+                e.Graphics.DrawRectangle(pen, rectGap1);
             }
 
-            var point1 = 0;
+            var top = 0;
 
 
             //會員中心            
@@ -111,24 +111,24 @@ namespace GameBrowser
                 var text = "會員中心";
                 // Measured with Font but drawn with PageFont, so the hit boxes only roughly match
                 // the drawn text.
-                var font_center = GetTextLength(text, Font);
-                point1 = 8;
+                var textSize = GetTextLength(text, Font);
+                top = 8;
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
                 e.Graphics.DrawString(text, PageFont, foreBrush,
-                    13, point1);
+                    13, top);
                 // Hit areas are recorded during painting, so GetImageRect returns 0 until the
                 // first paint.
-                memberRect = new Rectangle(13, point1, font_center.X, font_center.Y);
+                memberRect = new Rectangle(13, top, textSize.X, textSize.Y);
             }
 
-            using (var ssrBrush = new SolidBrush(PublicData.HexColor("#959595")))
+            using (var lineBrush = new SolidBrush(PublicData.HexColor("#959595")))
             {
                 var text = "___________________";
-                var font_center = GetTextLength(text, Font);
-                point1 = point1 + font_center.Y;
+                var textSize = GetTextLength(text, Font);
+                top = top + textSize.Y;
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-                e.Graphics.DrawString(text, PageFont, ssrBrush,
-                    (Size.Width - font_center.X) / 2, point1 - 6);
+                e.Graphics.DrawString(text, PageFont, lineBrush,
+                    (Size.Width - textSize.X) / 2, top - 6);
             }
 
 
@@ -136,13 +136,13 @@ namespace GameBrowser
             using (var foreBrush = new SolidBrush(color_login))
             {
                 var text = "登出";
-                var font_center = GetTextLength(text, Font);
-                point1 = point1 + font_center.Y;
+                var textSize = GetTextLength(text, Font);
+                top = top + textSize.Y;
 
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
                 e.Graphics.DrawString(text, PageFont, foreBrush,
-                    13, point1);
-                logoutRect = new Rectangle(13, point1, font_center.X, font_center.Y);
+                    13, top);
+                logoutRect = new Rectangle(13, top, textSize.X, textSize.Y);
             }
         }
 
@@ -184,8 +184,8 @@ namespace GameBrowser
         {
             if (e.Button == MouseButtons.Left)
             {
-                var rect = GetImageRect(e.X, e.Y);
-                if (rect == 1)
+                var item = GetImageRect(e.X, e.Y);
+                if (item == 1)
                 {
                 }
             }
@@ -195,8 +195,8 @@ namespace GameBrowser
         {
             if (e.Button == MouseButtons.Left)
             {
-                var rect = GetImageRect(e.X, e.Y);
-                if (rect == 1)
+                var item = GetImageRect(e.X, e.Y);
+                if (item == 1)
                 {
                 }
             }

@@ -21,10 +21,10 @@ namespace GameBrowser
         /// </summary>
         public void FollowVolume()
         {
-            Volume2 v2 = new Volume2();
+            Volume2 volume = new Volume2();
             try
             {
-                v2.GetCurrVolume(GameBrowser.procHeard);
+                volume.GetCurrVolume(GameBrowser.procHeard);
             }
             catch { }
         }
@@ -36,9 +36,9 @@ namespace GameBrowser
         /// <param name="e"></param>
         public void KeyPassHock_GlobalKeyUp(object sender, KeyPassHock.KeyEventArgs e)
         {
-            string g = GetFocusedCtrlName();
-            if (g == null) { return; }
-            if (g.Equals(BoxBrowser.BrowserId))
+            string name = GetFocusedCtrlName();
+            if (name == null) { return; }
+            if (name.Equals(BoxBrowser.BrowserId))
             {
                 KeyFollow(e.Keys.ToString());
             }
@@ -80,8 +80,8 @@ namespace GameBrowser
             }
             if (keycode.Equals("F6"))
             {
-                Volume2 v2 = new Volume2();
-                v2.MuteSetting(GameBrowser.procHeard);
+                Volume2 volume = new Volume2();
+                volume.MuteSetting(GameBrowser.procHeard);
                 return;
             }
         }
@@ -113,13 +113,11 @@ namespace GameBrowser
             if (OpenSubFormBr(GameBrowser.MainWebPanel , url)) {
              
                 int width = GameBrowser.MainForm.Size.Width;
-                int height = GameBrowser.FPanel.Size.Height + GameBrowser.MainWebPanel.Size.Height;
-
-                height = GameBrowser.HeardPanel.Size.Height;
-                SubForm s = new SubForm(url, width, height);
-                GameBrowser.MainWebPanel.Controls.Add(s);
-                s.Show();
-                s.BringToFront();
+                int height = GameBrowser.HeardPanel.Size.Height;
+                SubForm subForm = new SubForm(url, width, height);
+                GameBrowser.MainWebPanel.Controls.Add(subForm);
+                subForm.Show();
+                subForm.BringToFront();
             }
         }
 
@@ -128,12 +126,11 @@ namespace GameBrowser
             if (OpenSubFormBr(GameBrowser.MainWebPanel, PublicData.RootMemberUrl))
             {
                 int width = GameBrowser.MainForm.Size.Width;
-                int height = GameBrowser.FPanel.Size.Height + GameBrowser.MainWebPanel.Size.Height;
-                height = GameBrowser.HeardPanel.Size.Height;
-                SubForm s = new SubForm(PublicData.RootMemberUrl, width, height);
-                GameBrowser.MainWebPanel.Controls.Add(s);
-                s.Show();
-                s.BringToFront();
+                int height = GameBrowser.HeardPanel.Size.Height;
+                SubForm subForm = new SubForm(PublicData.RootMemberUrl, width, height);
+                GameBrowser.MainWebPanel.Controls.Add(subForm);
+                subForm.Show();
+                subForm.BringToFront();
             }
         }
 
@@ -215,17 +212,16 @@ namespace GameBrowser
             
             GameBrowser.MainForm.WindowState = FormWindowState.Maximized;
  
-            int TempSize = 0;
-            TempSize = GameBrowser.FPanel.Size.Height  + GameBrowser.HeardPanel.Size.Height;
+            int hideHeight = GameBrowser.FPanel.Size.Height  + GameBrowser.HeardPanel.Size.Height;
 
 
-            int tspace = Screen.PrimaryScreen.Bounds.Size.Height - Screen.PrimaryScreen.WorkingArea.Size.Height + TempSize;
+            int height = Screen.PrimaryScreen.Bounds.Size.Height - Screen.PrimaryScreen.WorkingArea.Size.Height + hideHeight;
 
             GameBrowser.MainForm.Padding = new Padding(0, 0, 0, 0);
-            GameBrowser.MainForm.MaximumSize = new Size(Screen.PrimaryScreen.Bounds.Size.Width, Screen.PrimaryScreen.Bounds.Size.Height + TempSize);
+            GameBrowser.MainForm.MaximumSize = new Size(Screen.PrimaryScreen.Bounds.Size.Width, Screen.PrimaryScreen.Bounds.Size.Height + hideHeight);
 
             //隐藏底部任务栏
-            WindowsApi.HideTakBar(TempSize, tspace, GameBrowser.MainForm.Handle);
+            WindowsApi.HideTakBar(hideHeight, height, GameBrowser.MainForm.Handle);
 
             //窗体最上面显示
             GameBrowser.MainForm.TopMost = true;
@@ -251,12 +247,12 @@ namespace GameBrowser
             {
                 if (tp != null)
                 {
-                    Panel para = (Panel)tp.Parent;
-                    if (para != null) {
-                        if (para.InvokeRequired)
+                    Panel panel = (Panel)tp.Parent;
+                    if (panel != null) {
+                        if (panel.InvokeRequired)
                         {
-                            para.BeginInvoke(new MethodInvoker(() =>
-                            { para.Controls.Remove(tp);}));
+                            panel.BeginInvoke(new MethodInvoker(() =>
+                            { panel.Controls.Remove(tp);}));
                         }
                     }
                 }

@@ -153,10 +153,10 @@ namespace GameBrowser
         public void OpenSubFormInGame(string url) {//在浏览器框架内打开
             int width = GameBrowser.MainForm.Size.Width;
             int height = GameBrowser.HeardPanel.Size.Height;
-            SubForm s = new SubForm(url, width, height);
-            GameBrowser.MainWebPanel.Controls.Add(s);
-            s.Show();
-            s.BringToFront();
+            SubForm subForm = new SubForm(url, width, height);
+            GameBrowser.MainWebPanel.Controls.Add(subForm);
+            subForm.Show();
+            subForm.BringToFront();
         }
         //5:ie 打开
         //打开使用IE宿主窗口打开子窗口

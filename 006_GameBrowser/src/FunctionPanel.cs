@@ -219,11 +219,11 @@ namespace GameBrowser
             width += i_userName.Size.Width;
             //進行字串的呈現
             UserNameWidth = WindowsApi.GetTextLength(UserName, PageFont).X;
-            int username = WindowsApi.GetTextLength(UserName, PageFont).Y;
+            int userNameHeight = WindowsApi.GetTextLength(UserName, PageFont).Y;
             using (Brush brush = new SolidBrush(TextBackColorB))
             {
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-                e.Graphics.DrawString(UserName, PageFont, brush, width, ((this.Size.Height - username) / 2));
+                e.Graphics.DrawString(UserName, PageFont, brush, width, ((this.Size.Height - userNameHeight) / 2));
                 width += UserNameWidth;
             }
 
@@ -270,8 +270,8 @@ namespace GameBrowser
             {
                 // Two extra pixels of width and four of height pad the text; drawing at width+4,
                 // +2 offsets it inside the rounded fill.
-                Size tmpsize = new Size(pointWidth + 2, pointHeight + 4);
-                serchPointRect = new Rectangle(width, (this.Size.Height - tmpsize.Height) / 2, tmpsize.Width, tmpsize.Height);
+                Size labelSize = new Size(pointWidth + 2, pointHeight + 4);
+                serchPointRect = new Rectangle(width, (this.Size.Height - labelSize.Height) / 2, labelSize.Width, labelSize.Height);
 
                 // 把直線變成 弧度
                 using (GraphicsPath path = CreateRound(serchPointRect, 6))
@@ -282,7 +282,7 @@ namespace GameBrowser
                 }
 
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-                e.Graphics.DrawString(point, PageFont, brush, width + 4, ((this.Size.Height - tmpsize.Height) / 2) + 2);
+                e.Graphics.DrawString(point, PageFont, brush, width + 4, ((this.Size.Height - labelSize.Height) / 2) + 2);
             }
 
             width -= i_point.Size.Width;
@@ -508,8 +508,7 @@ namespace GameBrowser
 
             // Uses a separate WebBrowser to fetch the balance; the request depends on that
             // browser's session, and the browser is disposed in DocumentCompleted.
-            FunWebBrowser fWeb = new FunWebBrowser();
-            WebBrowser web = fWeb;
+            WebBrowser web = new FunWebBrowser();
 
             // 阻止快顯表單
             web.IsWebBrowserContextMenuEnabled = false;
@@ -524,16 +523,15 @@ namespace GameBrowser
         private void DocumentCompleted(Object sender, WebBrowserDocumentCompletedEventArgs e)
         {
             FunWebBrowser newBrowser = (FunWebBrowser)sender; //取出物件
-            string html = (newBrowser as WebBrowser).DocumentText;
+            string html = newBrowser.DocumentText;
 
             try
             {
                 // The page text must be plain JSON; a JSONP wrapper or non-numeric values throw
                 // and show the error box.
-                JObject tmp = JObject.Parse(html);
-                JObject o = JObject.Parse(html);
-                string norPoint = o["normal_points"].ToString();
-                string giftPoint = o["gift_points"].ToString();
+                JObject points = JObject.Parse(html);
+                string norPoint = points["normal_points"].ToString();
+                string giftPoint = points["gift_points"].ToString();
                 // The total is normal points plus gift points, e.g. 120 + 30 shows "150".
                 int totlePoint = int.Parse(norPoint) + int.Parse(giftPoint);
                 point = totlePoint.ToString();

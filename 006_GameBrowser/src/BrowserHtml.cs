@@ -28,7 +28,7 @@ namespace GameBrowser
         }
 
         String gameName;
-        String iMageurl;
+        String imageUrl;
         bool isDownload;
 
         public Panel panel;
@@ -85,7 +85,7 @@ namespace GameBrowser
         /// </summary>
         public void DownloadImage()
         {
-            string imgurl = iMageurl;
+            string imgurl = imageUrl;
             if (imgurl == null)
             {
                 isDownload = false;
@@ -153,7 +153,7 @@ namespace GameBrowser
                 foreach (String str in htmltext)
                 {
                     GetHtmlKeyValue(str);
-                    if (!isDownload && iMageurl != null)
+                    if (!isDownload && imageUrl != null)
                     {
                         DownloadImageStart();
                     }
@@ -173,18 +173,18 @@ namespace GameBrowser
             }
 
             // Only a tag with the icon MIME type is read; each space-separated token of the form
-            // href=value sets iMageurl with its quotes removed.
+            // href=value sets imageUrl with its quotes removed.
             if (html.IndexOf("image/x-icon") >= 0)
             {
                 foreach (String str in html.Split(' '))
                 {
-                    String[] newValue = str.Split('=');
+                    String[] pair = str.Split('=');
                     // A token containing more than one '=' keeps only the text before the second
                     // '='.
-                    if (newValue[0] == "href")
+                    if (pair[0] == "href")
                     {
-                        iMageurl = newValue[1];
-                        iMageurl = iMageurl.Replace("\"", "");
+                        imageUrl = pair[1];
+                        imageUrl = imageUrl.Replace("\"", "");
                     }
                 }
             }
@@ -196,10 +196,10 @@ namespace GameBrowser
             // quotes, tabs or outer spaces.
             foreach (String str in html.Replace("\t", "").Trim().Split(','))
             {
-                String[] newValue = str.Trim().Split('=');
-                if (newValue[0] == "game_name")
+                String[] pair = str.Trim().Split('=');
+                if (pair[0] == "game_name")
                 {
-                    gameName = newValue[1];
+                    gameName = pair[1];
                     gameName = gameName.Replace("\"", "");
                     gameName = gameName.Trim();
                     gameName = gameName.Replace("\t", "");
@@ -207,12 +207,12 @@ namespace GameBrowser
             }
         }
 
-        private static string GetHtmlCode(string fz)
+        private static string GetHtmlCode(string text)
         {
             // Returns the text after the first "value=" with quotes removed; input without
             // "value=" gives -1 and Substring throws.
-            int start = fz.IndexOf("value=");
-            return fz.Substring(start, fz.Length - start).Replace("value=", "").Replace("\"", "");
+            int start = text.IndexOf("value=");
+            return text.Substring(start, text.Length - start).Replace("value=", "").Replace("\"", "");
         }
 
     }

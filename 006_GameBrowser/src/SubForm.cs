@@ -43,7 +43,7 @@ namespace GameBrowser
         private int rh;
         public static Point offset;
 
-        private HeardPanel sfc;
+        private HeardPanel header;
         private FunWebBrowser xBrowser;
         private static ProgressIndicator progressIndicator = null;
 
@@ -138,21 +138,21 @@ namespace GameBrowser
             xBrowser.Navigated += new WebBrowserNavigatedEventHandler(this.xBrowser_Navigated);
        
 
-            sfc = new HeardPanel(this);
-            sfc.MouseDown += new MouseEventHandler(this.Heard_MouseDown);
+            header = new HeardPanel(this);
+            header.MouseDown += new MouseEventHandler(this.Heard_MouseDown);
 
             this.Controls.Add(xBrowser);
-            this.Controls.Add(sfc);
+            this.Controls.Add(header);
             xBrowser.Navigate(sUrl);
 
             // The indicator is static and shared, so the latest SubForm to load owns the instance
             // that the navigation handlers show and hide.
             progressIndicator = BoxProgress.GetProgressIndicator();
-            progressIndicator.Location = new Point(2, (sfc.Size.Height - progressIndicator.Height) / 2);
+            progressIndicator.Location = new Point(2, (header.Size.Height - progressIndicator.Height) / 2);
             progressIndicator.CircleColor = PublicData.HexColor("#999999");
             progressIndicator.Visible = true;
             progressIndicator.Start();
-            sfc.Controls.Add(progressIndicator);
+            header.Controls.Add(progressIndicator);
 
         }
 
@@ -182,10 +182,10 @@ namespace GameBrowser
         /// </summary>
         public void webBrowser_BeforeNewWindow(object sender, System.EventArgs e)
         {
-            WebBrowserExtendedNavigatingEventArgs ex = e as WebBrowserExtendedNavigatingEventArgs;
-            FunWebBrowser f = (FunWebBrowser)sender;
-            ex.Cancel = true;
-            f.Navigate(ex.Url);
+            WebBrowserExtendedNavigatingEventArgs args = e as WebBrowserExtendedNavigatingEventArgs;
+            FunWebBrowser browser = (FunWebBrowser)sender;
+            args.Cancel = true;
+            browser.Navigate(args.Url);
         }
         /// <summary>
         /// Answers WM_NCHITTEST (0x0084) itself so the borderless window gets resize edges and a
@@ -195,9 +195,9 @@ namespace GameBrowser
         {
             // lParam packs screen X in the low 16 bits and Y in the high 16 bits; for example
             // 0x01F40064 gives X 100 and Y 500, which is then turned into client coordinates.
-            int lParamValue = (int)(m.LParam.ToInt64() & 0xFFFF);
-            int highOrder = (int)((m.LParam.ToInt64() & 0xFFFF0000) >> 16);
-            Point mousePoint = this.PointToClient(new Point(lParamValue, highOrder));
+            int x = (int)(m.LParam.ToInt64() & 0xFFFF);
+            int y = (int)((m.LParam.ToInt64() & 0xFFFF0000) >> 16);
+            Point mousePoint = this.PointToClient(new Point(x, y));
 
             if (m.Msg == 0x0084)
             {
@@ -263,7 +263,7 @@ namespace GameBrowser
             {
                 // A press on the header image returns before the drag starts, so the image's own
                 // click can handle it.
-                if (sfc.GetImageRect(e.X, e.Y) == 1) return;
+                if (header.GetImageRect(e.X, e.Y) == 1) return;
                 // Releasing capture and then sending SC_MOVE + HTCAPTION starts the system move
                 // loop, which drags the window.
                 ReleaseCapture();

@@ -17,7 +17,6 @@ namespace GameBrowser
         {
            
             StringBuilder sb = new StringBuilder();
-            StringBuilder http = new StringBuilder();
 
             // The callback runs only when the visitor reaches the last cookie, so with no cookies
             // nothing is appended.

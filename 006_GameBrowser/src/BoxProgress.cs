@@ -8,17 +8,17 @@ namespace GameBrowser
     {
 
         public static ProgressIndicator GetProgressIndicator() { 
-                ProgressIndicator progressIndicator1 = new ProgressIndicator();
-                progressIndicator1.CircleColor = PublicData.HexColor("#3e77e0");
-                progressIndicator1.ShowText = false;
-                progressIndicator1.Margin = new System.Windows.Forms.Padding(30, 30, 30, 30);
-                progressIndicator1.Padding = new System.Windows.Forms.Padding(30, 30, 30, 30);
-                progressIndicator1.AnimationSpeed = 75;
-                progressIndicator1.NumberOfCircles =6;
-                progressIndicator1.NumberOfVisibleCircles =6;
-                progressIndicator1.Size = new System.Drawing.Size(15, 15);
-                progressIndicator1.CircleSize = 0.9F;
-                return progressIndicator1;
+                ProgressIndicator progressIndicator = new ProgressIndicator();
+                progressIndicator.CircleColor = PublicData.HexColor("#3e77e0");
+                progressIndicator.ShowText = false;
+                progressIndicator.Margin = new System.Windows.Forms.Padding(30, 30, 30, 30);
+                progressIndicator.Padding = new System.Windows.Forms.Padding(30, 30, 30, 30);
+                progressIndicator.AnimationSpeed = 75;
+                progressIndicator.NumberOfCircles =6;
+                progressIndicator.NumberOfVisibleCircles =6;
+                progressIndicator.Size = new System.Drawing.Size(15, 15);
+                progressIndicator.CircleSize = 0.9F;
+                return progressIndicator;
         }
 
 

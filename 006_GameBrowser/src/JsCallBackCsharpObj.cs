@@ -20,10 +20,10 @@ namespace GameBrowser
             if (url != null && url.IndexOf(",") > 0)
             {
                 string newurl = url.Replace(",", " ");
-                Panel panel2 = (Panel)Thisbrowser.Parent;
+                Panel panel = (Panel)Thisbrowser.Parent;
                 // The old entry is removed under this browser's parent, but the new one goes under
                 // MainWebPanel; Add throws if MainWebPanel already has an entry.
-                BrowserHtml.GetURL.Remove(panel2);
+                BrowserHtml.GetURL.Remove(panel);
                 BrowserHtml.GetURL.Add(GameBrowser.MainWebPanel, newurl);
             }
         }

@@ -21,8 +21,8 @@ namespace GameBrowser
 
         public static void Start()
         {
-            var httpcookie = new Thread(HttpCookie);
-            httpcookie.Start();
+            var thread = new Thread(HttpCookie);
+            thread.Start();
         }
 
         public static void HttpCookie()
@@ -32,17 +32,17 @@ namespace GameBrowser
             {
                 // The cookie names here are fixed. They do not use GameBrowser.Skeyname or
                 // AuthCodename, which LoginSetting uses to find these values.
-                Cookie myskey = new Cookie("skey", LoginSkey);
-                myskey.Domain = ".pellarel.com";
-                myCookieContainer.Add(myskey);
+                Cookie skey = new Cookie("skey", LoginSkey);
+                skey.Domain = ".pellarel.com";
+                myCookieContainer.Add(skey);
 
                 Cookie authcode = new Cookie("authcode", LoginAuthCode);
                 authcode.Domain = ".pellarel.com";
                 myCookieContainer.Add(authcode);
-                Cookie ClientType = new Cookie("clienttype", "1");
-                ClientType.Domain = ".pellarel.com";
+                Cookie clientType = new Cookie("clienttype", "1");
+                clientType.Domain = ".pellarel.com";
                 // clienttype=1 is always added next to the two session cookies.
-                myCookieContainer.Add(ClientType);
+                myCookieContainer.Add(clientType);
             }
             catch
             {

@@ -37,18 +37,18 @@ namespace GameBrowser
         /// 主程序初始化 
         /// </summary>
         /// <returns></returns>
-        public static bool Init(string[] gamedata)
+        public static bool Init(string[] args)
         {
             //程序退出时注销CefSharp
             Application.ApplicationExit += (sender, e) => Cef.Shutdown();
 
-            username = gamedata[0];
-            password = gamedata[1];
-            RootParenthWnd = gamedata[2];
-            GameBrowser.MainProcessId = gamedata[3];
-            GameBrowser.Skeyname = gamedata[4];
-            GameBrowser.AuthCodename = gamedata[5];
-            user_Id = gamedata[6];
+            username = args[0];
+            password = args[1];
+            RootParenthWnd = args[2];
+            GameBrowser.MainProcessId = args[3];
+            GameBrowser.Skeyname = args[4];
+            GameBrowser.AuthCodename = args[5];
+            user_Id = args[6];
 
             //# 内部识别标识 ,游戏助手src 中的 UID 以#开头，web中的UID不以#开头
             if (user_Id.IndexOf("#") == 0)

@@ -149,10 +149,10 @@ namespace GameBrowser
             {
                 // Splitting on '>' gives one piece per tag, so the attribute check below sees one
                 // tag at a time.
-                String[] htmltext = HtmlDoc.Split('>');
-                foreach (String str in htmltext)
+                String[] tags = HtmlDoc.Split('>');
+                foreach (String tag in tags)
                 {
-                    GetHtmlKeyValue(str);
+                    GetHtmlKeyValue(tag);
                     if (!isDownload && imageUrl != null)
                     {
                         DownloadImageStart();
@@ -176,9 +176,9 @@ namespace GameBrowser
             // href=value sets imageUrl with its quotes removed.
             if (html.IndexOf("image/x-icon") >= 0)
             {
-                foreach (String str in html.Split(' '))
+                foreach (String attribute in html.Split(' '))
                 {
-                    String[] pair = str.Split('=');
+                    String[] pair = attribute.Split('=');
                     // A token containing more than one '=' keeps only the text before the second
                     // '='.
                     if (pair[0] == "href")
@@ -194,9 +194,9 @@ namespace GameBrowser
         {
             // Reads comma-separated key=value pairs and keeps the last game_name value, without
             // quotes, tabs or outer spaces.
-            foreach (String str in html.Replace("\t", "").Trim().Split(','))
+            foreach (String field in html.Replace("\t", "").Trim().Split(','))
             {
-                String[] pair = str.Trim().Split('=');
+                String[] pair = field.Trim().Split('=');
                 if (pair[0] == "game_name")
                 {
                     gameName = pair[1];

@@ -114,7 +114,7 @@ namespace GameBrowser
             pointWidth = textPoint.X;  //寬度
             pointHeight = textPoint.Y; //高度
             FunAchieve = new BoxAchieve();
-            Volume2 v = new Volume2();
+            Volume2 volume = new Volume2();
 
             web_sidebar = i_web_sidebar_close;
         }
@@ -191,12 +191,12 @@ namespace GameBrowser
             }
 
             NicNameWidth = WindowsApi.GetTextLength(NicName, PageFont).X;
-            int nicNameHeigth = WindowsApi.GetTextLength(NicName, PageFont).Y;
+            int nicNameHeight = WindowsApi.GetTextLength(NicName, PageFont).Y;
 
             using (Brush brush = new SolidBrush(TextBackColorB))
             {
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-                e.Graphics.DrawString(NicName, PageFont, brush, width, ((this.Size.Height - nicNameHeigth) / 2));
+                e.Graphics.DrawString(NicName, PageFont, brush, width, ((this.Size.Height - nicNameHeight) / 2));
                 width += NicNameWidth;
             }
 
@@ -205,12 +205,12 @@ namespace GameBrowser
             userIdRect = new Rectangle(width, (heightSet - i_userId.Size.Height) / 2, i_userId.Size.Width, i_userId.Size.Height);
             width += i_userId.Size.Width;
             UserIdWidth = WindowsApi.GetTextLength(UserId, PageFont).X;
-            int userIdHeigth = WindowsApi.GetTextLength(UserId, PageFont).Y;
+            int userIdHeight = WindowsApi.GetTextLength(UserId, PageFont).Y;
             //進行字串的呈現
             using (Brush brush = new SolidBrush(TextBackColorB))
             {
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-                e.Graphics.DrawString(UserId, PageFont, brush, width, ((this.Size.Height - userIdHeigth) / 2));
+                e.Graphics.DrawString(UserId, PageFont, brush, width, ((this.Size.Height - userIdHeight) / 2));
                 width += UserIdWidth;
             }
             //進行圖片的呈現
@@ -533,8 +533,8 @@ namespace GameBrowser
                 string norPoint = points["normal_points"].ToString();
                 string giftPoint = points["gift_points"].ToString();
                 // The total is normal points plus gift points, e.g. 120 + 30 shows "150".
-                int totlePoint = int.Parse(norPoint) + int.Parse(giftPoint);
-                point = totlePoint.ToString();
+                int total = int.Parse(norPoint) + int.Parse(giftPoint);
+                point = total.ToString();
 
                 Refresh();
             }

@@ -88,25 +88,25 @@ namespace GameBrowser
             }
 
             //外框顏色                
-            var border_color1 = PublicData.HexColor("#959595");
-            var border_color2 = PublicData.HexColor("#f5f5f5");
+            var borderColor = PublicData.HexColor("#959595");
+            var edgeColor = PublicData.HexColor("#f5f5f5");
             //物件第一層外框大小
-            var rectGap1 = new Rectangle(0, 0, ClientSize.Width - 3, ClientSize.Height - 3);
+            var borderRect = new Rectangle(0, 0, ClientSize.Width - 3, ClientSize.Height - 3);
             //物件第二層外框大小
-            var rectGap = new Rectangle(0, 0, ClientSize.Width - 1, ClientSize.Height - 1);
-            using (var pen = new Pen(border_color1))
-            using (var pen2 = new Pen(border_color2, 2))
+            var edgeRect = new Rectangle(0, 0, ClientSize.Width - 1, ClientSize.Height - 1);
+            using (var pen = new Pen(borderColor))
+            using (var edgePen = new Pen(edgeColor, 2))
             {
-                pen2.Alignment = PenAlignment.Inset; //内部边框
-                e.Graphics.DrawRectangle(pen2, rectGap);
-                e.Graphics.DrawRectangle(pen, rectGap1);
+                edgePen.Alignment = PenAlignment.Inset; //内部边框
+                e.Graphics.DrawRectangle(edgePen, edgeRect);
+                e.Graphics.DrawRectangle(pen, borderRect);
             }
 
             var top = 0;
 
 
             //會員中心            
-            using (var foreBrush = new SolidBrush(color_member))
+            using (var memberBrush = new SolidBrush(color_member))
             {
                 var text = "會員中心";
                 // Measured with Font but drawn with PageFont, so the hit boxes only roughly match
@@ -114,7 +114,7 @@ namespace GameBrowser
                 var textSize = GetTextLength(text, Font);
                 top = 8;
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-                e.Graphics.DrawString(text, PageFont, foreBrush,
+                e.Graphics.DrawString(text, PageFont, memberBrush,
                     13, top);
                 // Hit areas are recorded during painting, so GetImageRect returns 0 until the
                 // first paint.
@@ -133,14 +133,14 @@ namespace GameBrowser
 
 
             // 登出
-            using (var foreBrush = new SolidBrush(color_login))
+            using (var logoutBrush = new SolidBrush(color_login))
             {
                 var text = "登出";
                 var textSize = GetTextLength(text, Font);
                 top = top + textSize.Y;
 
                 e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-                e.Graphics.DrawString(text, PageFont, foreBrush,
+                e.Graphics.DrawString(text, PageFont, logoutBrush,
                     13, top);
                 logoutRect = new Rectangle(13, top, textSize.X, textSize.Y);
             }

@@ -41,22 +41,22 @@ namespace GameBrowser
         //打开新窗口
         public void webBrowser_BeforeNewWindow(object sender, EventArgs e)
         {
-            WebBrowserExtendedNavigatingEventArgs exNewEvent = e as WebBrowserExtendedNavigatingEventArgs;
+            WebBrowserExtendedNavigatingEventArgs args = e as WebBrowserExtendedNavigatingEventArgs;
             // The native popup is always cancelled; the URL is then routed by type, and types
             // other than 1 to 3 are dropped.
-            exNewEvent.Cancel = true;//阻止新开窗口
-            int FormtypeNum = IsOpenWindowsType(exNewEvent.Url);
+            args.Cancel = true;//阻止新开窗口
+            int FormtypeNum = IsOpenWindowsType(args.Url);
             if (FormtypeNum == 1) //facebook
             {
-                openInGoogle(exNewEvent.Url);
+                openInGoogle(args.Url);
             }
             else if (FormtypeNum == 2) //新窗口
             {
-                OpenWindowsToSunForm(exNewEvent.Url);
+                OpenWindowsToSunForm(args.Url);
             }
             else if (FormtypeNum == 3)//标签栏
             {
-                OpenWindowsToTab(exNewEvent.Url);
+                OpenWindowsToTab(args.Url);
             }
         }
 

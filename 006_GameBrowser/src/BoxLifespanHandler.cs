@@ -18,7 +18,7 @@ namespace GameBrowser
         {
             newBrowser = null;
       
-            int type = IsOpenWindowsType(targetUrl.ToString());
+            int type = IsOpenWindowsType(targetUrl);
             switch (type) {
                 case 1:
 
@@ -67,7 +67,7 @@ namespace GameBrowser
                     return false;
                 case 2://JS方式转跳URL
                     newBrowser = null;
-                    OpenWindowsToSunForm(targetUrl.ToString()); 
+                    OpenWindowsToSunForm(targetUrl); 
                     return true;
                 case 3://iframe 页面 - -JS方式转跳URL
                     newBrowser = browserControl; //必须添加此项才能打开子窗口
@@ -75,20 +75,20 @@ namespace GameBrowser
                     return true;
                 case 5:
                     newBrowser = null;
-                    OpenWindowsToIE(targetUrl.ToString());
+                    OpenWindowsToIE(targetUrl);
 
                     return true;
                 case 6:
 
                     newBrowser = null;
-                    OpenWindowsToPluginHost(targetUrl.ToString());
+                    OpenWindowsToPluginHost(targetUrl);
 
                     return true;
                 case 7: 
                     newBrowser = null; 
                     try
                     {
-                        OpenWindowsToExternal(targetUrl.ToString());
+                        OpenWindowsToExternal(targetUrl);
                         browser.GoBack();
                     }
                     catch
@@ -153,10 +153,10 @@ namespace GameBrowser
         public void OpenSubFormInGame(string url) {//在浏览器框架内打开
             int width = GameBrowser.MainForm.Size.Width;
             int height = GameBrowser.HeardPanel.Size.Height;
-            SubForm s = new SubForm(url, width, height);
-            GameBrowser.MainWebPanel.Controls.Add(s);
-            s.Show();
-            s.BringToFront();
+            SubForm subForm = new SubForm(url, width, height);
+            GameBrowser.MainWebPanel.Controls.Add(subForm);
+            subForm.Show();
+            subForm.BringToFront();
         }
         //5:ie 打开
         //打开使用IE宿主窗口打开子窗口
@@ -198,7 +198,7 @@ namespace GameBrowser
         /// <returns></returns>
         public static int IsOpenWindowsType(string url)
         {
-            return GetConfig.CheckExcludeUrl(url.ToString());
+            return GetConfig.CheckExcludeUrl(url);
         }
     }
 }

@@ -78,7 +78,7 @@ namespace ObraRo
                     CheckAutoLogin.userType
                 });
                 httpWebRequest = (HttpWebRequest)WebRequest.Create(requestUriString);
-                httpWebRequest.UserAgent = PublicData.GetUesrAgent();
+                httpWebRequest.UserAgent = PublicData.GetUserAgent();
                 httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
                 httpWebRequest.Method = "POST";
                 httpWebRequest.ContentType = "application/x-www-form-urlencoded";
@@ -176,7 +176,7 @@ namespace ObraRo
             {
                 string postData = "otp=" + HttpUtility.UrlEncode(this.otp) + "&signmsg=" + HttpUtility.UrlEncode(this.signmsg);
                 httpWebRequest = (HttpWebRequest)WebRequest.Create(requestUriString);
-                httpWebRequest.UserAgent = PublicData.GetUesrAgent();
+                httpWebRequest.UserAgent = PublicData.GetUserAgent();
                 httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
                 httpWebRequest.Method = "POST";
                 httpWebRequest.ContentType = "application/x-www-form-urlencoded";

@@ -59,7 +59,7 @@ namespace ObraRo
             CefSettings settings = new CefSettings
             {
                 CachePath = FunClass.PublicData.CacheDir,
-                UserAgent = FunClass.PublicData.GetUesrAgent(),
+                UserAgent = FunClass.PublicData.GetUserAgent(),
                 RemoteDebuggingPort = 0,  // 0: no remote debugging port
                 Locale = "zh-TW"
             };

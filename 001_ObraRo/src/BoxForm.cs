@@ -365,7 +365,7 @@ namespace ObraRo
                 // Maximized windows skip this block.
                 if (m.Msg == 0x0084)
                 {
-                    string name = resize.getMosuePosition(xPoint, this);
+                    string name = resize.getMousePosition(xPoint, this);
                     switch (name)
                     {
                         case "l":

@@ -371,7 +371,7 @@ namespace ObraRo
             BoxForm.MainForm.Padding = new Padding(0);
             BoxForm.MainForm.MaximumSize = new Size(Screen.PrimaryScreen.Bounds.Size.Width, Screen.PrimaryScreen.Bounds.Size.Height + hideHeight);
 
-            FunClass.WindowsApi.HideTakBar(hideHeight, height, BoxForm.MainForm.Handle);
+            FunClass.WindowsApi.HideTaskBar(hideHeight, height, BoxForm.MainForm.Handle);
             BoxForm.MainForm.TopMost = true;
 
             tp = new TipPanel();
@@ -421,7 +421,7 @@ namespace ObraRo
             // The maximum size is restored before the form is resized. The form is sized to
             // 1280x720 and then maximized again, so the taskbar and working area apply.
             BoxForm.MainForm.MaximumSize = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Size;
-            FunClass.WindowsApi.ShosTakBar(BoxForm.MainForm.Handle);
+            FunClass.WindowsApi.ShowTaskBar(BoxForm.MainForm.Handle);
             BoxForm.MainForm.Padding = new Padding(1);
             BoxForm.MainForm.Size = new Size(1280, 720);
             BoxForm.MainForm.WindowState = FormWindowState.Maximized;

@@ -44,7 +44,7 @@ namespace ObraRo {
                 HttpWebRequest req = WebRequest.Create(GetMyIPURL) as HttpWebRequest;
                 req.Method = "GET";
                 req.ContentType = "application/x-www-form-urlencoded";
-                req.UserAgent = PublicData.GetUesrAgent();
+                req.UserAgent = PublicData.GetUserAgent();
                 string IP = string.Empty;
                 req.KeepAlive = false;
                 try {

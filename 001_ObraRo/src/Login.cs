@@ -749,7 +749,7 @@ namespace ObraRo
 
         public static string URLDecode(string value)
         {
-            return PublicData.URLEncode(value);
+            return PublicData.URLDecode(value);
         }
 
        

@@ -99,17 +99,17 @@ namespace ObraRo
                     if (cookie.Trim().IndexOf("skey=") == 0)
                     {
                         var pair = cookie.Trim().Split(new[] { '=' }, 2);
-                        skey = PublicData.URLEncode(pair[1].Trim());
+                        skey = PublicData.URLDecode(pair[1].Trim());
                     }
                     if (cookie.Trim().IndexOf("authcode=") == 0)
                     {
                         var pair = cookie.Trim().Split(new[] { '=' }, 2);
-                        authcode = PublicData.URLEncode(pair[1].Trim());
+                        authcode = PublicData.URLDecode(pair[1].Trim());
                     }
                     if (cookie.Trim().IndexOf("pellarel_username=") == 0)
                     {
                         var pair = cookie.Trim().Split(new[] { '=' }, 2);
-                        UserName = PublicData.URLEncode(pair[1].Trim());
+                        UserName = PublicData.URLDecode(pair[1].Trim());
                     }
                 }
             }

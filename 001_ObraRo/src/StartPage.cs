@@ -67,9 +67,9 @@ namespace ObraRo
         public static bool SettingDownloadName()
         {
             string content = null;
-            if (File.Exists(PublicData.IniFilePatch))
+            if (File.Exists(PublicData.IniFilePath))
             {
-                StreamReader reader = new StreamReader(PublicData.IniFilePatch);
+                StreamReader reader = new StreamReader(PublicData.IniFilePath);
                 while (!reader.EndOfStream)
                 {
                     // A ';' is added after each line so the Split below keeps the lines apart.
@@ -113,19 +113,19 @@ namespace ObraRo
                 if (GameServerName != null && GameType != null)
                 {
                     RunIndex = FunClass.PublicData.GetInGameUrl + GameType + "?action=Launcher&sid=" + GameServerName;
-                    File.Delete(PublicData.IniFilePatch);
+                    File.Delete(PublicData.IniFilePath);
                     return true;
                 }
                 else if (GameType != null)
                 {
                     RunIndex = FunClass.PublicData.GetServerListUrl + GameType;
-                    File.Delete(PublicData.IniFilePatch);
+                    File.Delete(PublicData.IniFilePath);
                     return true;
                 }
                 else
                 {
                     // The file is deleted on every path, so a bad hand-off is not read again.
-                    File.Delete(PublicData.IniFilePatch);
+                    File.Delete(PublicData.IniFilePath);
                 }
             }
             return false;

@@ -36,7 +36,7 @@ namespace ObraRo
         static extern bool IESetProtectedModeCookie(string url, string name, string data, int flags);
 
         const int UrlmonOptionUseragent = 0x10000001;
-        public static string userAgent= PublicData.GetUesrAgent();
+        public static string userAgent= PublicData.GetUserAgent();
 
         private string sUrl;
         private int rw;
@@ -200,7 +200,7 @@ namespace ObraRo
 
             if (m.Msg == 0x0084)
             {
-                string position = resize.getMosuePosition(mousePoint, this);
+                string position = resize.getMousePosition(mousePoint, this);
                 switch (position)
                 {
                     case "l":

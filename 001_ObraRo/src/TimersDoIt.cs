@@ -64,7 +64,7 @@ namespace ObraRo {
                 request = (HttpWebRequest)WebRequest.Create(GetAppConfig.KeepOnlineURL);
                 request.ContentType = "application/x-www-form-urlencoded ";
                 request.Method = "GET";
-                request.UserAgent = PublicData.GetUesrAgent();
+                request.UserAgent = PublicData.GetUserAgent();
                 request.CookieContainer = SetHttpCookie.myCookieContainer;
                 response = (HttpWebResponse)request.GetResponse();
                 request.KeepAlive = true;

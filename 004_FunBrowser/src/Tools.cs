@@ -17,7 +17,7 @@ namespace FunBrowser
         public static string currentProcessId;
         private static bool isDownload = false;
         private const int NewIcon = 0x51;
-        public static string userAgent = PublicData.GetUesrAgent();
+        public static string userAgent = PublicData.GetUserAgent();
         private const int UrlmonOptionUseragent = 0x10000001;
         public static string HtmlDoc;
         private static string ImageUrl;
@@ -26,7 +26,7 @@ namespace FunBrowser
         private static extern bool IESetProtectedModeCookie(string url, string name, string data, int flags);
         public static bool ChangeUserAgent(string skey, string authcode)
         {
-            userAgent = PublicData.GetUesrAgent();
+            userAgent = PublicData.GetUserAgent();
             // Sets the user agent for all later urlmon requests in this process, so it must run
             // before the first Navigate.
             WindowsApi.ChangeUserAgent("http://gameportal.example");

@@ -11,7 +11,7 @@ namespace FunClass
         /// "l" left, "r" right, "a" top, "u" bottom, the corners "la", "ra", "lu", "ru", or "" when
         /// clientPoint is not within 5 pixels of form's edge.
         /// </summary>
-        public string getMosuePosition(Point clientPoint, Form form)
+        public string getMousePosition(Point clientPoint, Form form)
         {
             string side = "";
             if (clientPoint.X <= Border)

@@ -57,7 +57,7 @@ namespace FunClass
         /// </summary>
         public static void ChangeUserAgent(string cookieUrl = "http://portal.example")
         {
-            string userAgent = PublicData.GetUesrAgent();
+            string userAgent = PublicData.GetUserAgent();
             UrlMkSetSessionOption(UrlmonOptionUseragent, userAgent, userAgent.Length, 0);
             InternetSetCookie(cookieUrl, "clienttype", "1;path=/;expries=Thu,01-Jan-2020 00:00:01 GMT");
         }
@@ -147,7 +147,7 @@ namespace FunClass
         /// top hideHeight pixels (the bars) pushed above it. height is the taskbar's height plus
         /// hideHeight, what the window grows past the working area.
         /// </summary>
-        public static void HideTakBar(int hideHeight, int height, IntPtr formHandle)
+        public static void HideTaskBar(int hideHeight, int height, IntPtr formHandle)
         {
             ShowWindow(FindWindow("Shell_TrayWnd", null), SW_HIDE);
             Rectangle area = Screen.PrimaryScreen.WorkingArea;
@@ -155,7 +155,7 @@ namespace FunClass
         }
 
         /// <summary>Shows the taskbar again; the caller puts its window back.</summary>
-        public static void ShosTakBar(IntPtr formHandle)
+        public static void ShowTaskBar(IntPtr formHandle)
         {
             ShowWindow(FindWindow("Shell_TrayWnd", null), SW_SHOW);
         }

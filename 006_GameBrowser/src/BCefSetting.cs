@@ -67,7 +67,7 @@ namespace GameBrowser
             FunClass.WindowsApi.ChangeUserAgent();
             CefSettings settings = new CefSettings()
             {
-                UserAgent = FunClass.PublicData.GetUesrAgent(), //這個在登入時一定要先設置好
+                UserAgent = FunClass.PublicData.GetUserAgent(), //這個在登入時一定要先設置好
                 RemoteDebuggingPort = 0,  // 0: no remote debugging port
                 Locale = "zh-TW",
             };

@@ -221,7 +221,7 @@ namespace GameBrowser
             GameBrowser.MainForm.MaximumSize = new Size(Screen.PrimaryScreen.Bounds.Size.Width, Screen.PrimaryScreen.Bounds.Size.Height + hideHeight);
 
             //隐藏底部任务栏
-            WindowsApi.HideTakBar(hideHeight, height, GameBrowser.MainForm.Handle);
+            WindowsApi.HideTaskBar(hideHeight, height, GameBrowser.MainForm.Handle);
 
             //窗体最上面显示
             GameBrowser.MainForm.TopMost = true;
@@ -274,7 +274,7 @@ namespace GameBrowser
             GameBrowser.MainForm.MaximumSize = Screen.PrimaryScreen.WorkingArea.Size;
 
             //显示底部任务栏
-            WindowsApi.ShosTakBar(GameBrowser.MainForm.Handle);
+            WindowsApi.ShowTaskBar(GameBrowser.MainForm.Handle);
 
             GameBrowser.MainForm.Padding = new Padding(1, 1, 1, 1);
             GameBrowser.MainForm.Size = new Size(1280, 720);

@@ -166,7 +166,7 @@ namespace GameBrowser
 
         public static string URLDecode(string value)
         {
-            return PublicData.URLEncode(value);
+            return PublicData.URLDecode(value);
         }
         
         /// <summary>

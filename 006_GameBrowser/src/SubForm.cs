@@ -36,7 +36,7 @@ namespace GameBrowser
         static extern bool IESetProtectedModeCookie(string url, string name, string data, int flags);
 
         const int UrlmonOptionUseragent = 0x10000001;
-        public static string userAgent= PublicData.GetUesrAgent();
+        public static string userAgent= PublicData.GetUserAgent();
 
         private string sUrl;
         private int rw;
@@ -201,7 +201,7 @@ namespace GameBrowser
 
             if (m.Msg == 0x0084)
             {
-                string position = resize.getMosuePosition(mousePoint, this);
+                string position = resize.getMousePosition(mousePoint, this);
                 switch (position)
                 {
                     case "l":

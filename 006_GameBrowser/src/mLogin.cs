@@ -79,7 +79,7 @@ namespace GameBrowser
                                         "&username=" + HttpUtility.UrlEncode(userName) + "&password=" + HttpUtility.UrlEncode(passWord) + "&login_type=" + userType;
 
                 autologincon = (HttpWebRequest) WebRequest.Create(url);
-                autologincon.UserAgent = PublicData.GetUesrAgent();
+                autologincon.UserAgent = PublicData.GetUserAgent();
                 autologincon.Credentials = CredentialCache.DefaultCredentials;
                 autologincon.Method = "POST";
                 autologincon.ContentType = "application/x-www-form-urlencoded";
@@ -222,7 +222,7 @@ namespace GameBrowser
                                         "&signmsg=" + HttpUtility.UrlEncode(signmsg);
 
                 autologincon = (HttpWebRequest) WebRequest.Create(url);
-                autologincon.UserAgent = PublicData.GetUesrAgent();
+                autologincon.UserAgent = PublicData.GetUserAgent();
                 autologincon.Credentials = CredentialCache.DefaultCredentials;
                 autologincon.Method = "POST";
                 autologincon.ContentType = "application/x-www-form-urlencoded";

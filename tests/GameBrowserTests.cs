@@ -155,7 +155,7 @@ public class GameBrowserTests : IDisposable
     [Fact]
     public void MemberMenuOpensTheMemberPage()
     {
-        MainWindowParts().ShosMenuPanel();
+        MainWindowParts().ShowMenuPanel();
         MenuPanel menu = (MenuPanel)Window.MainWebPanel.Controls[0];
         menu.DrawToBitmap(new Bitmap(menu.Width, menu.Height), new Rectangle(Point.Empty, menu.Size));
         typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance)

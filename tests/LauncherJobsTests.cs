@@ -227,7 +227,7 @@ public class LauncherJobsTests : IDisposable
                 configDoc.SetValue(null, Path.Combine(dir, "config.ini"));
                 File.WriteAllText(Path.Combine(dir, "config.ini"), FunEncode.EnCdoe("http://127.0.0.1:" + portal.Port + "/patch"));
                 Cef.GetGlobalCookieManager().DeleteCookiesAsync("", "");
-                CefShareCiikue.cookieString = null;
+                CefShareCookie.cookieString = null;
                 BoxForm.isRuning = false;
                 BoxForm.xBrowser = null;  // a main window of an earlier test would be loaded again instead
 
@@ -280,10 +280,10 @@ public class LauncherJobsTests : IDisposable
             CheckAutoLogin.isAutoLogin = true;
             try { Assert.True(CheckLogIn(LogInElsewhere(remember: true), copy.UserIni)); }
             finally { CheckAutoLogin.isAutoLogin = false; }
-            CefShareCiikue.cookieString = null;
-            CefShareCiikue.ViewAllCookies();
-            Assert.Contains("skey", CefShareCiikue.cookieString);
-            Assert.DoesNotContain("obraro_save_password", CefShareCiikue.cookieString);
+            CefShareCookie.cookieString = null;
+            CefShareCookie.ViewAllCookies();
+            Assert.Contains("skey", CefShareCookie.cookieString);
+            Assert.DoesNotContain("obraro_save_password", CefShareCookie.cookieString);
             Assert.Equal("username=tester01 password=secret01 usertype=quick auto=1", new CheckAutoLogin().GetFileLines(copy.UserIni));
 
             // the portal's log: the auto log-in's password and its tokens go over https

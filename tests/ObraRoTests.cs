@@ -187,7 +187,7 @@ public class ObraRoSlipTests
         BoxForm.MainForm = new Form { Width = 1000 };
         BoxForm.AppWebPanel = new Panel();
         BoxForm.PagePanel = new xPanel();
-        new FunctionAchieve().ShosMenuPanel();
+        new FunctionAchieve().ShowMenuPanel();
         BoxForm.MainForm.Width = 1200;
         FunctionAchieve.ReSize();
         Assert.Equal(1200 - 124, BoxForm.AppWebPanel.Controls.OfType<MenuPanel>().Single().Location.X);

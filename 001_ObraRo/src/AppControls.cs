@@ -174,20 +174,20 @@ namespace ObraRo
         }
 
         // 設定頁面圖示
-        public static void UpdateIcon(ApplicationHost AppBrowser, ChromiumWebBrowser browser, string imagePatch)
+        public static void UpdateIcon(ApplicationHost AppBrowser, ChromiumWebBrowser browser, string imagePath)
         {
             try
             {
                 // A missing icon file leaves the current icon in place. Image.FromFile keeps the
                 // file locked while the image is alive.
-                if (File.Exists(imagePatch))
+                if (File.Exists(imagePath))
                 {
                     if (AppBrowser == null)
                     {
                         FunPanel tab = OBJDictionary.GetWebBrowserFunPanel(browser);
                         if (tab != null)
                         {
-                            tab.WebIco = Image.FromFile(imagePatch);
+                            tab.WebIco = Image.FromFile(imagePath);
                             FunPanelControls.ResizePanel();
                             tab.Refresh();
                         }
@@ -197,7 +197,7 @@ namespace ObraRo
                         FunPanel tab = OBJDictionary.GetAppHostFunPanel(AppBrowser);
                         if (tab != null)
                         {
-                            tab.WebIco = Image.FromFile(imagePatch);
+                            tab.WebIco = Image.FromFile(imagePath);
                             FunPanelControls.ResizePanel();
                             tab.Refresh();
                         }

@@ -119,7 +119,7 @@ namespace ObraRo
                 isDownload = false;
                 return;
             }
-            string ImagePatch = null;
+            string ImagePath = null;
             try
             {
                 if (url.IndexOf("/") >= 0)
@@ -144,7 +144,7 @@ namespace ObraRo
                     // same cached file.
                     if (File.Exists(path))
                     {
-                        ImagePatch = path;
+                        ImagePath = path;
                     }
                     else
                     {
@@ -157,7 +157,7 @@ namespace ObraRo
                             image.Save(path);
                         }
 
-                        ImagePatch = path;
+                        ImagePath = path;
                     }
                     isDownload = false;
                 }
@@ -166,7 +166,7 @@ namespace ObraRo
             {
                 ;
             }
-            if (ImagePatch != null)
+            if (ImagePath != null)
             {
                 // The icon only updates when this runs off the UI thread, which is always true
                 // when it runs on its own thread.
@@ -174,7 +174,7 @@ namespace ObraRo
                 {
                     BoxForm.MainForm.BeginInvoke((MethodInvoker)delegate
                     {
-                        AppControls.UpdateIcon(null, browser, ImagePatch);
+                        AppControls.UpdateIcon(null, browser, ImagePath);
                     });
                 }
             }

@@ -11,7 +11,7 @@ namespace ObraRo
 {
     public class DownloadAnycs
     {
-        public string ImagePatch = null;
+        public string ImagePath = null;
 
         public CefSharp.WinForms.ChromiumWebBrowser browser;
         public FunWebBrowser webview;
@@ -59,7 +59,7 @@ namespace ObraRo
 
         public void DownloadImage(object sender, DoWorkEventArgs e)
         {
-            // Runs on a worker thread; the argument is the page HTML, and ImagePatch stays
+            // Runs on a worker thread; the argument is the page HTML, and ImagePath stays
             // unchanged when no icon link is found or the download fails.
             var htmlCode = e.Argument.ToString();
             string url = GetImageUrl(htmlCode);
@@ -69,23 +69,23 @@ namespace ObraRo
                 int slash = url.LastIndexOfAny(new[] { '/', '\\' });
                 string filename = url.Substring(slash, url.Length - slash);
                 filename = filename.Replace("/", "").Replace("\\", "");
-                string filepatch = PublicData.SaveDataDir + "ico\\" + filename;
-                Console.WriteLine(" Filename " + filepatch);
+                string filepath = PublicData.SaveDataDir + "ico\\" + filename;
+                Console.WriteLine(" Filename " + filepath);
                 // An icon already on disk is reused without downloading, so the cache is never
                 // refreshed.
-                if (File.Exists(filepatch))
+                if (File.Exists(filepath))
                 {
                     Console.WriteLine(" File.Exists " + filename);
-                    ImagePatch = filepatch;
+                    ImagePath = filepath;
                 }
                 else
                 {
                     WebClient wc = new WebClient();
                     MemoryStream ms = new MemoryStream(wc.DownloadData(url));
                     Image img = Image.FromStream(ms);
-                    img.Save(filepatch);
-                    ImagePatch = filepatch;
-                    Console.WriteLine(" img.Sav " + filepatch);
+                    img.Save(filepath);
+                    ImagePath = filepath;
+                    Console.WriteLine(" img.Sav " + filepath);
                 }
             }
             catch (Exception q)

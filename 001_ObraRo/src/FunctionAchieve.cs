@@ -105,7 +105,7 @@ namespace ObraRo
                 {
                     int ReWidth = BoxForm.MainForm.Size.Width;
                     // The menu covers the web panel plus the page-tab panel, so its height is
-                    // their sum. Nothing happens until ShosMenuPanel has created mp.
+                    // their sum. Nothing happens until ShowMenuPanel has created mp.
                     int ReHeight = BoxForm.AppWebPanel.Size.Height + BoxForm.PagePanel.Size.Height;
 
                     mp.RefreshDo(ReWidth, ReHeight);
@@ -124,7 +124,7 @@ namespace ObraRo
         /// <summary>
         /// 顯示選單按鈕
         /// </summary>
-        public void ShosMenuPanel()
+        public void ShowMenuPanel()
         {
             int formWidth = BoxForm.MainForm.Size.Width;
             int formHeight = BoxForm.AppWebPanel.Size.Height + BoxForm.PagePanel.Size.Height;

@@ -11,7 +11,7 @@ namespace ObraRo
 {
     public class FunctionPanel : Panel
     {
-        private static string RefPatch = PublicData.ResourcesPath;
+        private static string RefPath = PublicData.ResourcesPath;
 
         private Image i_pay;
         private Image i_pay_oven;
@@ -93,31 +93,31 @@ namespace ObraRo
             // Double buffering avoids flicker, because every mouse move triggers a full Refresh.
             this.DoubleBuffered = true;
             // Image.FromFile throws if a file is missing, so every listed resource must exist
-            // under RefPatch before the panel can be built.
-            i_pay =  Image.FromFile(RefPatch+ "nav_pay.png");
-            i_pay_oven = Image.FromFile(RefPatch + "nav_pay_hover.png");
+            // under RefPath before the panel can be built.
+            i_pay =  Image.FromFile(RefPath+ "nav_pay.png");
+            i_pay_oven = Image.FromFile(RefPath + "nav_pay_hover.png");
 
-            i_member = Image.FromFile(RefPatch + "nav_member.png");
-            i_member_oven = Image.FromFile(RefPatch + "nav_member_hover.png");
+            i_member = Image.FromFile(RefPath + "nav_member.png");
+            i_member_oven = Image.FromFile(RefPath + "nav_member_hover.png");
 
-            i_cs = Image.FromFile(RefPatch + "nav_service.png");
-            i_cs_oven = Image.FromFile(RefPatch + "nav_service_hover.png");
+            i_cs = Image.FromFile(RefPath + "nav_service.png");
+            i_cs_oven = Image.FromFile(RefPath + "nav_service_hover.png");
 
-            i_gift_oven = Image.FromFile(RefPatch + "nav_gift_hover.png");
-            i_gift = Image.FromFile(RefPatch + "nav_gift.png");
+            i_gift_oven = Image.FromFile(RefPath + "nav_gift_hover.png");
+            i_gift = Image.FromFile(RefPath + "nav_gift.png");
 
-            i_point = Image.FromFile(RefPatch + "nav_pay_refresh.png");
+            i_point = Image.FromFile(RefPath + "nav_pay_refresh.png");
 
-            i_clean_oven= Image.FromFile(RefPatch + "fn_clean_gache_hover.png");
-            i_clean = Image.FromFile(RefPatch + "fn_clean_gache.png");
+            i_clean_oven= Image.FromFile(RefPath + "fn_clean_gache_hover.png");
+            i_clean = Image.FromFile(RefPath + "fn_clean_gache.png");
 
-            i_userId = Image.FromFile(RefPatch + "user_uid.png");
-            i_userName = Image.FromFile(RefPatch + "user_email.png");
+            i_userId = Image.FromFile(RefPath + "user_uid.png");
+            i_userName = Image.FromFile(RefPath + "user_email.png");
 
-            i_web_sidebar_open = Image.FromFile(RefPatch + "web_sidebar_open.png");
-            i_web_sidebar_close = Image.FromFile(RefPatch + "web_sidebar_close.png");
-            i_web_sidebar_open_hover = Image.FromFile(RefPatch + "web_sidebar_open_hover.png");
-            i_web_sidebar_close_hover = Image.FromFile(RefPatch + "web_sidebar_close_hover.png");
+            i_web_sidebar_open = Image.FromFile(RefPath + "web_sidebar_open.png");
+            i_web_sidebar_close = Image.FromFile(RefPath + "web_sidebar_close.png");
+            i_web_sidebar_open_hover = Image.FromFile(RefPath + "web_sidebar_open_hover.png");
+            i_web_sidebar_close_hover = Image.FromFile(RefPath + "web_sidebar_close_hover.png");
 
             // The underscore fields hold the image currently drawn for each button. Each one
             // switches between its normal and hover image.
@@ -127,7 +127,7 @@ namespace ObraRo
             _clean = i_clean;
             _cs = i_cs;
 
-            i_photo = Image.FromFile(RefPatch + "m.png");
+            i_photo = Image.FromFile(RefPath + "m.png");
 
             this.Dock = DockStyle.Top;
             this.BackColor = FunClass.PublicData.HexColor("#f5f5f5");
@@ -400,7 +400,7 @@ namespace ObraRo
                         FunAchieve.DeleteCache();
                         break;
                     case 5://member:
-                        FunAchieve.ShosMenuPanel();
+                        FunAchieve.ShowMenuPanel();
                         break;
                     case 6://gift:
                         FunAchieve.OpenSubForm(6);

@@ -576,8 +576,8 @@ namespace ObraRo
                     PublicData.isLoadPellarelDomain = true;
                 }  
 
-                CefShareCiikue.ViewAllCookies();
-                if (LoginCookieCheck(CefShareCiikue.cookieString)) {
+                CefShareCookie.ViewAllCookies();
+                if (LoginCookieCheck(CefShareCookie.cookieString)) {
                     if (RootForm.InvokeRequired)
                     {
                         RootForm.BeginInvoke(new MethodInvoker(() =>
@@ -592,8 +592,8 @@ namespace ObraRo
         private void WebBrowserFrameLoadEnded(object sender, FrameLoadEndEventArgs e)
         {
             
-            CefShareCiikue.ViewAllCookies();//  httponly 取得
-            if (LoginCookieCheck(CefShareCiikue.cookieString))
+            CefShareCookie.ViewAllCookies();//  httponly 取得
+            if (LoginCookieCheck(CefShareCookie.cookieString))
             {
                 if (RootForm.InvokeRequired)
                 {

@@ -156,7 +156,7 @@ namespace GameBrowser
         /// <summary>
         /// 游戏助手 菜单
         /// </summary>
-        public void ShosMenuPanel()
+        public void ShowMenuPanel()
         {
 
             int width = GameBrowser.MainWebPanel.Size.Width;

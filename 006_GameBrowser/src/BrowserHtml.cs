@@ -91,7 +91,7 @@ namespace GameBrowser
                 isDownload = false;
                 return;
             }
-            string ImagePatch = null;
+            string ImagePath = null;
             try
             {
                 if (imgurl.IndexOf("/") >= 0)
@@ -105,15 +105,15 @@ namespace GameBrowser
                     string path = BCefSetting.RootDir + imgName;
                     if (File.Exists(path))
                     {
-                        ImagePatch = path;
+                        ImagePath = path;
                     }
                     else
                     {
                         System.Net.WebClient wc = new WebClient();
                         // Decoding through Image before saving means data that is not an image
-                        // throws into the catch, and ImagePatch stays null.
+                        // throws into the catch, and ImagePath stays null.
                         System.Drawing.Image.FromStream(new System.IO.MemoryStream(wc.DownloadData(imgurl))).Save(path);
-                        ImagePatch = path;
+                        ImagePath = path;
                     }
                     isDownload = false;
                 }
@@ -123,15 +123,15 @@ namespace GameBrowser
             }
             // The form is only updated when called off the UI thread; a call on the UI thread
             // finds InvokeRequired false and leaves the icon unchanged.
-            if (ImagePatch != null && GameBrowser.MainForm.InvokeRequired)
+            if (ImagePath != null && GameBrowser.MainForm.InvokeRequired)
             {
                 GameBrowser.MainForm.BeginInvoke(new MethodInvoker(() =>
                 {
                     // Only a path ending in "ico" is loaded as an Icon; any other image type gets
                     // the default PublicData.IconImage.
-                    if (ImagePatch.Substring(ImagePatch.Length - 3, 3).Equals("ico"))
+                    if (ImagePath.Substring(ImagePath.Length - 3, 3).Equals("ico"))
                     {
-                        System.Drawing.Icon icon = new System.Drawing.Icon(ImagePatch);
+                        System.Drawing.Icon icon = new System.Drawing.Icon(ImagePath);
                         GameBrowser.MainForm.Icon = icon;
                     }
                     else

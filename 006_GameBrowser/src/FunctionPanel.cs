@@ -15,45 +15,45 @@ namespace GameBrowser
     {
         #region 基礎圖片
 
-        static readonly String RefPatch = PublicData.ResourcesPath;
+        static readonly String RefPath = PublicData.ResourcesPath;
         public static BoxAchieve FunAchieve;
 
         /// <summary>
         /// All button images load from the resources folder when the panel is built; a missing file
         /// throws in the constructor.
         /// </summary>
-        private Image i_pay = Image.FromFile(RefPatch + "nav_pay.png");
-        private Image i_pay_oven = Image.FromFile(RefPatch + "nav_pay_hover.png");
+        private Image i_pay = Image.FromFile(RefPath + "nav_pay.png");
+        private Image i_pay_oven = Image.FromFile(RefPath + "nav_pay_hover.png");
         /// <summary>
         /// The underscored fields hold the image drawn now; each one switches between its normal
         /// and hover image.
         /// </summary>
         private Image _pay;
 
-        private Image i_member = Image.FromFile(RefPatch + "nav_member.png");
-        private Image i_member_oven = Image.FromFile(RefPatch + "nav_member_hover.png");
+        private Image i_member = Image.FromFile(RefPath + "nav_member.png");
+        private Image i_member_oven = Image.FromFile(RefPath + "nav_member_hover.png");
         private Image _member;
 
-        private Image i_cs = Image.FromFile(RefPatch + "nav_service.png");
-        private Image i_cs_oven = Image.FromFile(RefPatch + "nav_service_hover.png");
+        private Image i_cs = Image.FromFile(RefPath + "nav_service.png");
+        private Image i_cs_oven = Image.FromFile(RefPath + "nav_service_hover.png");
         private Image _cs;
 
-        private Image i_gift_oven = Image.FromFile(RefPatch + "nav_gift_hover.png");
-        private Image i_gift = Image.FromFile(RefPatch + "nav_gift.png");
+        private Image i_gift_oven = Image.FromFile(RefPath + "nav_gift_hover.png");
+        private Image i_gift = Image.FromFile(RefPath + "nav_gift.png");
         private Image _gift;
 
-        private Image i_point = Image.FromFile(RefPatch + "nav_pay_refresh.png");
+        private Image i_point = Image.FromFile(RefPath + "nav_pay_refresh.png");
 
-        private Image i_clean_oven = Image.FromFile(RefPatch + "fn_clean_gache_hover.png");
-        private Image i_clean = Image.FromFile(RefPatch + "fn_clean_gache.png");
+        private Image i_clean_oven = Image.FromFile(RefPath + "fn_clean_gache_hover.png");
+        private Image i_clean = Image.FromFile(RefPath + "fn_clean_gache.png");
         private Image _clean;
 
-        private Image i_userId = Image.FromFile(RefPatch + "user_uid.png");
-        private Image i_userName = Image.FromFile(RefPatch + "user_email.png");
-        private Image i_web_sidebar_open = Image.FromFile(RefPatch + "web_sidebar_open.png");
-        private Image i_web_sidebar_close = Image.FromFile(RefPatch + "web_sidebar_close.png");
-        private Image i_web_sidebar_open_hover = Image.FromFile(RefPatch + "web_sidebar_open_hover.png");
-        private Image i_web_sidebar_close_hover = Image.FromFile(RefPatch + "web_sidebar_close_hover.png");
+        private Image i_userId = Image.FromFile(RefPath + "user_uid.png");
+        private Image i_userName = Image.FromFile(RefPath + "user_email.png");
+        private Image i_web_sidebar_open = Image.FromFile(RefPath + "web_sidebar_open.png");
+        private Image i_web_sidebar_close = Image.FromFile(RefPath + "web_sidebar_close.png");
+        private Image i_web_sidebar_open_hover = Image.FromFile(RefPath + "web_sidebar_open_hover.png");
+        private Image i_web_sidebar_close_hover = Image.FromFile(RefPath + "web_sidebar_close_hover.png");
         private Image web_sidebar;
 
         // 設定 我的 圖片
@@ -93,7 +93,7 @@ namespace GameBrowser
             _gift = i_gift;
             _clean = i_clean;
             _cs = i_cs;
-            i_photo = Image.FromFile(RefPatch + "m.png");       // 設定 我的 圖片
+            i_photo = Image.FromFile(RefPath + "m.png");       // 設定 我的 圖片
 
             Dock = DockStyle.Top;
             BackColor = PublicData.HexColor("#f5f5f5");
@@ -343,7 +343,7 @@ namespace GameBrowser
                 {
                     case 5: //member
                         {
-                            FunAchieve.ShosMenuPanel();
+                            FunAchieve.ShowMenuPanel();
                             break;
                         }
                     case 6: //gift

@@ -10,7 +10,7 @@ using CefSharp.WinForms;
 
 namespace ObraRo
 {
-    class CefShareCiikue
+    class CefShareCookie
     {
         public static string cookieString;
 

@@ -5,7 +5,7 @@ using System.Text;
 
 namespace GameBrowser
 {
-    class CefShareCiikue
+    class CefShareCookie
     {
         public static string cookieString;
 

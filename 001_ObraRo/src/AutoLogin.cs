@@ -513,7 +513,8 @@ namespace ObraRo
             {
                 if (Login.thisForm.InvokeRequired)
                 {
-                    Login.thisForm.BeginInvoke((MethodInvoker)delegate
+                    // Waited for: the bar gets its handle when shown, and ProgsetMax and UpdatePro reach it only then.
+                    Login.thisForm.Invoke((MethodInvoker)delegate
                     {
                         Login.progressBar.Visible = true;
                         ((WebBrowser)Login.IBrowser).Url = new Uri(Path.Combine(PublicData.ResourcesPath, "html\\download.html"));

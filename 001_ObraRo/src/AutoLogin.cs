@@ -513,7 +513,7 @@ namespace ObraRo
             {
                 if (Login.thisForm.InvokeRequired)
                 {
-                    // Waited for: the bar gets its handle when shown, and ProgsetMax and UpdatePro reach it only then.
+                    // Waits until the bar is shown: under Mono it has no handle before, and ProgsetMax and UpdatePro would skip it.
                     Login.thisForm.Invoke((MethodInvoker)delegate
                     {
                         Login.progressBar.Visible = true;
